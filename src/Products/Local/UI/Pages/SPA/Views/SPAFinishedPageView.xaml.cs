@@ -1,0 +1,13 @@
+namespace Obrotro.MetaInstaller.UI.Pages.SPA.Views
+{
+    using Obrotro.Console.CommonControls;
+    using Obrotro.MetaInstaller.UI.Pages.SPA.ViewModels;
+
+    /// <summary>
+    /// Xaml for SPAFinishedPageView.
+    /// </summary>
+    [DataTemplated(typeof(SPAFinishedPageViewModel))]
+    public class SPAFinishedPageView
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Obrotro.MetaInstaller.UI.DataModels
+{
+    public sealed class UserCredentialDataModel : BaseDataModel
+    {
+    }
+}
