@@ -4,7 +4,6 @@ using Obrotro.Console.CommonControls;
 using Obrotro.MetaInstaller.UI.Resources;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
 using System.Windows;
-using Obrotro.MetaInstaller.Logging;
 
 namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
 {

@@ -1,5 +1,5 @@
 using System;
-using Obrotro.MetaInstaller.InstallationEnvironment;
+using static Obrotro.MetaInstaller.InstallationEnvironment;
 using Obrotro.MetaInstaller.Server.ComponentGroups;
 using Obrotro.MetaInstaller.UI.Controls;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;

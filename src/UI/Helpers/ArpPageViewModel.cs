@@ -1,13 +1,9 @@
-using Obrotro.Installer;
-using Obrotro.Installer.Steps;
 
 using Obrotro.Console.Common;
 using Obrotro.Console.CommonControls;
 
-using Obrotro.MetaInstaller.Logging;
 using Obrotro.MetaInstaller.UI.Resources;
 
-using Common;
 using Obrotro.MetaInstaller.UI.Common.ViewModels;
 
 namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels

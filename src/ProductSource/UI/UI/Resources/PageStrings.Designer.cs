@@ -3041,6 +3041,12 @@ namespace Obrotro.MetaInstaller.UI.Resources {
             }
         }
         
+        public static string OptionalComponentVdaPage_WemAgentDescription {
+            get {
+                return ResourceManager.GetString("OptionalComponentVdaPage_WemAgentDescription", resourceCulture);
+            }
+        }
+        
         public static string PhysicalMemoryCheck_ButtonLabel {
             get {
                 return ResourceManager.GetString("PhysicalMemoryCheck_ButtonLabel", resourceCulture);
@@ -4046,6 +4052,36 @@ namespace Obrotro.MetaInstaller.UI.Resources {
         public static string VDiskInfo_Text {
             get {
                 return ResourceManager.GetString("VDiskInfo_Text", resourceCulture);
+            }
+        }
+        
+        public static string WemConfig_NavigationTitle {
+            get {
+                return ResourceManager.GetString("WemConfig_NavigationTitle", resourceCulture);
+            }
+        }
+        
+        public static string WemConfig_PageTitle {
+            get {
+                return ResourceManager.GetString("WemConfig_PageTitle", resourceCulture);
+            }
+        }
+        
+        public static string WemConfig_TypeCloud {
+            get {
+                return ResourceManager.GetString("WemConfig_TypeCloud", resourceCulture);
+            }
+        }
+        
+        public static string WemConfig_TypeOnprem {
+            get {
+                return ResourceManager.GetString("WemConfig_TypeOnprem", resourceCulture);
+            }
+        }
+        
+        public static string WemFirewallName {
+            get {
+                return ResourceManager.GetString("WemFirewallName", resourceCulture);
             }
         }
         

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Obrotro.Console.CommonControls;
 using Obrotro.MetaInstaller.UI.Common.Utilities;
-using Obrotro.MetaInstaller.UI.Interfaces;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
 
 namespace Obrotro.MetaInstaller.UI.Pages.Common.Views

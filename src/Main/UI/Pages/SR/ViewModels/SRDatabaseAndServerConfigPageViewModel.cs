@@ -17,7 +17,6 @@ using Obrotro.MetaInstaller.UI.Controls;
 using Obrotro.MetaInstaller.UI.DataModels;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
 using Obrotro.MetaInstaller.UI.Resources;
-using Obrotro.MetaInstaller.UI.Theme;
 using Obrotro.MetaInstaller.WizardFramework;
 using Microsoft.Practices.Unity;
 
@@ -41,15 +40,15 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
                 this.CurrentSRInstanceName = new AddressViewModel();
                 this.CurrentSRDatabaseName = new AddressViewModel();
                 this.CurrentSRSQLUserName = new AddressViewModel();
-                this.CurrentSRSQLPassword = new AddressViewModel();
+                CurrentSRSQLPassword = new AddressViewModel();
                 this.CurrentSRInstanceName.Address = SRDataModel.SRDatabaseInstanceName;
                 this.CurrentSRDatabaseName.Address = SRDataModel.SRDatabaseName;
                 this.CurrentSRSQLUserName.Address = SRDataModel.SRSQLUserName;
-                this.CurrentSRSQLPassword.Address = SRDataModel.SRSQLPassword;
+                CurrentSRSQLPassword.Address = SRDataModel.SRSQLPassword;
                 this.CurrentSRInstanceName.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
                 this.CurrentSRDatabaseName.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
                 this.CurrentSRSQLUserName.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
-                this.CurrentSRSQLPassword.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
+                CurrentSRSQLPassword.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
                 this.EnableSQLServerAuthentication = SRDataModel.EnableSQLServerAuthentication;
                 this.ShowPassword = false;
                 RegisterOnPropertyChangedHandler(() => this.EnableSQLServerAuthentication, () => this.EnableSQLServerAuthenticationChanged());

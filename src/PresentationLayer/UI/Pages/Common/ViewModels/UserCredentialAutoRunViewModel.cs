@@ -1,4 +1,3 @@
-using Obrotro.MetaInstaller.UI.Pages.UserCredential.Views;
 
 namespace Obrotro.MetaInstaller.UI.Pages.UserCredential.ViewModels
 {

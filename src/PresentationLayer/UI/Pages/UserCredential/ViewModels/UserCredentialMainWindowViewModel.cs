@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obrotro.MetaInstaller.UI.DataModels;
-using Obrotro.MetaInstaller.UI.Pages.UserCredential.Views;
 using Obrotro.MetaInstaller.UI.Pages.Common.Views;
 using Obrotro.MetaInstaller.WizardFramework;
 using Microsoft.Practices.Unity;
-using Obrotro.Builders.PackageSystem.Installation.Response;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
 using static Obrotro.MetaInstaller.InstallationEnvironment;
 

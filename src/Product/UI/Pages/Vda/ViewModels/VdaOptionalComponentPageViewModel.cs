@@ -9,7 +9,6 @@ using Obrotro.MetaInstaller.WizardFramework;
 using UplComponent = Obrotro.MetaInstaller.Vda.Components.UplComponent;
 using Obrotro.MetaInstaller.Properties;
 using Obrotro.MetaInstaller.Vda.Components;
-using Obrotro.MetaInstaller.VdaComponents.Components;
 
 namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
 {
@@ -44,7 +43,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 NonLocalizedResources.OptionalComponentVdaPage_RendezvousV2Description,
                 PageStrings.OptionalComponentVdaPage_RendezvousV2Title,
                 dataModel,
-                defaultSelected: InstallationEnvironment.UserPrefs.OptionalComponentRendezvousV2)
+                isSelected: InstallationEnvironment.UserPrefs.OptionalComponentRendezvousV2)
             {
                 MoreInfoViewModel = new MoreInfoViewModel(PageStrings.RendezvousV2Info_Text, "", "")
             };

@@ -5,7 +5,6 @@ using System.Windows;
 using Obrotro.MetaInstaller.UI.DataModels;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
 using Obrotro.MetaInstaller.UI.Resources;
-using Obrotro.MetaInstaller.UI.ScriptFiles;
 using Obrotro.MetaInstaller.WizardFramework;
 
 namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
@@ -152,9 +151,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
 		{
 			bool pageState = base.GetPageState();
 
-			InstallableComponent component = Vda.Components.IcaManagementWS.ServerVdaInstallation
-																							 ? InstallationEnvironment.Manager.GetComponent<Vda.Components.IcaManagementTS  >()
-																							 : InstallationEnvironment.Manager.GetComponent<Vda.Components.IcaManagementWS>();
+			InstallableComponent component = Obrotro.MetaInstaller.Vda.Components.IcaManagementWS.ServerVdaInstallation
+																							 ? InstallationEnvironment.Manager.GetComponent<Obrotro.MetaInstaller.Vda.Components.IcaManagementTS  >()
+																							 : InstallationEnvironment.Manager.GetComponent<Obrotro.MetaInstaller.Vda.Components.IcaManagementWS>();
 
 			return pageState && component.CanInstallOnThisMachine();
 		}

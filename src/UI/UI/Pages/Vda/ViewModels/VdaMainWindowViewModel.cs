@@ -6,7 +6,6 @@ using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
 using Obrotro.MetaInstaller.UI.Pages.Common.Views;
 
 using Obrotro.MetaInstaller.UI.DataModels;
-using Obrotro.MetaInstaller.UI.ViewModels;
 using Obrotro.MetaInstaller.WizardFramework;
 using Microsoft.Practices.Unity;
 

@@ -7,7 +7,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
 {
     class DialogViewModel : WindowBaseViewModel
     {
-        public DialogViewModel(IUnityContainer container, string title, string startMessage, string linkText, string linkTarget, string endMessage)
+        public DialogViewModel(IUnityContainer container, string title, string startMessage, string linkText, string linkTarget, string endMessage = "")
                 : base(container, title)
         {
             this.ArticleTarget = linkText;

@@ -6,7 +6,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
     using System.Linq.Expressions;
 
     using Obrotro.MetaInstaller.Exceptions;
-    using Obrotro.MetaInstaller.Logging;
     using Obrotro.MetaInstaller.UI.DataModels;
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
     using Obrotro.MetaInstaller.UI.Resources;

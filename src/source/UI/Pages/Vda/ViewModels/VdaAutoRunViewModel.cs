@@ -2,7 +2,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
 {
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
     using Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels;
-    using Obrotro.MetaInstaller.UI.ViewModels;
 
     public class VdaAutoRunViewModel : AutoRunViewModel
     {

@@ -9,7 +9,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SPA.ViewModels
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
     using Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels;
     using Obrotro.MetaInstaller.UI.DataModels;
-    using Obrotro.MetaInstaller.InstallationEnvironment;
+    using static Obrotro.MetaInstaller.InstallationEnvironment;
     using Obrotro.MetaInstaller.UI.Pages.Common;
 
     using Microsoft.Practices.Unity;
@@ -38,7 +38,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SPA.ViewModels
 
             this._installAction = installAction ?? InstallationEnvironment.Manager.DoAction;
 
-            this.ExitAction = CoreUtilities.CoreUtilities.ExitAction;
+            this.ExitAction = CoreUtilities.ExitAction;
         }
 
         protected override IEnumerable<WizardPage> CreatePages()

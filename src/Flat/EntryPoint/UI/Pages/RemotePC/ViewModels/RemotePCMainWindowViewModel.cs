@@ -1,4 +1,4 @@
-using Obrotro.MetaInstaller.InstallationEnvironment;
+using static Obrotro.MetaInstaller.InstallationEnvironment;
 using Obrotro.MetaInstaller.UI.DataModels;
 using Obrotro.MetaInstaller.UI.Pages;
 using Obrotro.MetaInstaller.UI.Pages.Common;
@@ -35,7 +35,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.RemotePC.ViewModels
 
             this._installAction = installAction ?? InstallationEnvironment.Manager.DoAction;
 
-            this.ExitAction = CoreUtilities.CoreUtilities.ExitAction;
+            this.ExitAction = CoreUtilities.ExitAction;
         }
 
         protected override IEnumerable<WizardPage> CreatePages()

@@ -5,7 +5,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
     using Obrotro.Console.CommonControls;
     using Obrotro.Console.CommonControls.Commands;
     using Microsoft.WindowsAPICodePack.Dialogs;
-    using Obrotro.MetaInstaller.Utilities;
     using Obrotro.MetaInstaller.Properties;
     using Obrotro.MetaInstaller.UI.Resources;
 

@@ -14,7 +14,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
     using Obrotro.Console.CommonControls.Services;
     using Obrotro.MetaInstaller.UI.Common.ViewModels;
     using Obrotro.MetaInstaller.UI.Resources;
-    using Obrotro.MetaInstaller.UI.Util;
     using Obrotro.MetaInstaller.WizardFramework;
 
     using Microsoft.Practices.Unity;

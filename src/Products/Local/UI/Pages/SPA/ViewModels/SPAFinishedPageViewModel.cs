@@ -2,13 +2,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.SPA.ViewModels
 {
     using System.Linq;
 
-    using Obrotro.MetaInstaller.CoreUtilities;
-    using Obrotro.MetaInstaller.InstallationEnvironment;
+    using static Obrotro.MetaInstaller.CoreUtilities;
+    using static Obrotro.MetaInstaller.InstallationEnvironment;
     using Obrotro.MetaInstaller.SPA.ComponentGroups;
     using Obrotro.MetaInstaller.UI.DataModels;
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
     using Obrotro.MetaInstaller.WizardFramework;
-    using Obrotro.MetaInstaller.Utilities;
     using Obrotro.MetaInstaller.UI.Pages.Common;
 
 

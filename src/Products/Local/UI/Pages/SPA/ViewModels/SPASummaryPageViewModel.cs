@@ -2,7 +2,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SPA.ViewModels
 {
     using Obrotro.Console.CommonControls.DialogHost;
     using Obrotro.Console.CommonControls.Services;
-    using Obrotro.MetaInstaller.InstallationEnvironment;
+    using static Obrotro.MetaInstaller.InstallationEnvironment;
     using Obrotro.MetaInstaller.UI.Common.Controls;
     using Obrotro.MetaInstaller.UI.DataModels;
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;

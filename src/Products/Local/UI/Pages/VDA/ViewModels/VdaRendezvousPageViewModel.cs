@@ -1,5 +1,5 @@
-using Obrotro.MetaInstaller.CoreUtilities;
-using Obrotro.MetaInstaller.InstallationEnvironment;
+using static Obrotro.MetaInstaller.CoreUtilities;
+using static Obrotro.MetaInstaller.InstallationEnvironment;
 using Obrotro.MetaInstaller.UI.Common.Commands;
 using Obrotro.MetaInstaller.UI.DataModels;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;

@@ -6,7 +6,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
 
     using Obrotro.MetaInstaller.UI.Controls;
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
-    using Obrotro.MetaInstaller.InstallationEnvironment;
+    using static Obrotro.MetaInstaller.InstallationEnvironment;
     using Obrotro.MetaInstaller.WizardFramework;
 
     /// <summary>

@@ -5,8 +5,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.PrintServer.ViewModels
     using System.Linq;
     using System.Windows;
 
-    using Obrotro.MetaInstaller.CoreUtilities;
-    using Obrotro.MetaInstaller.InstallationEnvironment;
+    using static Obrotro.MetaInstaller.CoreUtilities;
+    using static Obrotro.MetaInstaller.InstallationEnvironment;
     using Obrotro.MetaInstaller.UI.DataModels;
     using Obrotro.MetaInstaller.UI.Pages.Common.Views;
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;

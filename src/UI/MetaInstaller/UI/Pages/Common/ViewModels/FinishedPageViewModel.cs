@@ -14,7 +14,6 @@ using Obrotro.MetaInstaller.UI.Resources;
 using Obrotro.MetaInstaller.Vda.ComponentGroups;
 using Obrotro.MetaInstaller.WizardFramework;
 using Microsoft.Practices.Unity;
-using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
 {

@@ -217,7 +217,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
         public override bool GetPageState()
         {
             InstallableComponent icaMgmtWS;
-            if (Vda.Components.IcaManagementWS.ServerVdaInstallation)
+            if (Obrotro.MetaInstaller.Vda.Components.IcaManagementWS.ServerVdaInstallation)
             {
                 icaMgmtWS = InstallationEnvironment.Manager.GetComponent<IcaManagementTS>();
             }

@@ -2855,7 +2855,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
         /// <param name="appName">Name of the app.</param>
         /// <param name="parameters">The parameters.</param>
         /// <param name="fullPathGiven">if set to <c>true</c> [full path given].</param>
-        protected void LaunchAppAndClose(string appName, string parameters, bool fullPathGiven)
+        protected void LaunchAppAndClose(string appName, string parameters = null, bool fullPathGiven = false)
         {
             this.ObrotroDirectorMoreInfoViewModel.IsVisible = false;
             this.ObrotroLicenseServerMoreInfoViewModel.IsVisible = false;

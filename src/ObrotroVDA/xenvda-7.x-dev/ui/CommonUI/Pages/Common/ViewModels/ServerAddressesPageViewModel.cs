@@ -7,11 +7,10 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
-using Obrotro.MetaInstaller.InstallationEnvironment;
+using static Obrotro.MetaInstaller.InstallationEnvironment;
 using Obrotro.MetaInstaller.UI.Common.Commands;
 using Obrotro.MetaInstaller.UI.Controls;
 using Obrotro.MetaInstaller.UI.DataModels;
-using Obrotro.MetaInstaller.UI.Views;
 using Obrotro.MetaInstaller.WizardFramework;
 
 namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels

@@ -14,7 +14,6 @@ using Obrotro.Console.CommonControls.Services;
 using Obrotro.MetaInstaller.RemotePC.ComponentGroups;
 using Microsoft.Practices.Unity;
 using Obrotro.MetaInstaller.UI.Common.Commands;
-using Obrotro.MetaInstaller.UI.Common.Helpers;
 using Obrotro.MetaInstaller.UI.Controls;
 using Obrotro.MetaInstaller.UI.DataModels;
 using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
