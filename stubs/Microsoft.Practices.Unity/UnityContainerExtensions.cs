@@ -1,0 +1,36 @@
+// Stand-in for Microsoft.Practices.Unity (Unity 4), which no registry serves: the generic helpers by their Unity 4 names.
+namespace Microsoft.Practices.Unity
+{
+    public static class UnityContainerExtensions
+    {
+        public static T Resolve<T>(this IUnityContainer container)
+        {
+            if (container == null)
+            {
+                throw new System.ArgumentNullException("container");
+            }
+
+            return (T)container.Resolve(typeof(T), null);
+        }
+
+        public static IUnityContainer RegisterInstance<TInterface>(this IUnityContainer container, TInterface instance)
+        {
+            if (container == null)
+            {
+                throw new System.ArgumentNullException("container");
+            }
+
+            return container.RegisterInstance(typeof(TInterface), null, instance);
+        }
+
+        public static IUnityContainer RegisterType<TFrom, TTo>(this IUnityContainer container) where TTo : TFrom
+        {
+            if (container == null)
+            {
+                throw new System.ArgumentNullException("container");
+            }
+
+            return container.RegisterType(typeof(TFrom), typeof(TTo), null);
+        }
+    }
+}
