@@ -1,0 +1,47 @@
+using System;
+using System.Windows.Input;
+
+namespace Obrotro.MetaInstaller.UI.Common.Commands
+{
+    /// <summary>
+    /// Command that hands its parameter to a delegate; WPF asks <see cref="CanExecute"/> again whenever
+    /// <see cref="CommandManager.RequerySuggested"/> fires (e.g. after <see cref="CommandManager.InvalidateRequerySuggested"/>).
+    /// </summary>
+    public class SimpleParameterCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Func<object, bool> _canExecute;
+
+        public SimpleParameterCommand(Action<object> execute)
+            : this(execute, null)
+        {
+        }
+
+        public SimpleParameterCommand(Action<object> execute, Func<object, bool> canExecute)
+        {
+            if (execute == null)
+            {
+                throw new ArgumentNullException("execute");
+            }
+
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute == null || _canExecute(parameter);
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute(parameter);
+        }
+    }
+}
