@@ -1,0 +1,82 @@
+namespace Obrotro.MetaInstaller.Setup
+{
+    using System;
+    using System.IO;
+    using System.Reflection;
+    using System.Windows;
+
+    using Microsoft.Practices.Unity;
+    using Obrotro.Console.CommonControls.DialogHost;
+    using Obrotro.Console.CommonControls.Services;
+    using Obrotro.MetaInstaller.UI.Views;
+
+    /// <summary>
+    /// The setup exe of every product; the product is the one named by the exe's file name (XenDesktopVdaSetup.exe, ...).
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// The file the launcher that started this setup creates and waits for this setup to delete.
+        /// </summary>
+        private const string AutoRunWaitingFileName = "Obrotro AutoRun Waiting";
+
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            var product = MetaInstallerApplication.ProductFromExeName(Assembly.GetEntryAssembly().Location);
+            var application = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
+            application.Startup += (sender, e) => Start(application, product, args);
+            return application.Run();
+        }
+
+        private static void Start(Application application, ProductName product, string[] args)
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance<IDialogHost>(new DefaultDialogHost(null));
+            container.RegisterInstance<IMessageDialog>(new MessageDialog());
+            InstallationEnvironment.Initialize(container, new InstallationManager(product), new InstallerUserPrefs());
+
+            var prefs = InstallationEnvironment.UserPrefs;
+            var showSplash = MetaInstallerApplication.ParseCommandLine(args, prefs, InstallationEnvironment.AvailableInstallationGroups);
+            var preWizard = !prefs.InstallationResuming && prefs.PreselectedComponents.Count == 0;
+
+            MetaInstallerApplication.MainApplication = new MetaInstallerApplication();
+            var wizard = MetaInstallerApplication.MainApplication.CreateWizardViewModel();
+            if (preWizard && showSplash)
+            {
+                // Before Initialize, so that the wizard's pre-wizard state finds the launcher's view model on the splash.
+                MetaInstallerApplication.MainApplication.ShowWelcomeWindow(wizard);
+            }
+
+            // Without preselected components (or an installation to resume) this goes to the pre-wizard state: the launcher.
+            wizard.Initialize();
+            if (!preWizard)
+            {
+                MetaInstallerApplication.GetSingleInstanceMutex();
+            }
+
+            var window = new MetaInstallerWindow { DataContext = wizard };
+            MetaInstallerWpfApplication.MetaInstallerWindow = window;
+            application.MainWindow = window;
+
+            DeleteAutoRunWaitingFile();
+        }
+
+        private static void DeleteAutoRunWaitingFile()
+        {
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), AutoRunWaitingFileName);
+            try
+            {
+                File.Delete(path);
+            }
+            catch (IOException ex)
+            {
+                Log.TraceException(ex);
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                Log.TraceException(ex);
+            }
+        }
+    }
+}
