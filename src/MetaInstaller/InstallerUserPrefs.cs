@@ -1,0 +1,240 @@
+namespace Obrotro.MetaInstaller
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+
+    using Microsoft.Win32;
+
+    using Obrotro.MetaInstaller.Server.Components;
+    using Obrotro.MetaInstaller.UI.Resources;
+
+    /// <summary>
+    /// What the user chose (on the pages or the command line) and what the wizard keeps between its pages and
+    /// across a restart (<see cref="Metadata"/>), with the defaults the pages start from.
+    /// </summary>
+    public class InstallerUserPrefs
+    {
+        private static readonly string[] VirtualMachineMakers =
+        {
+            "VMware", "Virtual", "Xen", "QEMU", "KVM", "Hyper-V", "Parallels", "Amazon EC2", "Google Compute Engine", "Nutanix", "OpenStack"
+        };
+
+        public InstallerUserPrefs()
+        {
+            this.ApplicationType = MetaInstallerApplication.MetainstallerApplicationType.None;
+            this.ChangeFirewall = true;
+            this.ConfigureSPAPorts = true;
+            this.ConfigureUpsServerPrinterPorts = true;
+            this.ControllerNames = string.Empty;
+            this.FarmGuid = string.Empty;
+            this.InstallSRPolicyConsole = true;
+            this.InstallSRServer = true;
+            this.InstallSRLogging = true;
+            this.InstallSRDatabase = true;
+            this.IsNewDirectorAvailable = File.Exists(Path.Combine(InstallationEnvironment.CDRoot, DMCComponent.NewFeaturesPackagePath));
+            this.IsNewMonitoringServiceAvailable = File.Exists(Path.Combine(InstallationEnvironment.CDRoot, MonitoringServiceComponent.NewFeaturesPackagePath));
+            this.IsVirtualMachine = DetectVirtualMachine();
+            this.LicenseServerTelemetryData = LicenseServerTelemetryData.None;
+            this.Metadata = new List<object>();
+            this.PreselectedComponents = new List<IInstallableComponentGroup>();
+            this.RendezvousProxyConfig = string.Empty;
+            this.SRDatabaseFailoverPartner = string.Empty;
+            this.SRDatabaseInstanceName = string.Empty;
+            this.SRDatabaseName = "ObrotroSessionRecording";
+            this.SRLoggingDatabaseFailoverPartner = string.Empty;
+            this.SRLoggingDatabaseName = "ObrotroSessionRecordingLogging";
+            this.SRPortForAgent = PageStrings.SRAgentConfigPage_Add_Port_HTTPS;
+            this.SRProtocolForAgent = PageStrings.SRAgentConfigPage_Dropdown_Protocol_HTTPS;
+            this.SRServerNameForAgent = string.Empty;
+            this.SRSQLPassword = string.Empty;
+            this.SRSQLUserName = string.Empty;
+            this.VdaEnvironmentMode = VdaEnvironment.XDS;
+            this.VdaServiceStartType = new List<string>();
+            this.WcfPort = 80;
+            this.WemAgentPort = 8286;
+            this.WemCachedDataSyncPort = 8288;
+            this.WemCloudConnectors = string.Empty;
+            this.WemInfrastructure = WemInfrastructureType.Unknown;
+            this.WemServerNames = string.Empty;
+        }
+
+        /// <summary>Gets or sets the edition the VDA is installed for.</summary>
+        public MetaInstallerApplication.MetainstallerApplicationType ApplicationType { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the installer opens the firewall ports itself.</summary>
+        public bool ChangeFirewall { get; set; }
+
+        public bool ConfigureSPAPorts { get; set; }
+
+        public bool ConfigureScreenSharingPorts { get; set; }
+
+        public bool ConfigureUdpPorts { get; set; }
+
+        public bool ConfigureUpsServerPrinterPorts { get; set; }
+
+        /// <summary>Gets or sets the port the Connector reaches the Delivery Controllers on (null: 443).</summary>
+        public int? ConnectorPort { get; set; }
+
+        /// <summary>Gets or sets how the VDA finds its controllers, counted from 1.</summary>
+        public int ControllerAddressType { get; set; }
+
+        /// <summary>Gets or sets the controllers' names, separated by spaces.</summary>
+        public string ControllerNames { get; set; }
+
+        public bool EnableForcedSRLogging { get; set; }
+
+        public bool EnableSQLServerAuthentication { get; set; }
+
+        public bool EnableSRAzureADSupportForAgent { get; set; }
+
+        public bool EnableSRLogging { get; set; }
+
+        public bool EnableUpl { get; set; }
+
+        /// <summary>Gets or sets the site the VDA registers with, when found in Active Directory.</summary>
+        public string FarmGuid { get; set; }
+
+        public bool IgnoreSiteTestFailure { get; set; }
+
+        public bool InstallMonitorNewFeatures { get; set; }
+
+        public bool InstallRemoteAssistance { get; set; }
+
+        public bool InstallSRDatabase { get; set; }
+
+        public bool InstallSRLogging { get; set; }
+
+        public bool InstallSRPolicyConsole { get; set; }
+
+        public bool InstallSRServer { get; set; }
+
+        public bool InstallSqlServer { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether this run continues one that restarted the machine.</summary>
+        public bool InstallationResuming { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the media carries the newer Director.</summary>
+        public bool IsNewDirectorAvailable { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the media carries the newer Monitoring service.</summary>
+        public bool IsNewMonitoringServiceAvailable { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the machine is a virtual machine (detected by default).</summary>
+        public bool IsVirtualMachine { get; set; }
+
+        public LicenseServerTelemetryData LicenseServerTelemetryData { get; set; }
+
+        /// <summary>
+        /// Gets what the wizard keeps for a resumed run (the progress page stores its
+        /// <see cref="WizardFramework.WizardState"/> here).
+        /// </summary>
+        public IList<object> Metadata { get; private set; }
+
+        /// <summary>Gets or sets a value indicating whether the installer must not restart the machine.</summary>
+        public bool NoReboot { get; set; }
+
+        public int NumControllerFailedToConnect { get; set; }
+
+        public bool OptionalComponentAPPvComponent { get; set; }
+
+        public bool OptionalComponentCtxBackup { get; set; }
+
+        public bool OptionalComponentMcsIoComponent { get; set; }
+
+        public bool OptionalComponentRendezvousV2 { get; set; }
+
+        public bool OptionalComponentUplComponent { get; set; }
+
+        public bool OptionalComponentUpmComponent { get; set; }
+
+        public bool OptionalComponentUpmVdaPluginComponent { get; set; }
+
+        public bool OptionalComponentVdaUpgradeAgentComponent { get; set; }
+
+        public bool OptionalComponentWemAgent { get; set; }
+
+        /// <summary>Gets the groups chosen before the wizard (command line or launcher tile).</summary>
+        public ICollection<IInstallableComponentGroup> PreselectedComponents { get; private set; }
+
+        public bool RemoveAppDiskAck { get; set; }
+
+        public bool RemovePvdAck { get; set; }
+
+        /// <summary>Gets or sets the Rendezvous proxy (address:port).</summary>
+        public string RendezvousProxyConfig { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether a VDA removal is retried after a restart.</summary>
+        public bool RetryRemoveVDA { get; set; }
+
+        public string SRDatabaseFailoverPartner { get; set; }
+
+        public string SRDatabaseInstanceName { get; set; }
+
+        public string SRDatabaseName { get; set; }
+
+        public string SRLoggingDatabaseFailoverPartner { get; set; }
+
+        public string SRLoggingDatabaseName { get; set; }
+
+        public string SRPortForAgent { get; set; }
+
+        public string SRProtocolForAgent { get; set; }
+
+        /// <summary>Gets or sets the SQL Server password, encrypted (<see cref="CoreUtilities.Encrypt"/>).</summary>
+        public string SRSQLPassword { get; set; }
+
+        public string SRSQLUserName { get; set; }
+
+        public string SRServerNameForAgent { get; set; }
+
+        public bool UserOverridenMediaFeature { get; set; }
+
+        public VdaEnvironment VdaEnvironmentMode { get; set; }
+
+        /// <summary>
+        /// Gets the start types of the VDA services stopped for an upgrade, as "service;StartMode", to be restored after it.
+        /// </summary>
+        public IList<string> VdaServiceStartType { get; private set; }
+
+        /// <summary>Gets or sets the port the VDA and the controllers talk on.</summary>
+        public int? WcfPort { get; set; }
+
+        public bool WemAddFirewallRules { get; set; }
+
+        public int WemAgentPort { get; set; }
+
+        public int WemCachedDataSyncPort { get; set; }
+
+        /// <summary>Gets or sets the Cloud Connectors of the WEM service, separated by spaces.</summary>
+        public string WemCloudConnectors { get; set; }
+
+        public WemInfrastructureType WemInfrastructure { get; set; }
+
+        /// <summary>Gets or sets the on-premises WEM infrastructure server.</summary>
+        public string WemServerNames { get; set; }
+
+        private static bool DetectVirtualMachine()
+        {
+            try
+            {
+                using (var bios = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS"))
+                {
+                    if (bios == null)
+                    {
+                        return false;
+                    }
+
+                    var maker = (bios.GetValue("SystemManufacturer") as string ?? string.Empty) + " " + (bios.GetValue("SystemProductName") as string ?? string.Empty);
+                    return VirtualMachineMakers.Any(name => maker.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.TraceMsg("Cannot tell whether this is a virtual machine: {0}", ex.Message);
+                return false;
+            }
+        }
+    }
+}
