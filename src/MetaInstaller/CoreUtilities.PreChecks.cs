@@ -7,6 +7,7 @@ namespace Obrotro.MetaInstaller
     using System.IO;
     using System.Linq;
     using System.ServiceProcess;
+    using Microsoft.Practices.Unity;
     using Obrotro.MetaInstaller.Exceptions;
 
     public static partial class CoreUtilities
@@ -107,10 +108,8 @@ namespace Obrotro.MetaInstaller
                            || (InstallationEnvironment.UserPrefs != null && InstallationEnvironment.UserPrefs.UserOverridenMediaFeature)
                            || IsMediaFeatureInstalled();
                 case VdaPreCheckTestsCase.SpoolerService:
-                    using (var spooler = new ServiceController(SpoolerServiceName))
-                    {
-                        return spooler.Status == ServiceControllerStatus.Running && GetStartType(spooler) == ServiceStartMode.Automatic;
-                    }
+                    var services = InstallationEnvironment.Container == null ? new ServiceManager() : InstallationEnvironment.Container.Resolve<ServiceManager>();
+                    return services.Status(SpoolerServiceName) == ServiceControllerStatus.Running && services.StartType(SpoolerServiceName) == ServiceStartMode.Automatic;
 
                 case VdaPreCheckTestsCase.PVD:
                     return FindInstalledProducts(PersonalVDiskDisplayName).Any();

@@ -49,8 +49,8 @@ namespace Obrotro.MetaInstaller
         public static InstallMode InstallationMode { get; set; }
 
         /// <summary>
-        /// Gets the mode the machine's state implies: Install when the product is not installed, Upgrade when an
-        /// older version is, Modify when this version is.
+        /// Gets the mode the machine's state implies: Install when this version is not installed (a fresh install or
+        /// an upgrade of an older version), Modify when it is.
         /// </summary>
         public static InstallMode UnderlyingInstallMode { get; private set; }
 
@@ -174,7 +174,7 @@ namespace Obrotro.MetaInstaller
                 ThisVersionInstalled = state == InstallState.Installed;
                 Upgrading = state == InstallState.Upgradeable;
                 BaseProductVersion = registration.InstalledProductVersion;
-                UnderlyingInstallMode = ThisVersionInstalled ? InstallMode.Modify : (Upgrading ? InstallMode.Upgrade : InstallMode.Install);
+                UnderlyingInstallMode = ThisVersionInstalled ? InstallMode.Modify : InstallMode.Install;
                 InstallationMode = InstallMode.Install;
                 DeploymentCode = InstallResult.Unknown;
             }
@@ -252,12 +252,8 @@ namespace Obrotro.MetaInstaller
 
         private static OS DetectOs()
         {
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-            {
-                return OS.Unknown;
-            }
-
-            var version = Environment.OSVersion.Version;
+            // Windows tells its real version in the registry; without it, only Windows itself is known by its version.
+            var version = Environment.OSVersion.Platform == PlatformID.Win32NT ? Environment.OSVersion.Version : new Version(0, 0);
             try
             {
                 // .NET Framework reports Windows 8 for every later release unless the program says otherwise:

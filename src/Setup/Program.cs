@@ -48,16 +48,21 @@ namespace Obrotro.MetaInstaller.Setup
                 MetaInstallerApplication.MainApplication.ShowWelcomeWindow(wizard);
             }
 
-            // Without preselected components (or an installation to resume) this goes to the pre-wizard state: the launcher.
             wizard.Initialize();
-            if (!preWizard)
-            {
-                MetaInstallerApplication.GetSingleInstanceMutex();
-            }
-
             var window = new MetaInstallerWindow { DataContext = wizard };
             MetaInstallerWpfApplication.MetaInstallerWindow = window;
             application.MainWindow = window;
+
+            // Without preselected components (or an installation to resume) the wizard begins in its pre-wizard state: the launcher.
+            if (preWizard)
+            {
+                wizard.ShowPreWizardState();
+            }
+            else
+            {
+                MetaInstallerApplication.GetSingleInstanceMutex();
+                wizard.Visible = Visibility.Visible;
+            }
 
             DeleteAutoRunWaitingFile();
         }

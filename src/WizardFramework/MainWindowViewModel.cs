@@ -205,6 +205,14 @@ namespace Obrotro.MetaInstaller.WizardFramework
         {
         }
 
+        /// <summary>
+        /// Puts the wizard in its pre-wizard state (the product's launcher): the start does so when nothing was preselected.
+        /// </summary>
+        public void ShowPreWizardState()
+        {
+            GoToPreWizardState();
+        }
+
         public void Dispose()
         {
             Dispose(true);

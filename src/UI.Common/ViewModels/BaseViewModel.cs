@@ -39,7 +39,8 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
 
         /// <summary>
         /// Writes <paramref name="value"/> into the property or field that <paramref name="target"/> names
-        /// (e.g. <c>() => this.DataModel.UserPrefs.X</c>) and raises <see cref="PropertyChanged"/> for <paramref name="property"/>.
+        /// (e.g. <c>() => this.DataModel.UserPrefs.X</c>) and raises <see cref="PropertyChanged"/> for <paramref name="property"/>,
+        /// only when the value changes (as the field form does), so that two members kept in step do not call each other forever.
         /// </summary>
         protected void OnPropertyChanged<T>(Expression<Func<T>> target, T value, Expression<Func<T>> property)
         {
@@ -52,6 +53,12 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
             }
 
             var propertyInfo = member.Member as PropertyInfo;
+            var current = propertyInfo != null ? propertyInfo.GetValue(owner, null) : ((FieldInfo)member.Member).GetValue(owner);
+            if (EqualityComparer<T>.Default.Equals((T)current, value))
+            {
+                return;
+            }
+
             if (propertyInfo != null)
             {
                 propertyInfo.SetValue(owner, value, null);

@@ -1,0 +1,210 @@
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Obrotro.MetaInstaller.UI.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.IO;
+    using System.Linq;
+    using System.ServiceProcess;
+    using Microsoft.Practices.Unity;
+    using Microsoft.Win32;
+    using Obrotro.Console.CommonControls.DialogHost;
+    using Obrotro.Console.CommonControls.Services;
+    using Obrotro.MetaInstaller.WizardFramework;
+    using Xunit;
+
+
+    /// <summary>
+    /// The machine the tests install on: Mono's registry made to read as Windows Server 2022, the msiexec stand-in
+    /// first on PATH, and the start's set-up of the environment for one product, with a user who answers dialogs.
+    /// </summary>
+    internal static class Machine
+    {
+        public const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+
+        static Machine()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
+            {
+                key.SetValue("CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
+                key.SetValue("CurrentMinorVersionNumber", 0, RegistryValueKind.DWord);
+                key.SetValue("CurrentBuildNumber", "20348");
+            }
+
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\ProductOptions"))
+            {
+                key.SetValue("ProductType", "ServerNT");
+            }
+
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "MetaInstaller.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+
+            var msiexec = Path.Combine(root, "stubs", "msiexec", "bin", "Debug", "net48");
+            Environment.SetEnvironmentVariable("PATH", msiexec + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            MsiexecLog = Path.Combine(Path.GetTempPath(), "metainstaller-tests-msiexec.log");
+            Environment.SetEnvironmentVariable("MSIEXEC_STANDIN_LOG", MsiexecLog);
+        }
+
+        public static string MsiexecLog { get; private set; }
+
+        public static User User { get; private set; }
+
+        public static InstallResult? ExitResult { get; private set; }
+
+        /// <summary>
+        /// Sets the environment up as the start does for <paramref name="product"/> with the command line <paramref name="args"/>,
+        /// on a machine where nothing of the product is installed.
+        /// </summary>
+        public static void Start(ProductName product, params string[] args)
+        {
+            Uninstall();
+            File.Delete(MsiexecLog);
+            User = new User();
+            ExitResult = null;
+
+            var container = new UnityContainer();
+            container.RegisterInstance<IDialogHost>(User);
+            container.RegisterInstance<IMessageDialog>(User);
+            container.RegisterInstance<ServiceManager>(new RunningServices());
+            InstallationEnvironment.Initialize(container, new InstallationManager(product), new InstallerUserPrefs());
+            MetaInstallerApplication.ParseCommandLine(args, InstallationEnvironment.UserPrefs, InstallationEnvironment.AvailableInstallationGroups);
+            MetaInstallerApplication.MainApplication = new MetaInstallerApplication();
+        }
+
+        /// <summary>
+        /// Starts <paramref name="product"/>'s wizard as the start does, with its components preselected by <paramref name="components"/>.
+        /// </summary>
+        public static MainWindowViewModel StartWizard(ProductName product, string components)
+        {
+            Start(product, "/components", components, "/NOSPLASHSCREEN");
+            var wizard = MetaInstallerApplication.MainApplication.CreateWizardViewModel();
+            wizard.ExitAction = result => ExitResult = result;
+            wizard.Initialize();
+            return wizard;
+        }
+
+        public static T Page<T>(this MainWindowViewModel wizard) where T : WizardPage
+        {
+            return wizard.Pages.OfType<T>().Single();
+        }
+
+        public static void Next(this MainWindowViewModel wizard)
+        {
+            wizard.NextCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Removes every product registration that a test's install left in the registry.
+        /// </summary>
+        public static void Uninstall()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(UninstallKey))
+            {
+                foreach (var name in key.GetSubKeyNames())
+                {
+                    key.DeleteSubKeyTree(name);
+                }
+            }
+
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Classes\Installer\UpgradeCodes", false);
+        }
+    }
+
+    /// <summary>
+    /// The service manager of the test machine (Mono has none): every service runs and starts with Windows.
+    /// </summary>
+    internal sealed class RunningServices : ServiceManager
+    {
+        public override ServiceControllerStatus Status(string serviceName)
+        {
+            return ServiceControllerStatus.Running;
+        }
+
+        public override ServiceStartMode StartType(string serviceName)
+        {
+            return ServiceStartMode.Automatic;
+        }
+    }
+
+    /// <summary>
+    /// The user in front of the wizard (and the place its dialogs show): records every message shown and answers each
+    /// question with <see cref="Answer"/>.
+    /// </summary>
+    internal sealed class User : IMessageDialog, IDialogHost
+    {
+        public User()
+        {
+            Messages = new List<string>();
+            Answer = true;
+        }
+
+        public List<string> Messages { get; private set; }
+
+        public bool Answer { get; set; }
+
+        public System.Windows.DependencyObject Owner
+        {
+            get { return null; }
+        }
+
+        public int ShowMessage(IDialogHost host, MessageDialogIcon icon, string message, Collection<string> buttons)
+        {
+            return ShowMessage(host, icon, message, buttons, 0);
+        }
+
+        public int ShowMessage(IDialogHost host, MessageDialogIcon icon, string message, Collection<string> buttons, int defaultButton)
+        {
+            Messages.Add(message);
+            return Answer ? 0 : buttons.Count - 1;
+        }
+
+        public void ShowMessage(IDialogHost host, object viewModel)
+        {
+            Messages.Add(viewModel.ToString());
+        }
+
+        public bool Show(IDialogHost host, object viewModel)
+        {
+            Messages.Add(viewModel.ToString());
+            return Answer;
+        }
+
+        public MessageDialogButton ShowOkCancelMessage(IDialogHost host, SimpleMessage message)
+        {
+            Messages.Add(message.ViewModel.Message);
+            return Answer ? MessageDialogButton.Ok : MessageDialogButton.Cancel;
+        }
+
+        public bool ShowQuestion(IDialogHost host, SimpleMessage message)
+        {
+            Messages.Add(message.ViewModel.Message);
+            return Answer;
+        }
+
+        public bool ShowQuestion(IDialogHost host, string message)
+        {
+            Messages.Add(message);
+            return Answer;
+        }
+
+        public void ShowError(IDialogHost host, string message)
+        {
+            Messages.Add(message);
+        }
+
+        public void ShowError(IDialogHost host, Exception exception)
+        {
+            Messages.Add(exception.Message);
+        }
+
+        public void ShowProgressWindow(IDialogHost host, Action action)
+        {
+            action();
+        }
+    }
+}
