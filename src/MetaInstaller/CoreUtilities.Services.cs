@@ -4,6 +4,7 @@ namespace Obrotro.MetaInstaller
     using System.Linq;
     using System.Management;
     using System.ServiceProcess;
+    using Microsoft.Practices.Unity;
     using Obrotro.MetaInstaller.Components;
 
     public static partial class CoreUtilities
@@ -20,6 +21,14 @@ namespace Obrotro.MetaInstaller
             get { return new[] { BrokerAgentServiceName, TelemetryServiceComponent.ServiceName }; }
         }
 
+        /// <summary>
+        /// Gets the service manager of this machine: the one in <see cref="InstallationEnvironment.Container"/>, if any.
+        /// </summary>
+        private static ServiceManager Services
+        {
+            get { return InstallationEnvironment.Container == null ? new ServiceManager() : InstallationEnvironment.Container.Resolve<ServiceManager>(); }
+        }
+
         public static bool DoesServiceExist(string serviceName)
         {
             if (string.IsNullOrEmpty(serviceName))
@@ -29,13 +38,7 @@ namespace Obrotro.MetaInstaller
 
             try
             {
-                return ServiceController.GetServices().Any(s =>
-                {
-                    using (s)
-                    {
-                        return string.Equals(s.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase);
-                    }
-                });
+                return Services.Exists(serviceName);
             }
             catch (Exception ex)
             {
@@ -52,10 +55,10 @@ namespace Obrotro.MetaInstaller
         {
             try
             {
-                using (var service = new ServiceController(serviceName))
+                var status = Services.Status(serviceName);
+                if (status == ServiceControllerStatus.StartPending || status == ServiceControllerStatus.ContinuePending)
                 {
-                    var status = service.Status;
-                    if (status == ServiceControllerStatus.StartPending || status == ServiceControllerStatus.ContinuePending)
+                    using (var service = new ServiceController(serviceName))
                     {
                         try
                         {
@@ -69,9 +72,9 @@ namespace Obrotro.MetaInstaller
                         service.Refresh();
                         status = service.Status;
                     }
-
-                    return status == ServiceControllerStatus.Running;
                 }
+
+                return status == ServiceControllerStatus.Running;
             }
             catch (Exception ex)
             {

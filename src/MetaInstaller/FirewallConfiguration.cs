@@ -4,6 +4,7 @@ namespace Obrotro.MetaInstaller
     using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceProcess;
+    using Microsoft.Practices.Unity;
 
     /// <summary>
     /// The state of Windows Firewall on this machine, read through the firewall's COM API (HNetCfg.FwPolicy2)
@@ -76,10 +77,8 @@ namespace Obrotro.MetaInstaller
             {
                 try
                 {
-                    using (var service = new ServiceController(FirewallServiceName))
-                    {
-                        return service.Status == ServiceControllerStatus.Running;
-                    }
+                    var services = InstallationEnvironment.Container == null ? new ServiceManager() : InstallationEnvironment.Container.Resolve<ServiceManager>();
+                    return services.Status(FirewallServiceName) == ServiceControllerStatus.Running;
                 }
                 catch (Exception ex)
                 {

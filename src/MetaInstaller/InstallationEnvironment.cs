@@ -22,8 +22,8 @@ namespace Obrotro.MetaInstaller
         private const string CurrentVersionKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
 
         private static readonly object SyncRoot = new object();
-        private static readonly Lazy<string> ProductType = new Lazy<string>(ReadProductType);
-        private static readonly Lazy<OS> Os = new Lazy<OS>(DetectOs);
+        private static Lazy<string> ProductType = new Lazy<string>(ReadProductType);
+        private static Lazy<OS> Os = new Lazy<OS>(DetectOs);
 
         private static LicenseServerInformation _licenseServerData;
 
@@ -168,6 +168,8 @@ namespace Obrotro.MetaInstaller
                 Manager = manager;
                 UserPrefs = prefs;
                 _licenseServerData = null;
+                ProductType = new Lazy<string>(ReadProductType);
+                Os = new Lazy<OS>(DetectOs);
 
                 var registration = manager.GetComponent<MetaInstallerComponent>();
                 var state = registration.InstallationStatus(true);

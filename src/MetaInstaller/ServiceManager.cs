@@ -1,5 +1,7 @@
 namespace Obrotro.MetaInstaller
 {
+    using System;
+    using System.Linq;
     using System.Runtime.CompilerServices;
     using System.ServiceProcess;
 
@@ -9,6 +11,17 @@ namespace Obrotro.MetaInstaller
     /// </summary>
     public class ServiceManager
     {
+        public virtual bool Exists(string serviceName)
+        {
+            return ServiceController.GetServices().Any(service =>
+            {
+                using (service)
+                {
+                    return string.Equals(service.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase);
+                }
+            });
+        }
+
         public virtual ServiceControllerStatus Status(string serviceName)
         {
             using (var service = new ServiceController(serviceName))

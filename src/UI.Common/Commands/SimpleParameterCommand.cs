@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
 namespace Obrotro.MetaInstaller.UI.Common.Commands
@@ -42,6 +44,27 @@ namespace Obrotro.MetaInstaller.UI.Common.Commands
         public void Execute(object parameter)
         {
             _execute(parameter);
+        }
+
+        /// <summary>
+        /// Makes WPF ask every command's <see cref="CanExecute"/> again; where WPF is absent (no PresentationCore)
+        /// there is nothing to ask.
+        /// </summary>
+        public static void InvalidateRequerySuggested()
+        {
+            try
+            {
+                InvalidateWpfCommands();
+            }
+            catch (Exception ex) when (ex is FileNotFoundException || ex is FileLoadException || ex is TypeLoadException)
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void InvalidateWpfCommands()
+        {
+            CommandManager.InvalidateRequerySuggested();
         }
     }
 }
