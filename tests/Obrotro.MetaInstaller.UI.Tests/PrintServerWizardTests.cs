@@ -22,15 +22,10 @@ namespace Obrotro.MetaInstaller.UI.Tests
             wizard.Next();
             Assert.IsType<FirewallPageViewModel>(wizard.CurrentPage);
             wizard.Next();
-            Assert.IsType<SummaryPageViewModel>(wizard.CurrentPage);
-            wizard.Next();
-            var finished = wizard.Page<FinishedPageViewModel>();
-            for (var i = 0; i < 200 && wizard.CurrentPage != finished; i++)
-            {
-                System.Threading.Thread.Sleep(50);
-            }
+            var finished = SharedPagesTests.Install(wizard);
 
-            Assert.Same(finished, wizard.CurrentPage);
+            Assert.Equal(InstallResult.Success, finished.Result);
+            Assert.Equal(FinishedState.Complete, finished.State);
             Assert.Contains("/i", File.ReadAllText(Machine.MsiexecLog));
             Assert.Equal(InstallState.Installed, InstallationEnvironment.Manager.ComponentGroups.OfType<PrintServerComponentGroup>().Single().InstallationStatus());
         }

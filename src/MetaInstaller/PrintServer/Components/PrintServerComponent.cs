@@ -19,7 +19,7 @@ namespace Obrotro.MetaInstaller.PrintServer.Components
 
         protected override void AddInstallProperties(InstallerUserPrefs prefs, IDictionary<string, string> properties)
         {
-            properties["CONFIGURE_FIREWALL"] = prefs.ConfigureUpsServerPrinterPorts ? "1" : "0";
+            properties["CONFIGURE_FIREWALL"] = prefs.ChangeFirewall && prefs.ConfigureUpsServerPrinterPorts ? "1" : "0";
         }
     }
 }

@@ -77,13 +77,10 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
             {
                 ProgressPageViewModel oldViewModel = (ProgressPageViewModel)oldValue;
 
-                oldViewModel.InstallActionStarted += (o, e) =>
-                {
-                    // Remove old listeners to prevent mem leaks.
-                    oldViewModel.ComponentGroups.ForEach(x => x.PropertyChanged -= ProgressChanged);
-                    oldViewModel.Prerequisites.ForEach(x => x.PropertyChanged -= ProgressChanged);
-                    oldViewModel.PostInstallTasks.ForEach(x => x.PropertyChanged -= ProgressChanged);
-                };
+                // Remove old listeners to prevent mem leaks.
+                oldViewModel.ComponentGroups.ForEach(x => x.PropertyChanged -= ProgressChanged);
+                oldViewModel.Prerequisites.ForEach(x => x.PropertyChanged -= ProgressChanged);
+                oldViewModel.PostInstallTasks.ForEach(x => x.PropertyChanged -= ProgressChanged);
             }
 
             var newValue = dependencyPropertyChangedEventArgs.NewValue;

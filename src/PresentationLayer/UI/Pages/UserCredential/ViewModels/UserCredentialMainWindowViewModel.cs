@@ -64,7 +64,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.UserCredential.ViewModels
 
 		protected override void GoToPreWizardState()
 		{
-			Visible = System.Windows.Visibility.Visible;
+			Visible = System.Windows.Visibility.Hidden;
 			MetaInstallerApplication.ReleaseSingleInstanceMutex();
 
 			if (MetaInstallerWpfApplication.AutoRunWindow == null)

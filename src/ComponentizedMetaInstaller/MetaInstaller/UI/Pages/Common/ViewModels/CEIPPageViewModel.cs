@@ -216,7 +216,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
 
             CancelVisible = false;
             BackVisible = false;
-            CommandManager.InvalidateRequerySuggested();
+            Obrotro.MetaInstaller.UI.Common.Commands.SimpleParameterCommand.InvalidateRequerySuggested();
             if(OnPageActivate != null)
             {
                 OnPageActivate();
