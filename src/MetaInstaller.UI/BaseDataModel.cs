@@ -61,6 +61,8 @@ namespace Obrotro.MetaInstaller.UI
             UpdatePrerequisiteList();
 
             _installPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), ProductFolderName);
+            // The customer experience page is offered wherever it applies (the VDA wizards); the Server data model
+            // narrows it down to a selected Controller with the telemetry service (ServerDataModel.UpdateComponentDependencies).
             _ceipConfigure = true;
         }
 
@@ -204,7 +206,8 @@ namespace Obrotro.MetaInstaller.UI
 
         /// <summary>
         /// Rebuilds <see cref="Prerequisites"/> from the prerequisite components of the selected groups that
-        /// are not installed yet, keeping the view models (and their progress) of those already listed.
+        /// are not installed yet and that the user's choices ask for (SQL Server Express, ...), keeping the view
+        /// models (and their progress) of those already listed.
         /// </summary>
         public void UpdatePrerequisiteList()
         {
@@ -212,6 +215,7 @@ namespace Obrotro.MetaInstaller.UI
                 .Where(group => group.IsSelected)
                 .SelectMany(group => group.Components)
                 .Where(component => component != null && component.IsPrerequisite && !component.AlreadyInstalled)
+                .Where(component => !(component is InstallableComponent) || ((InstallableComponent)component).IsRequested)
                 .Distinct()
                 .ToList();
 

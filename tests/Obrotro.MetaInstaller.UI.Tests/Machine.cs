@@ -57,12 +57,27 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public static InstallResult? ExitResult { get; private set; }
 
         /// <summary>
+        /// Gets or sets the registrations (names under the Uninstall key) that an older release (7.15) left on the machine:
+        /// the next <see cref="Start"/> finds them there.
+        /// </summary>
+        public static string[] OlderRelease { get; set; }
+
+        /// <summary>
         /// Sets the environment up as the start does for <paramref name="product"/> with the command line <paramref name="args"/>,
-        /// on a machine where nothing of the product is installed.
+        /// on a machine where nothing of the product is installed but the <see cref="OlderRelease"/>.
         /// </summary>
         public static void Start(ProductName product, params string[] args)
         {
             Uninstall();
+            foreach (var name in OlderRelease ?? new string[0])
+            {
+                using (var key = Registry.LocalMachine.CreateSubKey(UninstallKey + "\\" + name))
+                {
+                    key.SetValue("DisplayVersion", "7.15.0.0");
+                }
+            }
+
+            OlderRelease = null;
             File.Delete(MsiexecLog);
             User = new User();
             ExitResult = null;

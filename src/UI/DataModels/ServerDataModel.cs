@@ -40,7 +40,7 @@ namespace Obrotro.MetaInstaller.UI.DataModels
         private void CeipConfigureUpdate()
         {
             _ceipCanConfigure = TelemetryHelper.CallHomeCanBeConfigured();
-            CeipConfigure = (Broker.IsSelected && _ceipCanConfigure);
+            CeipConfigure = (Broker != null && Broker.IsSelected && _ceipCanConfigure);
         }
 
         public bool InstallSql

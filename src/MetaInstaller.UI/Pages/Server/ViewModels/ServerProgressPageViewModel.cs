@@ -34,6 +34,13 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
         /// <param name="componentGroups">The component groups this run was installing.</param>
         public override void CancelAction(ICollection<IInstallableComponentGroup> componentGroups)
         {
+            // The run ends as canceled by the user, also when the cancel came after its last component.
+            var context = InstallationEnvironment.Manager.InstallContext;
+            if (context.UI.Error == null)
+            {
+                context.RecordInstallAsAborted(new OperationCanceledException("The installation was canceled by the user."));
+            }
+
             if (componentGroups == null || componentGroups.Count == 0 || !CanRollBack)
             {
                 return;

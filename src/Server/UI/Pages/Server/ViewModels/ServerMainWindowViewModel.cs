@@ -110,6 +110,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
         public override void Initialize()
         {
             base.Initialize();
+            _dataModel.UpdateComponentDependencies();
 
             if (InstallationEnvironment.UserPrefs.InstallationResuming)
             {

@@ -67,7 +67,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
         public string LicenseErrorInfoMessage
         {
             get { return _licenseErrorInfoMessage; }
-            set { OnPropertyChanged(ref _licenseErrorInfoMessage, value, () => _licenseErrorInfoMessage); }
+            set { OnPropertyChanged(ref _licenseErrorInfoMessage, value, () => LicenseErrorInfoMessage); }
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
             string saDateText = InstallationEnvironment.LicenseServerData.SADate;
             if (saDateText != Properties.Resources.UnknownSADate)
             {
-                DateTime.ParseExact(saDateText, "yyyy.mmdd", CultureInfo.InvariantCulture).ToString("yyyy-mm-dd", CultureInfo.CurrentCulture);
+                DateTime.ParseExact(saDateText, "yyyy.MMdd", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd", CultureInfo.CurrentCulture);
             }
 
             if (LicenseServerIncompatible)
@@ -141,14 +141,14 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
                 string currentSADate;
                 if (saDateText != Properties.Resources.UnknownSADate)
                 {
-                    currentSADate = DateTime.ParseExact(saDateText, "yyyy.mmdd", CultureInfo.InvariantCulture).ToString("yyyy-mm-dd", CultureInfo.CurrentCulture);
+                    currentSADate = DateTime.ParseExact(saDateText, "yyyy.MMdd", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd", CultureInfo.CurrentCulture);
                 }
                 else
                 {
                     currentSADate = string.Empty;
                 }
 
-                string availableSADate = DateTime.ParseExact(InstallationEnvironment.LicenseServerData.AvailableLicenseSADate, "yyyy.mmdd", CultureInfo.InvariantCulture).ToString("yyyy-mm-dd", CultureInfo.CurrentCulture);
+                string availableSADate = DateTime.ParseExact(InstallationEnvironment.LicenseServerData.AvailableLicenseSADate, "yyyy.MMdd", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd", CultureInfo.CurrentCulture);
 
                 message = string.Format(CultureInfo.CurrentCulture, errorMessageWithInfo, InstallationEnvironment.LicenseServerData.CurrentLicenseFeature, currentSADate, InstallationEnvironment.LicenseServerData.AvailableLicenseFeature, availableSADate);
             }

@@ -135,7 +135,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
             }
 
             // Make the command binding evaluate the CanExecute method of the add command.
-            CommandManager.InvalidateRequerySuggested();
+            SimpleParameterCommand.InvalidateRequerySuggested();
         }
 
         private void DeleteAddress(object item)

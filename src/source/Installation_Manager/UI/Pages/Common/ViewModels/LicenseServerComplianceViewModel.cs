@@ -188,7 +188,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
 
             // send events
             base.PageActivate(action);
-            CommandManager.InvalidateRequerySuggested();
+            UI.Common.Commands.SimpleParameterCommand.InvalidateRequerySuggested();
 
             return Result.Next;
         }

@@ -599,7 +599,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
             {
                 SiteUpgradeController.UploadSiteUpgradeTelemetry();
             }
-            CommandManager.InvalidateRequerySuggested();
+            SimpleParameterCommand.InvalidateRequerySuggested();
         }
 
         public void UpdateProgress(EnvTestProgressModel progressModel)
@@ -628,7 +628,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
                 NotRunText = TestsNotRun == 1 ? String.Format(CultureInfo.CurrentCulture, PageStrings.ServerPreUpgradeSiteTests_TestProgressDetail_NotRun_Singular, TestsNotRun) :
                                     String.Format(CultureInfo.CurrentCulture, PageStrings.ServerPreUpgradeSiteTests_TestProgressDetail_NotRun_Plural, TestsNotRun);
             }
-            CommandManager.InvalidateRequerySuggested();
+            SimpleParameterCommand.InvalidateRequerySuggested();
         }
 
         void RunEnvironmentTests(object sender, DoWorkEventArgs e)
