@@ -22,7 +22,7 @@ namespace Obrotro.MetaInstaller.Vda.ComponentGroups
             }
 
             var machineIdentity = manager.GetComponent<MpsComponent>();
-            var mcs = prefs.VdaEnvironmentMode == VdaEnvironment.MasterMcs || prefs.VdaEnvironmentMode == VdaEnvironment.MachineCreationServices;
+            var mcs = prefs.VdaEnvironmentMode == VdaEnvironment.MasterMcs;
             if (mcs && !components.Contains(machineIdentity))
             {
                 components.Add(machineIdentity);

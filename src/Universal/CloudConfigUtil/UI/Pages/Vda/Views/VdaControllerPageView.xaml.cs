@@ -27,7 +27,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.Views
 
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
-            var viewModel = this.DataContext as ServerControllerPageViewModel;
+            var viewModel = this.DataContext as VdaControllerPageViewModel;
 
             if (viewModel != null)
             {

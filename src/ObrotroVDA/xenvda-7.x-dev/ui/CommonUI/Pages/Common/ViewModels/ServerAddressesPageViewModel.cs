@@ -25,6 +25,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
         private bool _disposed;
         internal int _maxAddresses = 8;
         readonly object _testAddressLock = new object();
+        internal event Action<AddressViewModel> OnTestCompleted;
 
         public ServerAddressesPageViewModel(MainWindowViewModel mainWindowViewModel, VdaDataModel dataModel)
             : base(mainWindowViewModel, dataModel)
@@ -147,7 +148,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             TestAddress(addressViewModel);
 
             AllowAdd = Adding = AddressesCollection.Count < _maxAddresses;
-            CommandManager.InvalidateRequerySuggested();
+            SimpleParameterCommand.InvalidateRequerySuggested();
 
             CurrentServerAddr.Testing = false;
             CurrentServerAddr.Address = string.Empty;
@@ -236,6 +237,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             {
                 address.Testing = false;
             }
+            OnTestCompleted?.Invoke(address);
         }
 
         private void TestAddress(object sender, DoWorkEventArgs e)

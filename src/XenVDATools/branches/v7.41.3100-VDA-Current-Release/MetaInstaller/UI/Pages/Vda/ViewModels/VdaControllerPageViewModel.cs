@@ -228,7 +228,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                     break;
             }
 
-            CommandManager.InvalidateRequerySuggested();
+            SimpleParameterCommand.InvalidateRequerySuggested();
         }
 
         public override Result PageActivate(WizardOperation action)
@@ -331,7 +331,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
             }
 
             UpdateNextButtonState();
-            CommandManager.InvalidateRequerySuggested();
+            SimpleParameterCommand.InvalidateRequerySuggested();
 
             return base.PageActivate(action);
         }

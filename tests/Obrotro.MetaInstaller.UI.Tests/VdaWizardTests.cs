@@ -1,0 +1,330 @@
+namespace Obrotro.MetaInstaller.UI.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Reflection;
+    using Microsoft.Win32;
+    using Obrotro.MetaInstaller.Exceptions;
+    using Obrotro.MetaInstaller.Properties;
+    using Obrotro.MetaInstaller.RemotePC.ComponentGroups;
+    using Obrotro.MetaInstaller.UI.DataModels;
+    using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
+    using Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels;
+    using Obrotro.MetaInstaller.UI.Resources;
+    using Obrotro.MetaInstaller.Vda.ComponentGroups;
+    using Obrotro.MetaInstaller.Vda.Components;
+    using Obrotro.MetaInstaller.WizardFramework;
+    using Xunit;
+
+    public class VdaWizardTests
+    {
+        private const string BiosKey = @"HARDWARE\DESCRIPTION\System\BIOS";
+
+        [Theory]
+        [InlineData(true, null, VdaEnvironment.MasterMcs, "OptionalComponentPage_PageTitle_Mcs", true, true, false)]
+        [InlineData(false, null, VdaEnvironment.EndUser, "OptionalComponentPage_PageTitle_Brokered", false, false, true)]
+        [InlineData(false, VdaEnvironment.MasterPvs, VdaEnvironment.MasterPvs, "OptionalComponentPage_PageTitle_Pvs", true, false, false)]
+        public void EnvironmentOfTheFirstPageDrivesTheOptionalComponentsAndControllerChoices(
+            bool virtualMachine, VdaEnvironment? chosen, VdaEnvironment expected, string title, bool profileManagement, bool mcs, bool token)
+        {
+            using (new RegistryValue(BiosKey, "SystemManufacturer", virtualMachine ? "VMware, Inc." : "Dell Inc."))
+            {
+                var wizard = StartVda();
+                var environment = Assert.IsType<EnvironmentPageViewModel>(wizard.CurrentPage);
+                environment.Environment = chosen ?? environment.Environment;
+                Assert.Equal(expected, environment.Environment);
+
+                var optional = NextTo<VdaOptionalComponentPageViewModel>(wizard);
+                Assert.Equal(typeof(PageStrings).GetProperty(title).GetValue(null), optional.PageTitle);
+                Assert.Equal(profileManagement, InstallationEnvironment.UserPrefs.OptionalComponentUpmComponent);
+                Assert.Equal(profileManagement, Option(optional, NonLocalizedResources.OptionalComponentVdaPage_UpmDescription).IsSelected);
+                Assert.Equal(mcs, VdaGroup().Components.Contains(InstallationEnvironment.Manager.GetComponent<MpsComponent>()));
+
+                var controllers = NextTo<VdaControllerPageViewModel>(wizard).ComboOptions.Select(o => o.TypeOfAddress).ToList();
+                Assert.Equal(mcs, controllers.Contains(AddressType.McsProvided));
+                Assert.Equal(token, controllers.Contains(AddressType.WebSocketVda));
+            }
+        }
+
+        [Fact]
+        public void OptionalComponentChosenIsStoredAndAddedToOrRemovedFromTheVda()
+        {
+            var wizard = StartVda();
+            var page = NextTo<VdaOptionalComponentPageViewModel>(wizard);
+            var backup = InstallationEnvironment.Manager.GetComponent<CtxBackupComponent>();
+
+            Option(page, NonLocalizedResources.OptionalComponentVdaPage_CtxBackupDescription).IsSelected = true;
+            Assert.True(InstallationEnvironment.UserPrefs.OptionalComponentCtxBackup);
+            wizard.Next();
+            Assert.Contains(backup, VdaGroup().Components);
+
+            wizard.BackCommand.Execute(null);
+            Option(page, NonLocalizedResources.OptionalComponentVdaPage_CtxBackupDescription).IsSelected = false;
+            wizard.Next();
+            Assert.False(InstallationEnvironment.UserPrefs.OptionalComponentCtxBackup);
+            Assert.DoesNotContain(backup, VdaGroup().Components);
+        }
+
+        [Theory]
+        [InlineData("70000", false)]
+        [InlineData("abc", false)]
+        [InlineData("8080", true)]
+        public void PortIsANumberFrom0To65535ThatReplacesTheHttpPortOfTheVda(string port, bool accepted)
+        {
+            var wizard = StartVda();
+            var page = NextTo<PortPageViewModel>(wizard);
+
+            if (accepted)
+            {
+                page.Port = port;
+            }
+            else
+            {
+                Assert.Throws<MetaInstallerException>(() => page.Port = port);
+            }
+
+            Assert.Equal(accepted, page.NextButtonEnabled);
+            wizard.Next();
+            var tcpPorts = page.VdaDataModel.ComponentGroups.Single(g => g.ComponentGroup is RdsComponentGroup).TcpPorts;
+            Assert.Equal(accepted ? 8080 : 80, page.VdaDataModel.WcfPort);
+            Assert.Equal(accepted, tcpPorts.Contains("8080") && !tcpPorts.Contains("80"));
+            Assert.Equal(accepted, !(wizard.CurrentPage is PortPageViewModel));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ControllerAddressIsAddedAndTestedAndAFailedTestAsksOnNext(bool listening)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var wizard = StartVda();
+                NextTo<PortPageViewModel>(wizard).Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(CultureInfo.InvariantCulture);
+                var page = NextTo<VdaControllerPageViewModel>(wizard);
+                if (!listening)
+                {
+                    listener.Stop();
+                }
+
+                page.CurrentServerAddr.Address = "10.0.0.5";
+                Assert.False(page.AddCommand.CanExecute(page.CurrentServerAddr));
+                page.CurrentServerAddr.Address = "LocalHost";
+                page.AddCommand.Execute(page.CurrentServerAddr);
+                var added = page.AddressesCollection.Single();
+                Until(() => !added.Testing);
+                Assert.Equal(listening, added.TestSuccess);
+
+                Machine.User.Answer = false;
+                wizard.Next();
+                Assert.Equal(!listening, Machine.User.Messages.Contains(PageStrings.ConfigureVdaPage_FailedToConnectToDeliveryController));
+                Assert.Equal(listening, !(wizard.CurrentPage is VdaControllerPageViewModel));
+                Assert.Equal("localhost", InstallationEnvironment.UserPrefs.ControllerNames);
+                Assert.Equal(AddressType.RegistryBasedEntry, ((VdaDataModel)page.BaseDataModel).VDAControllerAddressType);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ConfigureLaterAsksOnNextAndGoesOnOnlyOnYes(bool answer)
+        {
+            var wizard = StartVda();
+            var page = NextTo<VdaControllerPageViewModel>(wizard);
+            page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.ConfigureLater);
+            Assert.True(page.NextButtonEnabled);
+
+            Machine.User.Answer = answer;
+            wizard.Next();
+            Assert.Contains(PageStrings.ConfigureVdaPage_NoDeliveryControllerSpecified, Machine.User.Messages);
+            Assert.Equal(answer, !ReferenceEquals(page, wizard.CurrentPage));
+        }
+
+        [Theory]
+        [InlineData("", false)]
+        [InlineData("proxy", false)]
+        [InlineData("10.0.0.1:8080", true)]
+        public void RendezvousProxyIsHostAndPortAndIsStoredInUserPrefs(string proxy, bool accepted)
+        {
+            var wizard = StartVda();
+            var optional = NextTo<VdaOptionalComponentPageViewModel>(wizard);
+            Option(optional, NonLocalizedResources.OptionalComponentVdaPage_RendezvousV2Description).IsSelected = true;
+            LeaveControllersForLater(wizard);
+            var page = Assert.IsType<VdaRendezvousPageViewModel>(wizard.CurrentPage);
+
+            page.Proxy = proxy;
+            Assert.Equal(accepted, page.NextButtonEnabled);
+            Assert.Equal(proxy, InstallationEnvironment.UserPrefs.RendezvousProxyConfig);
+        }
+
+        [Fact]
+        public void FeaturesChosenReachTheDataModelAndTheFirewallPortsOfTheSummary()
+        {
+            var wizard = StartVda();
+            LeaveControllersForLater(wizard);
+            var page = NextTo<VdaFeaturesPageViewModel>(wizard);
+            var audio = page.ListOfOptions.Single(o => o.FirewallName == PageStrings.ConfigureVdaPage_RealTimeAudioName);
+            var screenSharing = page.ListOfOptions.Single(o => o.FirewallName == PageStrings.ConfigureVdaPage_ScreenSharingName);
+            audio.IsSelected = true;
+            screenSharing.IsSelected = false;
+            var model = (VdaDataModel)page.BaseDataModel;
+            Assert.True(model.ConfigureUdpPorts);
+            Assert.False(model.ConfigureScreenSharingPorts);
+            Assert.Contains(audio, page.BaseDataModel.FirewallOptions);
+
+            var summary = NextTo<VdaSummaryPageViewModel>(wizard);
+            Assert.True(summary.RebootNeeded);
+            Assert.Contains("16500 - 16509", summary.UdpPorts);
+            Assert.DoesNotContain("52525", summary.TcpPorts);
+            Assert.Contains("1494", summary.TcpPorts);
+            Assert.Equal((int)AddressType.ConfigureLater + 1, InstallationEnvironment.UserPrefs.ControllerAddressType);
+        }
+
+        [Fact]
+        public void VdaWizardWalksFromTheEnvironmentToTheFinishPageInstallingThroughMsiexec()
+        {
+            var pages = WalkToFinish(StartVda());
+            Assert.Equal(
+                new[] { typeof(EnvironmentPageViewModel), typeof(ComponentPageViewModel), typeof(VdaOptionalComponentPageViewModel), typeof(PortPageViewModel), typeof(VdaControllerPageViewModel), typeof(VdaFeaturesPageViewModel), typeof(FirewallPageViewModel), typeof(VdaSummaryPageViewModel) },
+                pages);
+            Assert.Equal(InstallState.Installed, VdaGroup().InstallationStatus());
+        }
+
+        [Fact]
+        public void RemotePCWizardWalksFromTheComponentsToTheFinishPageInstallingThroughMsiexec()
+        {
+            using (new RegistryValue(@"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", "WinNT"))
+            {
+                var pages = WalkToFinish(Machine.StartWizard(ProductName.RemotePC, "VDA"));
+                Assert.Equal(
+                    new[] { typeof(ComponentPageViewModel), typeof(VdaControllerPageViewModel), typeof(PortPageViewModel), typeof(VdaFeaturesPageViewModel), typeof(FirewallPageViewModel), typeof(VdaSummaryPageViewModel) },
+                    pages);
+                Assert.Equal(InstallState.Installed, InstallationEnvironment.Manager.ComponentGroups.OfType<RemotePCComponentGroup>().Single().InstallationStatus());
+            }
+        }
+
+        /// <summary>
+        /// Starts the VDA wizard as a new run does: the optional-components page keeps the last environment in a static.
+        /// </summary>
+        private static MainWindowViewModel StartVda()
+        {
+            typeof(VdaOptionalComponentPageViewModel).GetProperty("PreviouslySelectedEnvMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            return Machine.StartWizard(ProductName.Vda, "VDA");
+        }
+
+        private static IInstallableComponentGroup VdaGroup()
+        {
+            return InstallationEnvironment.Manager.ComponentGroups.OfType<RdsComponentGroup>().Single();
+        }
+
+        private static OptionViewModel Option(OptionalComponentPageViewModel page, string title)
+        {
+            return page.ListOfOptions.Single(o => o.Title == title);
+        }
+
+        private static void LeaveControllersForLater(MainWindowViewModel wizard)
+        {
+            var page = NextTo<VdaControllerPageViewModel>(wizard);
+            page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.ConfigureLater);
+            wizard.Next();
+        }
+
+        /// <summary>
+        /// Goes on through the wizard (controllers configured later) to the summary, installs, and waits for the finish page;
+        /// returns the pages shown up to the summary.
+        /// </summary>
+        private static List<Type> WalkToFinish(MainWindowViewModel wizard)
+        {
+            var pages = new List<Type>();
+            while (!(wizard.CurrentPage is SummaryPageViewModel) && pages.Count < 15)
+            {
+                pages.Add(wizard.CurrentPage.GetType());
+                if (wizard.CurrentPage is VdaControllerPageViewModel)
+                {
+                    LeaveControllersForLater(wizard);
+                }
+                else
+                {
+                    wizard.Next();
+                }
+            }
+
+            pages.Add(wizard.CurrentPage.GetType());
+            wizard.Next();
+            Until(() => wizard.CurrentPage is FinishedPageViewModel);
+            Assert.Contains("/i", File.ReadAllText(Machine.MsiexecLog));
+            return pages;
+        }
+
+        /// <summary>
+        /// Presses Next until the wizard shows a page of type <typeparamref name="T"/>.
+        /// </summary>
+        private static T NextTo<T>(MainWindowViewModel wizard) where T : WizardPage
+        {
+            for (var i = 0; i < 15 && !(wizard.CurrentPage is T); i++)
+            {
+                wizard.Next();
+            }
+
+            return Assert.IsType<T>(wizard.CurrentPage);
+        }
+
+        private static void Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+
+            Assert.True(condition());
+        }
+
+        /// <summary>
+        /// Sets a value of the machine's registry for a test and puts the old one back afterwards.
+        /// </summary>
+        private sealed class RegistryValue : IDisposable
+        {
+            private readonly string _key;
+            private readonly string _name;
+            private readonly object _old;
+
+            public RegistryValue(string key, string name, string value)
+            {
+                // The test machine's own set-up of the registry comes first.
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Machine).TypeHandle);
+                _key = key;
+                _name = name;
+                using (var registryKey = Registry.LocalMachine.CreateSubKey(key))
+                {
+                    _old = registryKey.GetValue(name);
+                    registryKey.SetValue(name, value);
+                }
+            }
+
+            public void Dispose()
+            {
+                using (var registryKey = Registry.LocalMachine.CreateSubKey(_key))
+                {
+                    if (_old == null)
+                    {
+                        registryKey.DeleteValue(_name, false);
+                    }
+                    else
+                    {
+                        registryKey.SetValue(_name, _old);
+                    }
+                }
+            }
+        }
+    }
+}
