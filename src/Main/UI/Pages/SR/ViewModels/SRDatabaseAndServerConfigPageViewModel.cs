@@ -503,12 +503,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
 
         public static void SQLPasswordChanged(string password, SecureString securePassword)
         {
+            SQLPassword = password;
+            _SQLSecurePassword = securePassword;
             if (CurrentSRSQLPassword.Address != password)
             {
                 CurrentSRSQLPassword.Address = password;
             }
-            SQLPassword = password;
-            _SQLSecurePassword = securePassword;
         }
         #endregion
 

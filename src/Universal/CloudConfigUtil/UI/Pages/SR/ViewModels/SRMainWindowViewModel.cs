@@ -90,7 +90,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
         /// </summary>
         protected override void GoToPreWizardState()
         {
-            Visible = Visibility.Visible;
+            Visible = Visibility.Hidden;
             MetaInstallerApplication.ReleaseSingleInstanceMutex();
             if (MetaInstallerWpfApplication.AutoRunWindow == null)
             {
