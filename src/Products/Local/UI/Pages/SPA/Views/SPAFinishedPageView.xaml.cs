@@ -7,7 +7,11 @@ namespace Obrotro.MetaInstaller.UI.Pages.SPA.Views
     /// Xaml for SPAFinishedPageView.
     /// </summary>
     [DataTemplated(typeof(SPAFinishedPageViewModel))]
-    public class SPAFinishedPageView
+    public partial class SPAFinishedPageView
     {
+        public SPAFinishedPageView()
+        {
+            this.InitializeComponent();
+        }
     }
 }
