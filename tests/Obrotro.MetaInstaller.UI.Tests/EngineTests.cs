@@ -4,8 +4,6 @@ namespace Obrotro.MetaInstaller.UI.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using System.Net;
-    using System.Net.Sockets;
     using Microsoft.Win32;
     using Obrotro.MetaInstaller.Exceptions;
     using Obrotro.MetaInstaller.Server.ComponentGroups;
@@ -17,7 +15,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void DoActionInstallsThePrerequisitesFirstAndReportsEveryStep()
         {
-            var steps = InstallController();
+            var steps = InstallController(null);
 
             Assert.Equal(InstallResult.Success, steps.Result);
             Assert.Equal(
@@ -37,16 +35,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void DoActionStopsAtAFailingPackageAndRecordsWhy()
         {
-            Environment.SetEnvironmentVariable("MSIEXEC_STANDIN_EXITCODE", "1603");
-            Steps steps;
-            try
-            {
-                steps = InstallController();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MSIEXEC_STANDIN_EXITCODE", null);
-            }
+            var steps = InstallController("1603");
 
             Assert.Equal(InstallResult.Failure, steps.Result);
             Assert.Equal(new[] { "start Microsoft SQL Server Express in ", "failed Microsoft SQL Server Express" }, steps);
@@ -121,29 +110,24 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [InlineData(false)]
         public void AddressTestConnectsToTheControllerPort(bool listening)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            if (!listening)
+            using (var listener = new Listener(null))
             {
-                listener.Stop();
-            }
+                var port = listener.Port;
+                if (!listening)
+                {
+                    listener.Dispose();
+                }
 
-            try
-            {
+                var expected = listening ? CoreUtilities.TestAddressResult.Success : CoreUtilities.TestAddressResult.AddressFailure;
                 string message;
-                var result = CoreUtilities.TestAddressWcf("127.0.0.1", port, out message, true);
-                Assert.Equal(listening ? CoreUtilities.TestAddressResult.Success : CoreUtilities.TestAddressResult.AddressFailure, result);
+                Assert.Equal(expected, CoreUtilities.TestAddressWcf("127.0.0.1", port, out message, true));
                 Assert.Equal(listening, message.Length == 0);
 
                 string controller;
+                CoreUtilities.TestAddressResult result;
                 Assert.True(CoreUtilities.ValidateAddress("127.0.0.1:" + port, out message, out controller, out result, true));
                 Assert.Equal("127.0.0.1", controller);
-                Assert.Equal(listening ? CoreUtilities.TestAddressResult.Success : CoreUtilities.TestAddressResult.AddressFailure, result);
-            }
-            finally
-            {
-                listener.Stop();
+                Assert.Equal(expected, result);
             }
         }
 
@@ -158,11 +142,12 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
         /// <summary>
         /// Installs the Delivery Controller group of the Server product with a local SQL Server Express, as the progress
-        /// page has the engine do it, and records what the engine reported.
+        /// page has the engine do it (msiexec exiting with <paramref name="msiexecExitCode"/>), and records what the engine reported.
         /// </summary>
-        private static Steps InstallController()
+        private static Steps InstallController(string msiexecExitCode)
         {
             Machine.Start(ProductName.Server);
+            Environment.SetEnvironmentVariable("MSIEXEC_STANDIN_EXITCODE", msiexecExitCode);
             InstallationEnvironment.UserPrefs.InstallSqlServer = true;
             var steps = new Steps();
             steps.Group = InstallationEnvironment.Manager.ComponentGroups.OfType<BrokerServicesComponentGroup>().Single();

@@ -7,11 +7,18 @@ namespace Obrotro.MetaInstaller.UI.Tests
     using System.Collections.ObjectModel;
     using System.IO;
     using System.Linq;
+    using System.Net;
+    using System.Net.Security;
+    using System.Net.Sockets;
+    using System.Security.Cryptography.X509Certificates;
     using System.ServiceProcess;
+    using System.Text;
+    using System.Threading;
     using Microsoft.Practices.Unity;
     using Microsoft.Win32;
     using Obrotro.Console.CommonControls.DialogHost;
     using Obrotro.Console.CommonControls.Services;
+    using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
     using Obrotro.MetaInstaller.WizardFramework;
     using Xunit;
 
@@ -79,13 +86,15 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
             OlderRelease = null;
             File.Delete(MsiexecLog);
+            Environment.SetEnvironmentVariable("MSIEXEC_STANDIN_EXITCODE", null);
+            MetaInstallerApplication.ApplicationType = MetaInstallerApplication.MetainstallerApplicationType.None;
             User = new User();
             ExitResult = null;
 
             var container = new UnityContainer();
             container.RegisterInstance<IDialogHost>(User);
             container.RegisterInstance<IMessageDialog>(User);
-            container.RegisterInstance<ServiceManager>(new RunningServices());
+            container.RegisterInstance<ServiceManager>(new Services(ServiceControllerStatus.Running));
             InstallationEnvironment.Initialize(container, new InstallationManager(product), new InstallerUserPrefs());
             MetaInstallerApplication.ParseCommandLine(args, InstallationEnvironment.UserPrefs, InstallationEnvironment.AvailableInstallationGroups);
             MetaInstallerApplication.MainApplication = new MetaInstallerApplication();
@@ -97,6 +106,14 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public static MainWindowViewModel StartWizard(ProductName product, string components)
         {
             Start(product, "/components", components, "/NOSPLASHSCREEN");
+            return CreateWizard();
+        }
+
+        /// <summary>
+        /// Creates and initializes the started product's wizard as the start does.
+        /// </summary>
+        public static MainWindowViewModel CreateWizard()
+        {
             var wizard = MetaInstallerApplication.MainApplication.CreateWizardViewModel();
             wizard.ExitAction = result => ExitResult = result;
             wizard.Initialize();
@@ -111,6 +128,40 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public static void Next(this MainWindowViewModel wizard)
         {
             wizard.NextCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Presses Next (accepting the EULA) until the wizard shows a <typeparamref name="T"/>, waiting while the progress
+        /// page installs and until the finish page has taken the result.
+        /// </summary>
+        public static T NextTo<T>(this MainWindowViewModel wizard) where T : WizardPage
+        {
+            for (var i = 0; i < 15 && !(wizard.CurrentPage is T); i++)
+            {
+                var eula = wizard.CurrentPage as EulaPageViewModel;
+                if (eula != null)
+                {
+                    eula.Accept = true;
+                }
+
+                wizard.Next();
+                Until(() => !(wizard.CurrentPage is ProgressPageViewModel) && (wizard.CurrentPage as FinishedPageViewModel)?.State != FinishedState.NotStarted);
+            }
+
+            return Assert.IsAssignableFrom<T>(wizard.CurrentPage);
+        }
+
+        /// <summary>
+        /// Waits (up to 30 s) for <paramref name="condition"/>, which a page meets on a background thread.
+        /// </summary>
+        public static void Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 600 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+
+            Assert.True(condition());
         }
 
         /// <summary>
@@ -131,13 +182,100 @@ namespace Obrotro.MetaInstaller.UI.Tests
     }
 
     /// <summary>
-    /// The service manager of the test machine (Mono has none): every service runs and starts with Windows.
+    /// A server on 127.0.0.1 that takes each connection, reads the request (its first line kept in <see cref="Request"/>)
+    /// and answers with the HTTP <c>status</c> (nothing when null) before closing it. With a certificate it speaks TLS and
+    /// the machine trusts that certificate while the server runs.
     /// </summary>
-    internal sealed class RunningServices : ServiceManager
+    internal sealed class Listener : IDisposable
     {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly X509Certificate2 _certificate;
+
+        public Listener(string status, X509Certificate2 certificate = null)
+        {
+            _certificate = certificate;
+            if (certificate != null)
+            {
+                ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) => cert.GetCertHashString() == certificate.GetCertHashString();
+            }
+
+            _listener.Start();
+            new Thread(() => Serve(status)) { IsBackground = true }.Start();
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
+        }
+
+        public string Request { get; private set; }
+
+        public void Dispose()
+        {
+            ServicePointManager.ServerCertificateValidationCallback = null;
+            _listener.Stop();
+        }
+
+        private void Serve(string status)
+        {
+            try
+            {
+                while (true)
+                {
+                    using (var client = _listener.AcceptTcpClient())
+                    {
+                        Stream stream = client.GetStream();
+                        if (_certificate != null)
+                        {
+                            var ssl = new SslStream(stream);
+                            ssl.AuthenticateAsServer(_certificate);
+                            stream = ssl;
+                        }
+
+                        if (status != null)
+                        {
+                            var reader = new StreamReader(stream);
+                            Request = reader.ReadLine();
+                            while (!string.IsNullOrEmpty(reader.ReadLine()))
+                            {
+                            }
+
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                            stream.Write(answer, 0, answer.Length);
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // The server was stopped (or a client broke off): its thread must not end the test run.
+            }
+        }
+    }
+
+    /// <summary>
+    /// The service manager of the test machine (Mono has none): only the named services are found, every service is in
+    /// one state and starts with Windows.
+    /// </summary>
+    internal sealed class Services : ServiceManager
+    {
+        private readonly ServiceControllerStatus _status;
+        private readonly string[] _existing;
+
+        public Services(ServiceControllerStatus status, params string[] existing)
+        {
+            _status = status;
+            _existing = existing;
+        }
+
+        public override bool Exists(string serviceName)
+        {
+            return _existing.Contains(serviceName);
+        }
+
         public override ServiceControllerStatus Status(string serviceName)
         {
-            return ServiceControllerStatus.Running;
+            return _status;
         }
 
         public override ServiceStartMode StartType(string serviceName)

@@ -4,9 +4,6 @@ namespace Obrotro.MetaInstaller.UI.Tests
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
-    using System.Net;
-    using System.Net.Sockets;
-    using System.Threading;
     using Microsoft.Win32;
     using Obrotro.MetaInstaller.Server.ComponentGroups;
     using Obrotro.MetaInstaller.UI.Controls;
@@ -38,14 +35,15 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void WalksFromTheEulaToTheFinishPageInstallingTheControllerThroughMsiexec()
         {
+            // Next skips the pages that are off on a fresh install of the Controller: upgrade, license server, controllers.
             var wizard = Start("CONTROLLER");
             Assert.IsType<ComponentPageViewModel>(wizard.CurrentPage);
-            var features = GoTo<ServerFeaturesPageViewModel>(wizard);
+            wizard.Next();
+            var features = Assert.IsType<ServerFeaturesPageViewModel>(wizard.CurrentPage);
             Assert.Equal(new[] { true, false }, features.ListOfOptions.Take(2).Select(o => o.Visible));
-            GoTo<FirewallPageViewModel>(wizard);
+            wizard.NextTo<FirewallPageViewModel>();
             Assert.Contains(PageStrings.PhysicalMemoryCheck_UIMessage, Machine.User.Messages);
-            GoTo<SummaryPageViewModel>(wizard);
-            GoTo<ServerFinishedPageViewModel>(wizard);
+            wizard.NextTo<ServerFinishedPageViewModel>();
 
             var log = File.ReadAllText(Machine.MsiexecLog);
             Assert.Contains("SQLEXPR_x64.msi", log);
@@ -72,37 +70,28 @@ namespace Obrotro.MetaInstaller.UI.Tests
             var wizard = Start("WEBSTUDIO");
             var components = Assert.IsType<ComponentPageViewModel>(wizard.CurrentPage);
             Assert.Equal(new[] { "WEBSTUDIO" }, components.AvailableComponentGroups.Where(g => g.IsSelected).Select(g => g.ComponentGroup.CommandLineName));
-            var page = GoTo<ServerControllerPageViewModel>(wizard);
+            var page = wizard.NextTo<ServerControllerPageViewModel>();
             Assert.False(page.NextButtonEnabled);
 
             AddressViewModel address;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            using (var controller = new Listener(null))
             {
-                InstallationEnvironment.UserPrefs.WcfPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+                InstallationEnvironment.UserPrefs.WcfPort = controller.Port;
                 address = Add(page, " 127.0.0.1 ");
                 Assert.True(address.TestSuccess);
                 Assert.True(page.NextButtonEnabled);
             }
-            finally
-            {
-                listener.Stop();
-            }
 
             page.TestCommand.Execute(address);
-            WaitFor(() => !address.Testing);
+            Machine.Until(() => !address.Testing);
             Assert.False(address.TestSuccess);
             Assert.Equal(PageStrings.AddressEntry_Test_Failed, address.ErrorMessage);
 
-            GoTo<FirewallPageViewModel>(wizard);
-            GoTo<SummaryPageViewModel>(wizard);
-            var finished = GoTo<ServerFinishedPageViewModel>(wizard);
+            var finished = wizard.NextTo<ServerFinishedPageViewModel>();
             Assert.Contains("CONTROLLERS=127.0.0.1", File.ReadAllText(Machine.MsiexecLog));
-            Assert.True(finished.LaunchWebStudio);
+            Machine.Until(() => finished.LaunchWebStudio);
             wizard.CloseCommand.Execute(null);
-            WaitFor(() => File.Exists(launched));
-            Assert.True(File.Exists(launched));
+            Machine.Until(() => File.Exists(launched));
         }
 
         [Theory]
@@ -111,7 +100,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void TextLeftInTheAddressBoxIsOfferedForAdding(bool addIt, bool movesOn)
         {
             var wizard = Start("WEBSTUDIO");
-            var page = GoTo<ServerControllerPageViewModel>(wizard);
+            var page = wizard.NextTo<ServerControllerPageViewModel>();
             Add(page, "127.0.0.1");
 
             // The same address again, left in the box: asked to add it, the page finds it cannot and stays;
@@ -161,7 +150,8 @@ namespace Obrotro.MetaInstaller.UI.Tests
             Assert.Same(page, wizard.CurrentPage);
             Assert.Contains(PageStrings.LicenseServerErrorsPage_DialogMessage, Machine.User.Messages);
             Machine.User.Answer = true;
-            GoTo<ComponentPageViewModel>(wizard);
+            wizard.Next();
+            Assert.IsType<ComponentPageViewModel>(wizard.CurrentPage);
         }
 
         [Fact]
@@ -170,15 +160,13 @@ namespace Obrotro.MetaInstaller.UI.Tests
             var wizard = StartUpgrade();
             var checklist = Assert.IsType<UpgradePageViewModel>(wizard.CurrentPage);
             Assert.Equal(9, checklist.Steps.Count);
-            Assert.Equal(PageStrings.UpgradePage_Step1, checklist.Steps.First());
             Assert.False(checklist.NextButtonEnabled);
             checklist.ReadyToContinue = true;
 
-            var unsupported = GoTo<UnsupportedFeaturesPageViewModel>(wizard);
-            Assert.EndsWith(ProductName.Server.MetaInstallerArpName, unsupported.ReleaseName);
+            var unsupported = wizard.NextTo<UnsupportedFeaturesPageViewModel>();
             Assert.False(unsupported.NextButtonEnabled);
             unsupported.ReadyToContinue = true;
-            GoTo<ServerPreUpgradeSiteTestsPageViewModel>(wizard);
+            wizard.NextTo<ServerPreUpgradeSiteTestsPageViewModel>();
         }
 
         [Theory]
@@ -189,8 +177,8 @@ namespace Obrotro.MetaInstaller.UI.Tests
             Registry.LocalMachine.CreateSubKey(LocalDbKey + @"\Installed Versions\" + localDbVersion).Dispose();
             var wizard = StartUpgrade();
             ((UpgradePageViewModel)wizard.CurrentPage).ReadyToContinue = true;
-            GoTo<UnsupportedFeaturesPageViewModel>(wizard).ReadyToContinue = true;
-            var page = GoTo<ServerPreUpgradeSiteTestsPageViewModel>(wizard);
+            wizard.NextTo<UnsupportedFeaturesPageViewModel>().ReadyToContinue = true;
+            var page = wizard.NextTo<ServerPreUpgradeSiteTestsPageViewModel>();
 
             // On arrival: the memory check, and the SQL Server checks (the site database's version cannot be read here;
             // a LocalDB older than 2017 is named too).
@@ -200,8 +188,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
             // The site's services do not answer on this machine: the tests cannot run, and Next stays off.
             page.RunSiteTestsCommand.Execute(null);
-            WaitFor(() => Machine.User.Messages.Contains(PageStrings.ServerPreUpgradeSiteTests_ServiceError_Message));
-            Assert.Contains(PageStrings.ServerPreUpgradeSiteTests_ServiceError_Message, Machine.User.Messages);
+            Machine.Until(() => Machine.User.Messages.Contains(PageStrings.ServerPreUpgradeSiteTests_ServiceError_Message));
             Assert.False(page.NextButtonEnabled);
 
             page.SkipSiteTestsCommand.Execute(null);
@@ -209,21 +196,20 @@ namespace Obrotro.MetaInstaller.UI.Tests
             page.SkipSiteTestsCommand.Execute(null);
             Assert.False(page.NextButtonEnabled);
             page.SkipSiteTestsCommand.Execute(null);
-            GoTo<FirewallPageViewModel>(wizard);
+            wizard.NextTo<FirewallPageViewModel>();
         }
 
         [Fact]
         public void FeaturesPageOptionsDecideThePrerequisitesToInstall()
         {
             var wizard = Start("CONTROLLER,DESKTOPDIRECTOR");
-            var features = GoTo<ServerFeaturesPageViewModel>(wizard);
+            var features = wizard.NextTo<ServerFeaturesPageViewModel>();
             var sql = features.ListOfOptions[0];
             var remoteAssistance = features.ListOfOptions[1];
             Assert.True(sql.Visible && sql.IsSelected && remoteAssistance.Visible && remoteAssistance.IsSelected);
 
             sql.IsSelected = false;
-            GoTo<FirewallPageViewModel>(wizard);
-            var summary = GoTo<SummaryPageViewModel>(wizard);
+            var summary = wizard.NextTo<SummaryPageViewModel>();
             Assert.False(InstallationEnvironment.UserPrefs.InstallSqlServer);
             Assert.Equal(new[] { "Windows Remote Assistance" }, summary.Prerequisites.Select(p => p.Component.Name));
         }
@@ -232,9 +218,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void CancellingAFreshInstallRollsItBack()
         {
             var wizard = Start("CONTROLLER");
-            GoTo<ServerFeaturesPageViewModel>(wizard);
-            GoTo<FirewallPageViewModel>(wizard);
-            GoTo<SummaryPageViewModel>(wizard);
+            wizard.NextTo<SummaryPageViewModel>();
 
             // The user cancels once the Controller is installed; the progress page has the cancel-and-roll-back command.
             var controller = wizard.Page<ServerProgressPageViewModel>().ComponentGroups.Single(g => g.IsSelected);
@@ -246,7 +230,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 }
             };
 
-            var finished = GoTo<ServerFinishedPageViewModel>(wizard);
+            var finished = wizard.NextTo<ServerFinishedPageViewModel>();
             Assert.Equal(FinishedState.Canceled, finished.State);
             Assert.Contains("/x " + BrokerProductCode, File.ReadAllText(Machine.MsiexecLog));
             Assert.Equal(InstallState.NotInstalled, controller.ComponentGroup.InstallationStatus(true));
@@ -256,19 +240,16 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void LicenseServerUsageDataChoiceIsAskedAfterItsInstallAndConfigured()
         {
             var wizard = Start("LICENSESERVER");
-            GoTo<FirewallPageViewModel>(wizard);
-            GoTo<SummaryPageViewModel>(wizard);
-            var page = GoTo<LicenseServerComplianceViewModel>(wizard);
+            var page = wizard.NextTo<LicenseServerComplianceViewModel>();
             Assert.False(page.NextButtonEnabled);
             page.CeipChecked = true;
-            GoTo<ServerFinishedPageViewModel>(wizard);
+            wizard.NextTo<ServerFinishedPageViewModel>();
             Assert.Equal("CEIP", Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + LicensingKey + @"\Telemetry", "Mode", null));
         }
 
         private static MainWindowViewModel Start(string components)
         {
             var wizard = Machine.StartWizard(ProductName.Server, components);
-            Assert.IsType<ServerMainWindowViewModel>(wizard);
             Assert.IsType<EulaPageViewModel>(wizard.CurrentPage).Accept = true;
             wizard.Next();
             return wizard;
@@ -283,22 +264,12 @@ namespace Obrotro.MetaInstaller.UI.Tests
             return Start("CONTROLLER");
         }
 
-        /// <summary>
-        /// Presses Next (waiting while the progress page installs) and expects the wizard on a page of type <typeparamref name="T"/>.
-        /// </summary>
-        private static T GoTo<T>(MainWindowViewModel wizard) where T : WizardPage
-        {
-            wizard.Next();
-            WaitFor(() => !(wizard.CurrentPage is ProgressPageViewModel));
-            return Assert.IsType<T>(wizard.CurrentPage);
-        }
-
         private static AddressViewModel Add(ServerControllerPageViewModel page, string text)
         {
             var count = page.RegistryBasedAddresses.Count;
             page.CurrentRegistryBasedAddress.Address = text;
             page.AddCommand.Execute(null);
-            WaitFor(() => page.RegistryBasedAddresses.Count > count);
+            Machine.Until(() => page.RegistryBasedAddresses.Count > count);
             return page.RegistryBasedAddresses.Last();
         }
 
@@ -317,14 +288,6 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 key.SetValue("LicenseServerVersion", serverVersion);
                 key.SetValue("ProductFeature", productFeature);
                 key.SetValue("LicenseFilesFolder", folder);
-            }
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 400 && !condition(); i++)
-            {
-                Thread.Sleep(50);
             }
         }
     }

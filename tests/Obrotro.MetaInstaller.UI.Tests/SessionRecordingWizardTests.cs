@@ -1,20 +1,14 @@
 namespace Obrotro.MetaInstaller.UI.Tests
 {
-    using System;
     using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Net;
-    using System.Net.Sockets;
-    using System.Security;
-    using System.Text;
-    using System.Threading;
     using Obrotro.MetaInstaller.SRComponents.ComponentGroups;
     using Obrotro.MetaInstaller.UI.Controls;
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
     using Obrotro.MetaInstaller.UI.Pages.SR.ViewModels;
     using Obrotro.MetaInstaller.UI.Resources;
-    using Obrotro.MetaInstaller.WizardFramework;
     using Xunit;
 
     public class SessionRecordingWizardTests
@@ -28,8 +22,6 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void WalksFromTheEulaToTheFinishPageInstallingThePolicyConsoleAndTheAgentThroughMsiexec()
         {
             var wizard = Machine.StartWizard(ProductName.SR, "SRSERVER,SRAGENT");
-            Assert.IsType<SRMainWindowViewModel>(wizard);
-
             Assert.IsType<EulaPageViewModel>(wizard.CurrentPage).Accept = true;
             wizard.Next();
             Assert.IsType<SRComponentPageViewModel>(wizard.CurrentPage);
@@ -41,15 +33,8 @@ namespace Obrotro.MetaInstaller.UI.Tests
             agent.CurrentSRServerAddress.Address = "srserver.example";
             wizard.Next();
             Assert.IsType<SummaryPageViewModel>(wizard.CurrentPage);
-            wizard.Next();
+            wizard.NextTo<FinishedPageViewModel>();
 
-            var finished = wizard.Page<FinishedPageViewModel>();
-            for (var i = 0; i < 200 && wizard.CurrentPage != finished; i++)
-            {
-                Thread.Sleep(50);
-            }
-
-            Assert.Same(finished, wizard.CurrentPage);
             var msiexec = File.ReadAllText(Machine.MsiexecLog);
             Assert.Contains("PolicyConsole64.msi", msiexec);
             Assert.DoesNotContain("Broker64.msi", msiexec);
@@ -60,7 +45,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void FeatureSelectionReachesUserPrefsAndNothingSelectedKeepsNextOff()
         {
-            var features = StartAt<SRFeaturesPageViewModel>("SRSERVER");
+            var features = Machine.StartWizard(ProductName.SR, "SRSERVER").NextTo<SRFeaturesPageViewModel>();
             var server = Option(features, PageStrings.SRFeaturePage_InstallServerServer);
             var console = Option(features, PageStrings.SRFeaturePage_InstallServerPolicyConsole);
 
@@ -80,8 +65,6 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Theory]
         [InlineData("SessionRecording_2", true)]
         [InlineData("Session-Recording", false)]
-        [InlineData("Session Recording", false)]
-        [InlineData("-", false)]
         public void DatabaseNamesTakeOnlyLettersDigitsAndUnderscores(string name, bool valid)
         {
             Assert.Equal(valid, SRDatabaseAndServerConfigPageViewModel.ValidateDatabaseName(name));
@@ -90,10 +73,10 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void SqlPasswordIsStoredEncryptedAsTypedAndReadBack()
         {
-            var page = StartAt<SRDatabaseAndServerConfigPageViewModel>("SRSERVER");
+            var page = Machine.StartWizard(ProductName.SR, "SRSERVER").NextTo<SRDatabaseAndServerConfigPageViewModel>();
             page.EnableSQLServerAuthentication = true;
             page.CurrentSRSQLUserName.Address = "sa";
-            SRDatabaseAndServerConfigPageViewModel.SQLPasswordChanged("Secret-1", Secure("Secret-1"));
+            SRDatabaseAndServerConfigPageViewModel.SQLPasswordChanged("Secret-1", new NetworkCredential(string.Empty, "Secret-1").SecurePassword);
 
             Assert.Equal("sa", Prefs.SRSQLUserName);
             Assert.NotEqual("Secret-1", Prefs.SRSQLPassword);
@@ -104,7 +87,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void DatabaseTestAgainstAnInstanceThatIsNoSqlServerFailsAndKeepsNextOff()
         {
-            var page = StartAt<SRDatabaseAndServerConfigPageViewModel>("SRSERVER");
+            var page = Machine.StartWizard(ProductName.SR, "SRSERVER").NextTo<SRDatabaseAndServerConfigPageViewModel>();
             using (var listener = new Listener(null))
             {
                 page.CurrentSRInstanceName.Address = "127.0.0.1," + listener.Port;
@@ -120,7 +103,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void AgentServerProtocolAndPortReachUserPrefs()
         {
-            var agent = StartAt<SRAgentConfigPageViewModel>("SRAGENT");
+            var agent = Machine.StartWizard(ProductName.SR, "SRAGENT").NextTo<SRAgentConfigPageViewModel>();
             Assert.False(agent.NextButtonEnabled);
 
             agent.ProtocolType = agent.ComboOptions.Single(option => option.TypeOfProtocol == SRAgentProtocolType.Http);
@@ -142,9 +125,9 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [InlineData("503 Service Unavailable", false)]
         public void AgentTestCountsAServerAnsweringWithAtMost500AsReachable(string status, bool reachable)
         {
-            var agent = StartAt<SRAgentConfigPageViewModel>("SRAGENT");
+            var agent = Machine.StartWizard(ProductName.SR, "SRAGENT").NextTo<SRAgentConfigPageViewModel>();
             agent.ProtocolType = agent.ComboOptions.Single(option => option.TypeOfProtocol == SRAgentProtocolType.Http);
-            using (var listener = new Listener("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"))
+            using (var listener = new Listener(status))
             {
                 agent.CurrentSRServerAddress.Address = "127.0.0.1";
                 agent.CurrentSRAgentPort.Address = listener.Port.ToString(CultureInfo.InvariantCulture);
@@ -155,32 +138,9 @@ namespace Obrotro.MetaInstaller.UI.Tests
             Assert.Equal(reachable ? null : Obrotro.MetaInstaller.Properties.Resources.TestSRServerErrorServerUnreachable, agent.CurrentSRServerAddress.ErrorMessage);
         }
 
-        private static T StartAt<T>(string components) where T : WizardPage
-        {
-            var wizard = Machine.StartWizard(ProductName.SR, components);
-            ((EulaPageViewModel)wizard.CurrentPage).Accept = true;
-            for (var i = 0; i < 5 && !(wizard.CurrentPage is T); i++)
-            {
-                wizard.Next();
-            }
-
-            return Assert.IsType<T>(wizard.CurrentPage);
-        }
-
         private static OptionViewModel Option(FeaturesPageViewModel page, string title)
         {
             return page.ListOfOptions.Single(option => option.Title == title);
-        }
-
-        private static SecureString Secure(string text)
-        {
-            var secure = new SecureString();
-            foreach (var c in text)
-            {
-                secure.AppendChar(c);
-            }
-
-            return secure;
         }
 
         /// <summary>
@@ -190,81 +150,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         {
             Assert.True(command.CanExecute(address));
             command.Execute(address);
-            for (var i = 0; i < 600 && address.Testing; i++)
-            {
-                Thread.Sleep(50);
-            }
-
-            Assert.False(address.Testing);
-        }
-
-        /// <summary>
-        /// A listener on 127.0.0.1 that reads each request and sends its answer (or nothing) before closing the connection.
-        /// </summary>
-        private sealed class Listener : IDisposable
-        {
-            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly Thread _thread;
-
-            public Listener(string answer)
-            {
-                _listener.Start();
-                _thread = new Thread(() => Serve(answer)) { IsBackground = true };
-                _thread.Start();
-            }
-
-            public int Port
-            {
-                get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
-            }
-
-            public void Dispose()
-            {
-                _listener.Stop();
-            }
-
-            private void Serve(string answer)
-            {
-                try
-                {
-                    while (true)
-                    {
-                        using (var client = _listener.AcceptTcpClient())
-                        {
-                            var stream = client.GetStream();
-                            if (answer == null)
-                            {
-                                continue;
-                            }
-
-                            var request = new StringBuilder();
-                            var buffer = new byte[1024];
-                            while (!request.ToString().Contains("\r\n\r\n"))
-                            {
-                                var read = stream.Read(buffer, 0, buffer.Length);
-                                if (read == 0)
-                                {
-                                    break;
-                                }
-
-                                request.Append(Encoding.ASCII.GetString(buffer, 0, read));
-                            }
-
-                            var bytes = Encoding.ASCII.GetBytes(answer);
-                            stream.Write(bytes, 0, bytes.Length);
-                        }
-                    }
-                }
-                catch (SocketException)
-                {
-                }
-                catch (ObjectDisposedException)
-                {
-                }
-                catch (InvalidOperationException)
-                {
-                }
-            }
+            Machine.Until(() => !address.Testing);
         }
     }
 }

@@ -22,15 +22,12 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void CommandLineSetsThePreferencesAndTheApplicationType(string commandLine, string preselected, ApplicationType type, bool splash)
         {
             Machine.Start(ProductName.Server);
-            MetaInstallerApplication.ApplicationType = ApplicationType.None;
             var prefs = new InstallerUserPrefs();
 
             var showSplash = MetaInstallerApplication.ParseCommandLine(commandLine.Split(' '), prefs, InstallationEnvironment.AvailableInstallationGroups);
-            var parsedType = MetaInstallerApplication.ApplicationType;
-            MetaInstallerApplication.ApplicationType = ApplicationType.None;
 
             Assert.Equal(preselected, string.Join(",", prefs.PreselectedComponents.Select(group => group.CommandLineName)));
-            Assert.Equal(type, parsedType);
+            Assert.Equal(type, MetaInstallerApplication.ApplicationType);
             Assert.Equal(splash, showSplash);
         }
 

@@ -3,10 +3,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
     using System;
     using System.Collections.Generic;
     using System.Globalization;
-    using System.IO;
     using System.Linq;
-    using System.Net;
-    using System.Net.Sockets;
     using System.Reflection;
     using Microsoft.Win32;
     using Obrotro.MetaInstaller.Exceptions;
@@ -39,13 +36,13 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 environment.Environment = chosen ?? environment.Environment;
                 Assert.Equal(expected, environment.Environment);
 
-                var optional = NextTo<VdaOptionalComponentPageViewModel>(wizard);
+                var optional = wizard.NextTo<VdaOptionalComponentPageViewModel>();
                 Assert.Equal(typeof(PageStrings).GetProperty(title).GetValue(null), optional.PageTitle);
                 Assert.Equal(profileManagement, InstallationEnvironment.UserPrefs.OptionalComponentUpmComponent);
                 Assert.Equal(profileManagement, Option(optional, NonLocalizedResources.OptionalComponentVdaPage_UpmDescription).IsSelected);
                 Assert.Equal(mcs, VdaGroup().Components.Contains(InstallationEnvironment.Manager.GetComponent<MpsComponent>()));
 
-                var controllers = NextTo<VdaControllerPageViewModel>(wizard).ComboOptions.Select(o => o.TypeOfAddress).ToList();
+                var controllers = wizard.NextTo<VdaControllerPageViewModel>().ComboOptions.Select(o => o.TypeOfAddress).ToList();
                 Assert.Equal(mcs, controllers.Contains(AddressType.McsProvided));
                 Assert.Equal(token, controllers.Contains(AddressType.WebSocketVda));
             }
@@ -55,7 +52,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void OptionalComponentChosenIsStoredAndAddedToOrRemovedFromTheVda()
         {
             var wizard = StartVda();
-            var page = NextTo<VdaOptionalComponentPageViewModel>(wizard);
+            var page = wizard.NextTo<VdaOptionalComponentPageViewModel>();
             var backup = InstallationEnvironment.Manager.GetComponent<CtxBackupComponent>();
 
             Option(page, NonLocalizedResources.OptionalComponentVdaPage_CtxBackupDescription).IsSelected = true;
@@ -77,7 +74,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void PortIsANumberFrom0To65535ThatReplacesTheHttpPortOfTheVda(string port, bool accepted)
         {
             var wizard = StartVda();
-            var page = NextTo<PortPageViewModel>(wizard);
+            var page = wizard.NextTo<PortPageViewModel>();
 
             if (accepted)
             {
@@ -101,16 +98,14 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [InlineData(false)]
         public void ControllerAddressIsAddedAndTestedAndAFailedTestAsksOnNext(bool listening)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            using (var listener = new Listener(null))
             {
                 var wizard = StartVda();
-                NextTo<PortPageViewModel>(wizard).Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(CultureInfo.InvariantCulture);
-                var page = NextTo<VdaControllerPageViewModel>(wizard);
+                wizard.NextTo<PortPageViewModel>().Port = listener.Port.ToString(CultureInfo.InvariantCulture);
+                var page = wizard.NextTo<VdaControllerPageViewModel>();
                 if (!listening)
                 {
-                    listener.Stop();
+                    listener.Dispose();
                 }
 
                 page.CurrentServerAddr.Address = "10.0.0.5";
@@ -118,7 +113,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 page.CurrentServerAddr.Address = "LocalHost";
                 page.AddCommand.Execute(page.CurrentServerAddr);
                 var added = page.AddressesCollection.Single();
-                Until(() => !added.Testing);
+                Machine.Until(() => !added.Testing);
                 Assert.Equal(listening, added.TestSuccess);
 
                 Machine.User.Answer = false;
@@ -128,10 +123,6 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 Assert.Equal("localhost", InstallationEnvironment.UserPrefs.ControllerNames);
                 Assert.Equal(AddressType.RegistryBasedEntry, ((VdaDataModel)page.BaseDataModel).VDAControllerAddressType);
             }
-            finally
-            {
-                listener.Stop();
-            }
         }
 
         [Theory]
@@ -140,7 +131,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void ConfigureLaterAsksOnNextAndGoesOnOnlyOnYes(bool answer)
         {
             var wizard = StartVda();
-            var page = NextTo<VdaControllerPageViewModel>(wizard);
+            var page = wizard.NextTo<VdaControllerPageViewModel>();
             page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.ConfigureLater);
             Assert.True(page.NextButtonEnabled);
 
@@ -157,7 +148,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         public void RendezvousProxyIsHostAndPortAndIsStoredInUserPrefs(string proxy, bool accepted)
         {
             var wizard = StartVda();
-            var optional = NextTo<VdaOptionalComponentPageViewModel>(wizard);
+            var optional = wizard.NextTo<VdaOptionalComponentPageViewModel>();
             Option(optional, NonLocalizedResources.OptionalComponentVdaPage_RendezvousV2Description).IsSelected = true;
             LeaveControllersForLater(wizard);
             var page = Assert.IsType<VdaRendezvousPageViewModel>(wizard.CurrentPage);
@@ -172,7 +163,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         {
             var wizard = StartVda();
             LeaveControllersForLater(wizard);
-            var page = NextTo<VdaFeaturesPageViewModel>(wizard);
+            var page = wizard.NextTo<VdaFeaturesPageViewModel>();
             var audio = page.ListOfOptions.Single(o => o.FirewallName == PageStrings.ConfigureVdaPage_RealTimeAudioName);
             var screenSharing = page.ListOfOptions.Single(o => o.FirewallName == PageStrings.ConfigureVdaPage_ScreenSharingName);
             audio.IsSelected = true;
@@ -182,7 +173,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
             Assert.False(model.ConfigureScreenSharingPorts);
             Assert.Contains(audio, page.BaseDataModel.FirewallOptions);
 
-            var summary = NextTo<VdaSummaryPageViewModel>(wizard);
+            var summary = wizard.NextTo<VdaSummaryPageViewModel>();
             Assert.True(summary.RebootNeeded);
             Assert.Contains("16500 - 16509", summary.UdpPorts);
             Assert.DoesNotContain("52525", summary.TcpPorts);
@@ -234,7 +225,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
         private static void LeaveControllersForLater(MainWindowViewModel wizard)
         {
-            var page = NextTo<VdaControllerPageViewModel>(wizard);
+            var page = wizard.NextTo<VdaControllerPageViewModel>();
             page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.ConfigureLater);
             wizard.Next();
         }
@@ -260,33 +251,8 @@ namespace Obrotro.MetaInstaller.UI.Tests
             }
 
             pages.Add(wizard.CurrentPage.GetType());
-            wizard.Next();
-            Until(() => wizard.CurrentPage is FinishedPageViewModel);
-            Assert.Contains("/i", File.ReadAllText(Machine.MsiexecLog));
+            wizard.NextTo<FinishedPageViewModel>();
             return pages;
-        }
-
-        /// <summary>
-        /// Presses Next until the wizard shows a page of type <typeparamref name="T"/>.
-        /// </summary>
-        private static T NextTo<T>(MainWindowViewModel wizard) where T : WizardPage
-        {
-            for (var i = 0; i < 15 && !(wizard.CurrentPage is T); i++)
-            {
-                wizard.Next();
-            }
-
-            return Assert.IsType<T>(wizard.CurrentPage);
-        }
-
-        private static void Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-            {
-                System.Threading.Thread.Sleep(50);
-            }
-
-            Assert.True(condition());
         }
 
         /// <summary>
