@@ -1,7 +1,6 @@
 namespace Obrotro.MetaInstaller
 {
     using System;
-    using System.Linq;
     using System.Management;
     using System.ServiceProcess;
     using Microsoft.Practices.Unity;

@@ -20,7 +20,8 @@ namespace Obrotro.MetaInstaller
         /// </summary>
         public static bool? TestInstance(string instance, out string message)
         {
-            return TryConnect(instance, null, null, null, out message);
+            int errorNumber;
+            return TryConnect(instance, null, null, out message, out errorNumber);
         }
 
         /// <summary>
@@ -38,7 +39,7 @@ namespace Obrotro.MetaInstaller
             }
 
             int errorNumber;
-            var result = TryConnect(instance, null, userName, password, out message, out errorNumber);
+            var result = TryConnect(instance, userName, password, out message, out errorNumber);
             if (result == false && errorNumber == LoginFailed)
             {
                 failoverErrorMessage = message;
@@ -143,18 +144,12 @@ namespace Obrotro.MetaInstaller
             }
         }
 
-        private static bool? TryConnect(string instance, string database, string userName, SecureString password, out string message)
-        {
-            int errorNumber;
-            return TryConnect(instance, database, userName, password, out message, out errorNumber);
-        }
-
-        private static bool? TryConnect(string instance, string database, string userName, SecureString password, out string message, out int errorNumber)
+        private static bool? TryConnect(string instance, string userName, SecureString password, out string message, out int errorNumber)
         {
             errorNumber = 0;
             try
             {
-                using (Open(instance, database, userName, password))
+                using (Open(instance, null, userName, password))
                 {
                     message = string.Empty;
                     return true;

@@ -41,11 +41,6 @@ namespace Obrotro.MetaInstaller
         double EstimatedTotalTime { get; set; }
 
         /// <summary>
-        /// Gets or sets the estimated seconds of work done so far.
-        /// </summary>
-        double EstimatedElapsedTime { get; set; }
-
-        /// <summary>
         /// Gets or sets the text describing the current step.
         /// </summary>
         string CurrentStateDescription { get; set; }

@@ -43,7 +43,6 @@ namespace Obrotro.MetaInstaller
                 throw new ArgumentNullException("manager");
             }
 
-            this.Manager = manager;
             this.Name = name;
             this._packagePath = packagePath;
             this.ProductCode = productCode;
@@ -53,11 +52,6 @@ namespace Obrotro.MetaInstaller
         }
 
         public string Name { get; private set; }
-
-        /// <summary>
-        /// Gets the manager of the product the component belongs to.
-        /// </summary>
-        protected InstallationManager Manager { get; private set; }
 
         /// <summary>
         /// Gets the package, relative to the media root (<see cref="InstallationEnvironment.CDRoot"/>).

@@ -2,7 +2,6 @@ namespace Obrotro.MetaInstaller
 {
     using System;
     using System.Collections.Generic;
-    using System.Collections.ObjectModel;
 
     /// <summary>
     /// The state of an install run shared by the engine and the pages: errors that did not stop it, the restart it
@@ -34,20 +33,6 @@ namespace Obrotro.MetaInstaller
                 lock (this._syncRoot)
                 {
                     return this._nonfatalErrors.Count > 0;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Gets the failures that did not stop the run.
-        /// </summary>
-        public ReadOnlyCollection<Exception> NonfatalErrors
-        {
-            get
-            {
-                lock (this._syncRoot)
-                {
-                    return new ReadOnlyCollection<Exception>(this._nonfatalErrors.ToArray());
                 }
             }
         }

@@ -85,6 +85,14 @@ namespace Obrotro.MetaInstaller
         }
 
         /// <summary>
+        /// The file name of the setup exe that installs <paramref name="product"/>.
+        /// </summary>
+        internal static string SetupExeName(ProductName product)
+        {
+            return ProductsByExeName.First(pair => pair.Value == product).Key + ".exe";
+        }
+
+        /// <summary>
         /// Reads the switches the launcher passes: <c>/components NAME[,NAME]</c> puts the groups of
         /// <paramref name="groups"/> with those command-line names into <c>PreselectedComponents</c>;
         /// <c>/XENAPP</c> and <c>/XENDESKTOP</c> set <see cref="ApplicationType"/>.

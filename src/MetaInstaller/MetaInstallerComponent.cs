@@ -6,8 +6,6 @@ namespace Obrotro.MetaInstaller
 
     using Microsoft.Win32;
 
-    using Obrotro.MetaInstaller.Exceptions;
-
     /// <summary>
     /// The product's own entry in Programs and Features (not a Windows Installer package): it says which version of
     /// the product is installed, and running it opens the setup's maintenance dialog.
@@ -20,7 +18,7 @@ namespace Obrotro.MetaInstaller
         }
 
         protected MetaInstallerComponent(InstallationManager manager, ProductName product)
-            : base(manager, product.MetaInstallerArpName, SetupExeName(product), null, null)
+            : base(manager, product.MetaInstallerArpName, MetaInstallerApplication.SetupExeName(product), null, null)
         {
             this.Product = product;
         }
@@ -122,29 +120,6 @@ namespace Obrotro.MetaInstaller
         protected override IEnumerable<string> RegistrationKeys()
         {
             yield return this.Product.MetaInstallerArpName;
-        }
-
-        private static string SetupExeName(ProductName product)
-        {
-            switch (product)
-            {
-                case ProductName.Server:
-                    return "XenDesktopServerSetup.exe";
-                case ProductName.Vda:
-                    return "XenDesktopVdaSetup.exe";
-                case ProductName.PrintServer:
-                    return "XenDesktopPrintServerSetup.exe";
-                case ProductName.UserCredential:
-                    return "XenDesktopUserCredentialServiceSetup.exe";
-                case ProductName.SR:
-                    return "XenDesktopSRSetup.exe";
-                case ProductName.Connector:
-                    return "XenDesktopConnectorSetup.exe";
-                case ProductName.SPA:
-                    return "XenDesktopSPASetup.exe";
-                default:
-                    return "XenDesktopRemotePCSetup.exe";
-            }
         }
     }
 }

@@ -7,12 +7,6 @@ namespace Microsoft.Practices.Unity
     public interface IUnityContainer : IDisposable
     {
         /// <summary>
-        /// Maps <paramref name="from"/> (optionally under <paramref name="name"/>) to <paramref name="to"/>; a new
-        /// <paramref name="to"/> is built on every resolve.
-        /// </summary>
-        IUnityContainer RegisterType(Type from, Type to, string name);
-
-        /// <summary>
         /// Makes <paramref name="instance"/> the answer for <paramref name="type"/> (optionally under <paramref name="name"/>).
         /// </summary>
         IUnityContainer RegisterInstance(Type type, string name, object instance);

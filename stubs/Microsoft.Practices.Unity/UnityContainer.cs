@@ -14,12 +14,6 @@ namespace Microsoft.Practices.Unity
             this._container = new Unity5.UnityContainer();
         }
 
-        public IUnityContainer RegisterType(Type from, Type to, string name)
-        {
-            this._container.RegisterType(from, to, name, null);
-            return this;
-        }
-
         public IUnityContainer RegisterInstance(Type type, string name, object instance)
         {
             this._container.RegisterInstance(type, name, instance, null);

@@ -22,15 +22,5 @@ namespace Microsoft.Practices.Unity
 
             return container.RegisterInstance(typeof(TInterface), null, instance);
         }
-
-        public static IUnityContainer RegisterType<TFrom, TTo>(this IUnityContainer container) where TTo : TFrom
-        {
-            if (container == null)
-            {
-                throw new System.ArgumentNullException("container");
-            }
-
-            return container.RegisterType(typeof(TFrom), typeof(TTo), null);
-        }
     }
 }

@@ -67,7 +67,6 @@ namespace Obrotro.MetaInstaller.Analytics
 
             lock (this._syncRoot)
             {
-                ev.Closed = DateTime.UtcNow;
                 ev.Status = status;
                 ev.Message = message;
                 ev.Outcome = outcome;

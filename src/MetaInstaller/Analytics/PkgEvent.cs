@@ -23,8 +23,6 @@ namespace Obrotro.MetaInstaller.Analytics
 
         internal DateTime Started { get; private set; }
 
-        internal DateTime? Closed { get; set; }
-
         internal int Status { get; set; }
 
         internal string Message { get; set; }

@@ -3,7 +3,7 @@ namespace Obrotro.MetaInstaller.Components
     /// <summary>
     /// The telemetry service, which uploads diagnostics when the user opts in (installed with the Controller and the VDA).
     /// </summary>
-    public class TelemetryServiceComponent : InstallableComponent
+    public class TelemetryServiceComponent : OptionalComponent
     {
         public TelemetryServiceComponent(InstallationManager manager)
             : base(manager, "Obrotro Telemetry Service", @"x64\Telemetry\TelemetryService_x64.msi", "{8D93BA6D-E8A4-42A5-8844-CA5B5DE56120}", "{BC60AE99-85DD-4977-98B1-45A5A59701C6}")
@@ -16,14 +16,6 @@ namespace Obrotro.MetaInstaller.Components
         public static string ServiceName
         {
             get { return "ObrotroTelemetryService"; }
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether a failure stops the run: an optional component's failure does not.
-        /// </summary>
-        public override bool FailureIsFatal
-        {
-            get { return false; }
         }
     }
 }

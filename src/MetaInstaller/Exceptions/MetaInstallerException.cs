@@ -11,7 +11,6 @@ namespace Obrotro.MetaInstaller.Exceptions
         public MetaInstallerException(string message, bool internalError)
             : base(message)
         {
-            this.IsInternalError = internalError;
         }
 
         public MetaInstallerException(string message, Exception inner)
@@ -22,17 +21,6 @@ namespace Obrotro.MetaInstaller.Exceptions
         public MetaInstallerException(string message, string errorId)
             : base(message)
         {
-            this.ErrorId = errorId;
         }
-
-        /// <summary>
-        /// Gets the identifier of the error (e.g. "InvalidPort"), when one was given.
-        /// </summary>
-        public string ErrorId { get; private set; }
-
-        /// <summary>
-        /// Gets a value indicating whether the error is an internal inconsistency of the installer.
-        /// </summary>
-        public bool IsInternalError { get; private set; }
     }
 }

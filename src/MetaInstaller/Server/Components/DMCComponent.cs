@@ -9,20 +9,22 @@ namespace Obrotro.MetaInstaller.Server.Components
     /// Director, the monitoring web console. The media also carries the newer (Current Release) Director, installed
     /// instead when the user asks for the new monitoring features.
     /// </summary>
-    public class DMCComponent : InstallableComponent
+    public class DMCComponent : CurrentReleaseComponent
     {
         /// <summary>
         /// The newer Director's package, relative to the media root.
         /// </summary>
         internal const string NewFeaturesPackagePath = @"x64\DesktopDirector\DirectorFrontEnd_CR_x64.msi";
 
-        /// <summary>
-        /// The version of the newer Director.
-        /// </summary>
-        internal const string CurrentReleaseVersion = "7.43.0.0";
-
         public DMCComponent(InstallationManager manager)
-            : base(manager, "Obrotro Director", @"x64\DesktopDirector\DirectorFrontEnd_x64.msi", "{4F471131-FA73-4E0A-ACB0-DE1839B81025}", "{A72166E9-7BFD-40C0-82FD-ABDB274600B6}")
+            : base(
+                manager,
+                "Obrotro Director",
+                @"x64\DesktopDirector\DirectorFrontEnd_x64.msi",
+                NewFeaturesPackagePath,
+                "{4F471131-FA73-4E0A-ACB0-DE1839B81025}",
+                "{A72166E9-7BFD-40C0-82FD-ABDB274600B6}",
+                prefs => prefs.IsNewDirectorAvailable)
         {
         }
 
@@ -35,59 +37,11 @@ namespace Obrotro.MetaInstaller.Server.Components
         }
 
         /// <summary>
-        /// Gets a value indicating whether a Current Release Director (newer than this media's own) is installed.
-        /// </summary>
-        public bool ACRVersionInstalled
-        {
-            get
-            {
-                var installed = this.InstalledVersion;
-                return installed != null && installed > new MsiVersion(InstallationManager.ReleaseVersion);
-            }
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether the newer Director on this media (or a later one) is installed.
-        /// </summary>
-        public bool IsLatestCRInstalled
-        {
-            get
-            {
-                var installed = this.InstalledVersion;
-                return installed != null && installed >= new MsiVersion(CurrentReleaseVersion);
-            }
-        }
-
-        /// <summary>
         /// Gets the address Director is opened at on this machine.
         /// </summary>
         public string DirectorUrl
         {
             get { return "http://" + LocalHostName() + "/Director"; }
-        }
-
-        public override string PackagePath
-        {
-            get { return this.InstallsNewFeatures ? NewFeaturesPackagePath : base.PackagePath; }
-        }
-
-        public override string Version
-        {
-            get { return this.InstallsNewFeatures ? CurrentReleaseVersion : base.Version; }
-        }
-
-        private bool InstallsNewFeatures
-        {
-            get
-            {
-                var prefs = InstallationEnvironment.UserPrefs;
-                return prefs != null && prefs.InstallMonitorNewFeatures && prefs.IsNewDirectorAvailable;
-            }
-        }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsServer2016OrLater;
         }
 
         protected override void AddInstallProperties(InstallerUserPrefs prefs, IDictionary<string, string> properties)

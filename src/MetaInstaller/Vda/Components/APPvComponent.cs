@@ -3,24 +3,11 @@ namespace Obrotro.MetaInstaller.Vda.Components
     /// <summary>
     /// The Microsoft App-V integration.
     /// </summary>
-    public class APPvComponent : InstallableComponent
+    public class APPvComponent : OptionalComponent
     {
         public APPvComponent(InstallationManager manager)
             : base(manager, "Obrotro App-V Integration", @"x64\Virtual Desktop Components\AppV_x64.msi", "{2437ED5D-4D05-48ED-A2AC-DB4BFD6C6B6D}", "{D2D13989-58E0-40C2-AB40-F287CFDD07B6}")
         {
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether a failure stops the run: an optional component's failure does not.
-        /// </summary>
-        public override bool FailureIsFatal
-        {
-            get { return false; }
-        }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
         }
     }
 }

@@ -18,11 +18,6 @@ namespace Obrotro.MetaInstaller.Vda.Components
         /// </summary>
         public static bool McsProvidedSelected { get; set; }
 
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
-        }
-
         protected override void AddInstallProperties(InstallerUserPrefs prefs, IDictionary<string, string> properties)
         {
             properties["CONTROLLERS"] = prefs.ControllerNames;

@@ -3,7 +3,7 @@ namespace Obrotro.MetaInstaller.Vda.Components
     /// <summary>
     /// The MCS I/O driver (write cache in memory for machines created by Machine Creation Services).
     /// </summary>
-    public class McsIoComponent : InstallableComponent
+    public class McsIoComponent : OptionalComponent
     {
         public McsIoComponent(InstallationManager manager)
             : base(manager, "Obrotro MCS I/O Driver", @"x64\Virtual Desktop Components\McsIoDriver_x64.msi", "{954E7981-441F-4C34-8C0B-A67DE53A9FC1}", "{CEFA4CFB-E763-49F1-9550-9338322F03CF}")
@@ -21,14 +21,6 @@ namespace Obrotro.MetaInstaller.Vda.Components
         public static bool IsInstallableOnThisMachine
         {
             get { return OsRules.IsSupportedOs && InstallationEnvironment.UserPrefs != null && InstallationEnvironment.UserPrefs.IsVirtualMachine; }
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether a failure stops the run: an optional component's failure does not.
-        /// </summary>
-        public override bool FailureIsFatal
-        {
-            get { return false; }
         }
 
         public override bool CanInstallOnThisMachine()

@@ -34,10 +34,5 @@ namespace Obrotro.MetaInstaller.Vda.Components
                 }
             }
         }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
-        }
     }
 }

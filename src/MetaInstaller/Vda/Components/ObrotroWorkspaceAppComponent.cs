@@ -9,10 +9,5 @@ namespace Obrotro.MetaInstaller.Vda.Components
             : base(manager, "Obrotro Workspace app", @"x64\Obrotro Workspace app\ObrotroWorkspaceApp.msi", "{BEC1E126-3D76-4858-81EC-F13AC3B44F69}", "{3F5F0B69-F048-4B76-A0A1-B783CA7E650C}")
         {
         }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
-        }
     }
 }

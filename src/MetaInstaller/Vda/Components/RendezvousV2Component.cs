@@ -5,24 +5,11 @@ namespace Obrotro.MetaInstaller.Vda.Components
     /// <summary>
     /// Rendezvous V2: the VDA connects out to the cloud gateway, through the proxy the user gave.
     /// </summary>
-    public class RendezvousV2Component : InstallableComponent
+    public class RendezvousV2Component : OptionalComponent
     {
         public RendezvousV2Component(InstallationManager manager)
             : base(manager, "Obrotro Rendezvous V2", @"x64\Virtual Desktop Components\RendezvousV2_x64.msi", "{293347B2-A6F6-4C9E-8D3F-85348348AED9}", "{499CC368-05DE-416D-A241-B4584BDDF243}")
         {
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether a failure stops the run: an optional component's failure does not.
-        /// </summary>
-        public override bool FailureIsFatal
-        {
-            get { return false; }
-        }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
         }
 
         protected override void AddInstallProperties(InstallerUserPrefs prefs, IDictionary<string, string> properties)

@@ -3,24 +3,11 @@ namespace Obrotro.MetaInstaller.Vda.Components
     /// <summary>
     /// Profile Management.
     /// </summary>
-    public class UpmComponent : InstallableComponent
+    public class UpmComponent : OptionalComponent
     {
         public UpmComponent(InstallationManager manager)
             : base(manager, "Obrotro Profile Management", @"x64\Virtual Desktop Components\ProfileMgt_x64.msi", "{CE318A69-DC48-45A2-AFF7-343709E72104}", "{BD5ADA2F-A3DF-4AA5-BFC7-F42497D2A96E}")
         {
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether a failure stops the run: an optional component's failure does not.
-        /// </summary>
-        public override bool FailureIsFatal
-        {
-            get { return false; }
-        }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
         }
     }
 }

@@ -9,10 +9,5 @@ namespace Obrotro.MetaInstaller.Vda.Components
             : base(manager, "Obrotro Cloud Enrollment Agent", @"x64\Virtual Desktop Components\WebSocketVda_x64.msi", "{72883A57-7A25-4AD4-87FF-C7C270EAB833}", "{FDBD6886-41D5-4A8D-A2D2-11254E29CEC0}")
         {
         }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
-        }
     }
 }

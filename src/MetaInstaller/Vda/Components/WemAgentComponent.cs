@@ -6,29 +6,11 @@ namespace Obrotro.MetaInstaller.Vda.Components
     /// <summary>
     /// The Workspace Environment Management agent, configured for the infrastructure the user chose.
     /// </summary>
-    public class WemAgentComponent : InstallableComponent
+    public class WemAgentComponent : OptionalComponent
     {
-        /// <summary>
-        /// The upgrade code every version of the agent carries (the launcher looks the agent up by it).
-        /// </summary>
-        internal const string AgentUpgradeCode = "{DBB80B03-2690-42D5-8AA3-24E32A4A314B}";
-
         public WemAgentComponent(InstallationManager manager)
-            : base(manager, "Obrotro Workspace Environment Management Agent", @"Workspace Environment Management\Obrotro Workspace Environment Management Agent.msi", "{238CECB5-A54C-4325-A57B-79124C01362F}", AgentUpgradeCode)
+            : base(manager, "Obrotro Workspace Environment Management Agent", @"Workspace Environment Management\Obrotro Workspace Environment Management Agent.msi", "{238CECB5-A54C-4325-A57B-79124C01362F}", "{DBB80B03-2690-42D5-8AA3-24E32A4A314B}")
         {
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether a failure stops the run: an optional component's failure does not.
-        /// </summary>
-        public override bool FailureIsFatal
-        {
-            get { return false; }
-        }
-
-        public override bool CanInstallOnThisMachine()
-        {
-            return OsRules.IsSupportedOs;
         }
 
         protected override void AddInstallProperties(InstallerUserPrefs prefs, IDictionary<string, string> properties)

@@ -105,18 +105,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                 InstallState state = ComponentGroup.InstallationStatus(false);
                 if (IsRemoving)
                 {
-                    switch (state)
-                    {
-                        case InstallState.NotInstalled:
-                            return PageStrings.ComponentPage_Group_Description_RemoveNotInstalled;
-                        case InstallState.Upgradeable:
-                            return PageStrings.ComponentPage_Group_Description_RemoveOldVersion;
-                        case InstallState.Incomplete:
-                        case InstallState.Corrupt:
-                            return PageStrings.ComponentPage_Group_Description_RemovePartiallyInstalled;
-                        default:
-                            return PageStrings.ComponentPage_Group_Description_RemoveAlreadyInstalled;
-                    }
+                    return DescribeState(
+                        state,
+                        PageStrings.ComponentPage_Group_Description_RemoveNotInstalled,
+                        PageStrings.ComponentPage_Group_Description_RemoveOldVersion,
+                        PageStrings.ComponentPage_Group_Description_RemovePartiallyInstalled,
+                        PageStrings.ComponentPage_Group_Description_RemoveAlreadyInstalled);
                 }
 
                 if (!ComponentGroup.CanInstallOnThisMachine())
@@ -124,19 +118,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                     return PageStrings.ComponentPage_Group_Description_CannotInstall;
                 }
 
-                switch (state)
-                {
-                    case InstallState.Installed:
-                    case InstallState.Reconfigurable:
-                        return PageStrings.ComponentPage_Group_Description_InstallAlreadyInstalled;
-                    case InstallState.Upgradeable:
-                        return PageStrings.ComponentPage_Group_Description_InstallOldVersion;
-                    case InstallState.Incomplete:
-                    case InstallState.Corrupt:
-                        return PageStrings.ComponentPage_Group_Description_InstallPartiallyInstalled;
-                    default:
-                        return string.Empty;
-                }
+                return DescribeState(
+                    state,
+                    string.Empty,
+                    PageStrings.ComponentPage_Group_Description_InstallOldVersion,
+                    PageStrings.ComponentPage_Group_Description_InstallPartiallyInstalled,
+                    PageStrings.ComponentPage_Group_Description_InstallAlreadyInstalled);
             }
         }
 
@@ -238,6 +225,22 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             {
                 InstallMode mode = InstallationEnvironment.InstallationMode;
                 return mode == InstallMode.Remove || mode == InstallMode.RemoveAll || mode == InstallMode.RemoveSilent || mode == InstallMode.Uninstall;
+            }
+        }
+
+        private static string DescribeState(InstallState state, string notInstalled, string oldVersion, string partiallyInstalled, string installed)
+        {
+            switch (state)
+            {
+                case InstallState.NotInstalled:
+                    return notInstalled;
+                case InstallState.Upgradeable:
+                    return oldVersion;
+                case InstallState.Incomplete:
+                case InstallState.Corrupt:
+                    return partiallyInstalled;
+                default:
+                    return installed;
             }
         }
 
