@@ -46,7 +46,8 @@ namespace Obrotro.MetaInstaller
 
             this.LicenseServerAddress = address ?? string.Empty;
             this.LicenseServerPort = string.IsNullOrEmpty(port) ? DefaultPort : port;
-            this.LicenseServerCompatible = serverVersion == null || serverVersion >= MinimumLicenseServerVersion;
+            // A named license server whose version cannot be read is not taken as compatible.
+            this.LicenseServerCompatible = string.IsNullOrEmpty(address) || (serverVersion != null && serverVersion >= MinimumLicenseServerVersion);
             this.ExpressLicense = licenseList.Count > 0 && productLicenses.Count == 0;
             this.CurrentLicenseFeature = currentFeature ?? string.Empty;
             this.AvailableLicenseFeature = best.Key ?? string.Empty;
