@@ -204,7 +204,6 @@ namespace Obrotro.MetaInstaller
             switch (result)
             {
                 case InstallResult.Failure:
-                case InstallResult.Failed:
                 case InstallResult.Error:
                 case InstallResult.RollBackRequired:
                 case InstallResult.Unknown:
@@ -374,16 +373,13 @@ namespace Obrotro.MetaInstaller
             switch (result)
             {
                 case InstallResult.Success:
-                case InstallResult.InstallSuccessful:
                     return ExitSuccess;
                 case InstallResult.RebootRequired:
-                case InstallResult.SuccessRebootRequired:
                 case InstallResult.RebootPendingCorruptedImage:
                     return ExitRebootRequired;
                 case InstallResult.Reboot:
                     return ExitRebootInitiated;
                 case InstallResult.Cancelled:
-                case InstallResult.UserCancelled:
                     return ExitUserCancelled;
                 default:
                     return ExitFailure;
