@@ -51,7 +51,9 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 root = Path.GetDirectoryName(root);
             }
 
-            var msiexec = Path.Combine(root, "stubs", "msiexec", "bin", "Debug", "net48");
+            // The stand-in built in this test build's configuration (bin/<Configuration>/net48).
+            var output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var msiexec = Path.Combine(root, "stubs", "msiexec", "bin", output.Parent.Name, output.Name);
             Environment.SetEnvironmentVariable("PATH", msiexec + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             MsiexecLog = Path.Combine(Path.GetTempPath(), "metainstaller-tests-msiexec.log");
             Environment.SetEnvironmentVariable("MSIEXEC_STANDIN_LOG", MsiexecLog);

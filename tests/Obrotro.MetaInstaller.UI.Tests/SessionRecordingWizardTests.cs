@@ -101,6 +101,33 @@ namespace Obrotro.MetaInstaller.UI.Tests
         }
 
         [Fact]
+        public void LoggingPageFollowsTheLoggingFeatureAndWritesItsDatabaseAndOptions()
+        {
+            var wizard = Machine.StartWizard(ProductName.SR, "SRSERVER");
+            var features = wizard.NextTo<SRFeaturesPageViewModel>();
+            var logging = wizard.Page<SRLoggingConfigPageViewModel>();
+            Option(features, PageStrings.SRFeaturePage_InstallServerLogging).IsSelected = false;
+            Assert.False(logging.Enabled);
+            Option(features, PageStrings.SRFeaturePage_InstallServerLogging).IsSelected = true;
+            Assert.True(logging.Enabled);
+
+            Prefs.SRDatabaseInstanceName = "sql01\\SR";
+            wizard.Page<SRDatabaseAndServerConfigPageViewModel>().CurrentSRInstanceName.Address = "sql02\\SR";
+            Assert.Equal("sql02\\SR", logging.CurrentSRInstanceName.Address);
+            logging.CurrentSRLoggingDatabaseName.Address = "SessionRecordingLogging";
+            Assert.Equal("SessionRecordingLogging", Prefs.SRLoggingDatabaseName);
+            Assert.False(logging.NextButtonEnabled);
+
+            var enable = logging.ListOfLoggingOptions.Single(option => option.Title == PageStrings.SRLoggingConfigPage_Checkbox_EnableLogging);
+            var forced = logging.ListOfLoggingOptions.Single(option => option.Title == PageStrings.SRLoggingConfigPage_Checkbox_EnableForcedLogging);
+            enable.IsSelected = true;
+            forced.IsSelected = true;
+            Assert.True(Prefs.EnableSRLogging && Prefs.EnableForcedSRLogging);
+            enable.IsSelected = false;
+            Assert.False(Prefs.EnableSRLogging || Prefs.EnableForcedSRLogging || forced.Enabled);
+        }
+
+        [Fact]
         public void AgentServerProtocolAndPortReachUserPrefs()
         {
             var agent = Machine.StartWizard(ProductName.SR, "SRAGENT").NextTo<SRAgentConfigPageViewModel>();
