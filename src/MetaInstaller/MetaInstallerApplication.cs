@@ -98,7 +98,8 @@ namespace Obrotro.MetaInstaller
         /// <c>/XENAPP</c> and <c>/XENDESKTOP</c> set <see cref="ApplicationType"/>.
         /// Switches are not case-sensitive; other arguments are logged and ignored.
         /// </summary>
-        /// <returns>Whether the splash screen is to be shown (false after <c>/NOSPLASHSCREEN</c>).</returns>
+        /// <returns>Whether the splash screen and then the launcher open: false after <c>/NOSPLASHSCREEN</c> (what the launcher
+        /// passes to the setups it starts) or when <c>/components</c> preselected a group; the wizard then opens directly.</returns>
         public static bool ParseCommandLine(string[] args, InstallerUserPrefs prefs, IEnumerable<IInstallableComponentGroup> groups)
         {
             if (args == null)
@@ -140,7 +141,7 @@ namespace Obrotro.MetaInstaller
                 }
             }
 
-            return showSplash;
+            return showSplash && prefs.PreselectedComponents.Count == 0;
         }
 
         /// <summary>

@@ -37,12 +37,11 @@ namespace Obrotro.MetaInstaller.Setup
             InstallationEnvironment.Initialize(container, new InstallationManager(product), new InstallerUserPrefs());
 
             var prefs = InstallationEnvironment.UserPrefs;
-            var showSplash = MetaInstallerApplication.ParseCommandLine(args, prefs, InstallationEnvironment.AvailableInstallationGroups);
-            var preWizard = !prefs.InstallationResuming && prefs.PreselectedComponents.Count == 0;
+            var preWizard = MetaInstallerApplication.ParseCommandLine(args, prefs, InstallationEnvironment.AvailableInstallationGroups) && !prefs.InstallationResuming;
 
             MetaInstallerApplication.MainApplication = new MetaInstallerApplication();
             var wizard = MetaInstallerApplication.MainApplication.CreateWizardViewModel();
-            if (preWizard && showSplash)
+            if (preWizard)
             {
                 // Before Initialize, so that the wizard's pre-wizard state finds the launcher's view model on the splash.
                 MetaInstallerApplication.MainApplication.ShowWelcomeWindow(wizard);
@@ -53,7 +52,7 @@ namespace Obrotro.MetaInstaller.Setup
             MetaInstallerWpfApplication.MetaInstallerWindow = window;
             application.MainWindow = window;
 
-            // Without preselected components (or an installation to resume) the wizard begins in its pre-wizard state: the launcher.
+            // Without /NOSPLASHSCREEN, preselected components or an installation to resume, the wizard begins in its pre-wizard state: the launcher.
             if (preWizard)
             {
                 wizard.ShowPreWizardState();

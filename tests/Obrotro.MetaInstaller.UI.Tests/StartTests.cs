@@ -16,19 +16,19 @@ namespace Obrotro.MetaInstaller.UI.Tests
     public class StartTests
     {
         [Theory]
-        [InlineData("/components CONTROLLER,webstudio /XENAPP", "CONTROLLER,WEBSTUDIO", ApplicationType.Xa, true)]
-        [InlineData("/NOSPLASHSCREEN /xendesktop /components LICENSESERVER", "LICENSESERVER", ApplicationType.Xd, false)]
-        [InlineData("/components VDA,DESKTOPSTUDIO /unknown", "DESKTOPSTUDIO", ApplicationType.None, true)]
-        public void CommandLineSetsThePreferencesAndTheApplicationType(string commandLine, string preselected, ApplicationType type, bool splash)
+        [InlineData("/components CONTROLLER,webstudio /XENAPP", "CONTROLLER,WEBSTUDIO", ApplicationType.Xa, false)]
+        [InlineData("/NOSPLASHSCREEN /xendesktop", "", ApplicationType.Xd, false)]
+        [InlineData("/components VDA /unknown", "", ApplicationType.None, true)]
+        public void CommandLineSetsThePreferencesAndTheApplicationType(string commandLine, string preselected, ApplicationType type, bool launcher)
         {
             Machine.Start(ProductName.Server);
             var prefs = new InstallerUserPrefs();
 
-            var showSplash = MetaInstallerApplication.ParseCommandLine(commandLine.Split(' '), prefs, InstallationEnvironment.AvailableInstallationGroups);
+            var opensLauncher = MetaInstallerApplication.ParseCommandLine(commandLine.Split(' '), prefs, InstallationEnvironment.AvailableInstallationGroups);
 
             Assert.Equal(preselected, string.Join(",", prefs.PreselectedComponents.Select(group => group.CommandLineName)));
             Assert.Equal(type, MetaInstallerApplication.ApplicationType);
-            Assert.Equal(splash, showSplash);
+            Assert.Equal(launcher, opensLauncher);
         }
 
         [Theory]
