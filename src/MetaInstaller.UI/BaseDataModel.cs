@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 using Obrotro.MetaInstaller.UI.Common.ViewModels;
 using Obrotro.MetaInstaller.UI.Controls;
@@ -16,8 +15,6 @@ namespace Obrotro.MetaInstaller.UI
     /// </summary>
     public class BaseDataModel : BaseViewModel
     {
-        private const string ProductFolderName = "Obrotro";
-
         private readonly ObservableCollection<ComponentGroupViewModel> _componentGroups;
         private readonly ObservableCollection<OptionViewModel> _configOptions;
         private readonly ObservableCollection<OptionViewModel> _optionalComponents;
@@ -29,7 +26,6 @@ namespace Obrotro.MetaInstaller.UI
 
         private bool _canceled;
         private bool _ceipConfigure;
-        private string _installPath;
         private InstallResult _result;
 
         public BaseDataModel()
@@ -60,7 +56,6 @@ namespace Obrotro.MetaInstaller.UI
             _readOnlyPrerequisites = new ReadOnlyObservableCollection<ComponentViewModel>(_prerequisites);
             UpdatePrerequisiteList();
 
-            _installPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), ProductFolderName);
             // The customer experience page is offered wherever it applies (the VDA wizards); the Server data model
             // narrows it down to a selected Controller with the telemetry service (ServerDataModel.UpdateComponentDependencies).
             _ceipConfigure = true;
@@ -160,12 +155,12 @@ namespace Obrotro.MetaInstaller.UI
         }
 
         /// <summary>
-        /// Gets or sets the folder the components are installed in.
+        /// Gets or sets the folder the components are installed in (kept in <see cref="InstallerUserPrefs.InstallPath"/>).
         /// </summary>
         public string InstallPath
         {
-            get { return _installPath; }
-            set { OnPropertyChanged(ref _installPath, value, () => InstallPath); }
+            get { return UserPrefs.InstallPath; }
+            set { OnPropertyChanged(() => UserPrefs.InstallPath, value, () => InstallPath); }
         }
 
         /// <summary>

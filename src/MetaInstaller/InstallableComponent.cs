@@ -312,6 +312,12 @@ namespace Obrotro.MetaInstaller
             {
                 // Packages open the firewall ports of their services when asked to.
                 properties["CONFIGURE_FIREWALL"] = prefs.ChangeFirewall ? "1" : "0";
+                if (!this.IsPrerequisite)
+                {
+                    // The folder chosen on the components page; prerequisites keep their own.
+                    properties["INSTALLDIR"] = prefs.InstallPath;
+                }
+
                 this.AddInstallProperties(prefs, properties);
             }
 

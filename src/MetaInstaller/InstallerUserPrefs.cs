@@ -29,6 +29,7 @@ namespace Obrotro.MetaInstaller
             this.ConfigureUpsServerPrinterPorts = true;
             this.ControllerNames = string.Empty;
             this.FarmGuid = string.Empty;
+            this.InstallPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Obrotro");
             this.InstallSRPolicyConsole = true;
             this.InstallSRServer = true;
             this.InstallSRLogging = true;
@@ -99,6 +100,9 @@ namespace Obrotro.MetaInstaller
         public bool IgnoreSiteTestFailure { get; set; }
 
         public bool InstallMonitorNewFeatures { get; set; }
+
+        /// <summary>Gets or sets the folder the product packages are installed in (their INSTALLDIR).</summary>
+        public string InstallPath { get; set; }
 
         public bool InstallRemoteAssistance { get; set; }
 

@@ -24,12 +24,17 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Theory]
         [InlineData(ProductName.PrintServer, "UPSSERVER", false, "CONFIGURE_FIREWALL=0")]
         [InlineData(ProductName.UserCredential, UserCredential, true, "CONFIGURE_FIREWALL=1")]
-        public void WalksFromTheEulaToTheFinishPageInstallingWithTheFirewallChoice(ProductName product, string components, bool automatic, string firewallProperty)
+        public void WalksFromTheEulaToTheFinishPageInstallingWithTheFolderAndFirewallChoice(ProductName product, string components, bool automatic, string firewallProperty)
         {
             var wizard = Machine.StartWizard(product, components);
             Assert.IsType<EulaPageViewModel>(wizard.CurrentPage).Accept = true;
             wizard.Next();
-            var group = Assert.IsType<ComponentPageViewModel>(wizard.CurrentPage).AvailableComponentGroups.Single(g => g.IsSelected);
+            var page = Assert.IsType<ComponentPageViewModel>(wizard.CurrentPage);
+            var group = page.AvailableComponentGroups.Single(g => g.IsSelected);
+
+            // Where the page's setter puts the chosen folder (under Mono its read-only check refuses every folder).
+            var folder = Path.Combine(Path.GetTempPath(), "Obrotro " + product);
+            page.BaseDataModel.InstallPath = folder;
             wizard.Next();
             var firewall = Assert.IsType<FirewallPageViewModel>(wizard.CurrentPage);
             Assert.True(firewall.Automatic);
@@ -40,7 +45,9 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
             Assert.Equal(InstallResult.Success, finished.Result);
             Assert.Equal(FinishedState.Complete, finished.State);
-            Assert.Contains(firewallProperty, File.ReadAllText(Machine.MsiexecLog));
+            var commandLine = File.ReadAllText(Machine.MsiexecLog);
+            Assert.Contains(firewallProperty, commandLine);
+            Assert.Contains("INSTALLDIR=" + folder, commandLine);
             Assert.Equal(InstallState.Installed, group.ComponentGroup.InstallationStatus());
             wizard.CloseCommand.Execute(null);
             Assert.Equal(InstallResult.Success, Machine.ExitResult);
