@@ -346,7 +346,7 @@ namespace Obrotro.MetaInstaller
         /// </summary>
         /// <param name="fileName">The program (msiexec.exe, or the product's own setup program).</param>
         /// <param name="arguments">Its arguments.</param>
-        /// <param name="loggedArguments">The arguments as they may be logged (passwords hidden).</param>
+        /// <param name="loggedArguments">The arguments as they may be logged (passwords and tokens hidden).</param>
         /// <param name="context">The run's state.</param>
         /// <param name="logPath">The log the program writes, or null.</param>
         protected void RunInstaller(string fileName, string arguments, string loggedArguments, InstallationContext context, string logPath)
@@ -405,7 +405,7 @@ namespace Obrotro.MetaInstaller
             foreach (var property in properties.Where(p => !string.IsNullOrEmpty(p.Value)))
             {
                 arguments.Append(' ').Append(property.Key).Append('=').Append(Quote(property.Value));
-                var shown = property.Key.IndexOf("PASSWORD", StringComparison.OrdinalIgnoreCase) >= 0 ? "********" : property.Value;
+                var shown = new[] { "PASSWORD", "TOKEN" }.Any(secret => property.Key.IndexOf(secret, StringComparison.OrdinalIgnoreCase) >= 0) ? "********" : property.Value;
                 logged.Append(' ').Append(property.Key).Append('=').Append(Quote(shown));
             }
 

@@ -205,6 +205,9 @@ namespace Obrotro.MetaInstaller
         /// <summary>Gets or sets the port the VDA and the controllers talk on.</summary>
         public int? WcfPort { get; set; }
 
+        /// <summary>Gets or sets the enrollment token of a VDA that connects out over web sockets (validated on the controller page).</summary>
+        public string WebSocketToken { get; set; }
+
         public bool WemAddFirewallRules { get; set; }
 
         public int WemAgentPort { get; set; }

@@ -3,8 +3,10 @@ namespace Obrotro.MetaInstaller.UI.Tests
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
     using System.Reflection;
+    using System.Text;
     using Microsoft.Win32;
     using Obrotro.MetaInstaller.Exceptions;
     using Obrotro.MetaInstaller.Properties;
@@ -26,7 +28,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [InlineData(true, null, VdaEnvironment.MasterMcs, "OptionalComponentPage_PageTitle_Mcs", true, true, false)]
         [InlineData(false, null, VdaEnvironment.EndUser, "OptionalComponentPage_PageTitle_Brokered", false, false, true)]
         [InlineData(false, VdaEnvironment.MasterPvs, VdaEnvironment.MasterPvs, "OptionalComponentPage_PageTitle_Pvs", true, false, false)]
-        public void EnvironmentOfTheFirstPageDrivesTheOptionalComponentsAndControllerChoices(
+        public void EnvironmentOfTheFirstPageDrivesTheOptionalComponentsAndControllerChoicesAndTheTokenReachesEnrollment(
             bool virtualMachine, VdaEnvironment? chosen, VdaEnvironment expected, string title, bool profileManagement, bool mcs, bool token)
         {
             using (new RegistryValue(BiosKey, "SystemManufacturer", virtualMachine ? "VMware, Inc." : "Dell Inc."))
@@ -45,6 +47,20 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 var controllers = wizard.NextTo<VdaControllerPageViewModel>().ComboOptions.Select(o => o.TypeOfAddress).ToList();
                 Assert.Equal(mcs, controllers.Contains(AddressType.McsProvided));
                 Assert.Equal(token, controllers.Contains(AddressType.WebSocketVda));
+                if (token)
+                {
+                    // A well-formed unexpired enrollment token reaches the enrollment package, and not the program's log.
+                    var page = (VdaControllerPageViewModel)wizard.CurrentPage;
+                    var exp = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
+                    var jwt = string.Join(".", new[] { "{\"alg\":\"RS256\"}", "{\"exp\":" + exp + ",\"jti\":\"" + Guid.NewGuid() + "\"}", "signature" }
+                        .Select(part => Convert.ToBase64String(Encoding.UTF8.GetBytes(part)).TrimEnd('=').Replace('+', '-').Replace('/', '_')));
+                    page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.WebSocketVda);
+                    page.Token = jwt;
+                    wizard.Next();
+                    WalkToFinish(wizard);
+                    Assert.Contains("ENROLLMENT_TOKEN=" + jwt, File.ReadAllText(Machine.MsiexecLog));
+                    Assert.DoesNotContain(jwt, File.ReadAllText(Log.DefaultLogFilePath));
+                }
             }
         }
 

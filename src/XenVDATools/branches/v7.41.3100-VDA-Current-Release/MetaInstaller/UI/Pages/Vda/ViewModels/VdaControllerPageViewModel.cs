@@ -402,6 +402,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                             break;
                         }
                     }
+                    InstallationEnvironment.UserPrefs.WebSocketToken = Token;
                 }
                 Token = null;
             }
