@@ -36,19 +36,22 @@ namespace Obrotro.MetaInstaller
         /// <param name="port">Its port.</param>
         /// <param name="serverVersion">Its version, or null when unknown.</param>
         /// <param name="currentFeature">The license feature the site uses, or null.</param>
-        /// <param name="licenses">The licensed features with their Subscription Advantage dates ("yyyy.mmdd").</param>
+        /// <param name="licenses">The licensed features with their Subscription Advantage dates ("yyyy.mmdd"), or null when the license files cannot be read.</param>
         public LicenseServerInformation(string address, string port, MsiVersion serverVersion, string currentFeature, IEnumerable<KeyValuePair<string, string>> licenses)
         {
             var licenseList = (licenses ?? Enumerable.Empty<KeyValuePair<string, string>>()).ToList();
             var productLicenses = licenseList.Where(l => l.Key.IndexOf(ExpressMarker, StringComparison.OrdinalIgnoreCase) < 0).ToList();
             var best = productLicenses.OrderByDescending(l => l.Value, StringComparer.Ordinal).FirstOrDefault();
             var current = licenseList.FirstOrDefault(l => string.Equals(l.Key, currentFeature, StringComparison.OrdinalIgnoreCase));
+            var named = !string.IsNullOrEmpty(address);
 
             this.LicenseServerAddress = address ?? string.Empty;
             this.LicenseServerPort = string.IsNullOrEmpty(port) ? DefaultPort : port;
             // A named license server whose version cannot be read is not taken as compatible.
-            this.LicenseServerCompatible = string.IsNullOrEmpty(address) || (serverVersion != null && serverVersion >= MinimumLicenseServerVersion);
-            this.ExpressLicense = licenseList.Count > 0 && productLicenses.Count == 0;
+            this.LicenseServerCompatible = !named || (serverVersion != null && serverVersion >= MinimumLicenseServerVersion);
+            // With a named license server, the site's Express feature counts when no license file names a product license.
+            this.ExpressLicense = productLicenses.Count == 0
+                && (licenseList.Count > 0 || (named && (currentFeature ?? string.Empty).IndexOf(ExpressMarker, StringComparison.OrdinalIgnoreCase) >= 0));
             this.CurrentLicenseFeature = currentFeature ?? string.Empty;
             this.AvailableLicenseFeature = best.Key ?? string.Empty;
             this.AvailableLicenseSADate = best.Value ?? string.Empty;
@@ -56,7 +59,8 @@ namespace Obrotro.MetaInstaller
             var saDate = current.Value ?? best.Value;
             this.SADate = saDate ?? Properties.Resources.UnknownSADate;
             this.SADateIncompatible = saDate != null && string.CompareOrdinal(saDate, RequiredSADate) < 0;
-            this.LicensesCompatible = licenseList.Count == 0 || productLicenses.Any(l => string.CompareOrdinal(l.Value, RequiredSADate) >= 0);
+            // Nor are the licenses of a named license server whose license files cannot be read.
+            this.LicensesCompatible = !(named && licenses == null) && (licenseList.Count == 0 || productLicenses.Any(l => string.CompareOrdinal(l.Value, RequiredSADate) >= 0));
         }
 
         public string LicenseServerAddress { get; private set; }
@@ -69,7 +73,8 @@ namespace Obrotro.MetaInstaller
         public bool LicenseServerCompatible { get; private set; }
 
         /// <summary>
-        /// Gets a value indicating whether a product license is recent enough for this release (true when there are no license files).
+        /// Gets a value indicating whether a product license is recent enough for this release (true when there are no license files,
+        /// false when those of a named license server cannot be read).
         /// </summary>
         public bool LicensesCompatible { get; private set; }
 
@@ -139,15 +144,22 @@ namespace Obrotro.MetaInstaller
             return new LicenseServerInformation(address, port, serverVersion, currentFeature, ReadLicenses(folder));
         }
 
+        /// <returns>The licenses, or null when the folder is missing or cannot be read.</returns>
         private static IEnumerable<KeyValuePair<string, string>> ReadLicenses(string folder)
         {
             var licenses = new List<KeyValuePair<string, string>>();
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+            string[] files;
+            try
             {
-                return licenses;
+                files = Directory.GetFiles(folder, "*.lic");
+            }
+            catch (Exception ex)
+            {
+                Log.TraceMsg("Cannot read the license files in '{0}': {1}", folder, ex.Message);
+                return null;
             }
 
-            foreach (var file in Directory.GetFiles(folder, "*.lic"))
+            foreach (var file in files)
             {
                 try
                 {

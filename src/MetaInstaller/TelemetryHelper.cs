@@ -19,11 +19,13 @@ namespace Obrotro.MetaInstaller
         private const string UploadTokenValue = "UploadToken";
 
         /// <summary>
-        /// Gets a value indicating whether this machine has the Telemetry service that Call Home is configured on.
+        /// Gets a value indicating whether this setup can configure Call Home here: the Telemetry service exists, or its
+        /// component can be installed on this machine.
         /// </summary>
         public static bool CallHomeCanBeConfigured()
         {
-            return CoreUtilities.DoesServiceExist(TelemetryServiceComponent.ServiceName);
+            return CoreUtilities.DoesServiceExist(TelemetryServiceComponent.ServiceName)
+                || InstallationEnvironment.Manager.GetComponent<TelemetryServiceComponent>().CanInstallOnThisMachine();
         }
 
         /// <summary>

@@ -4,7 +4,10 @@ namespace Obrotro.MetaInstaller.UI.Tests
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
+    using System.ServiceProcess;
+    using Microsoft.Practices.Unity;
     using Microsoft.Win32;
+    using Obrotro.MetaInstaller.Components;
     using Obrotro.MetaInstaller.Server.ComponentGroups;
     using Obrotro.MetaInstaller.UI.Controls;
     using Obrotro.MetaInstaller.UI.Pages.Common.ViewModels;
@@ -32,8 +35,10 @@ namespace Obrotro.MetaInstaller.UI.Tests
             }
         }
 
-        [Fact]
-        public void WalksFromTheEulaToTheFinishPageInstallingTheControllerThroughMsiexec()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void WalksFromTheEulaToTheFinishPageInstallingTheControllerAndOffersCallHomeWithItsTelemetryService(bool serviceInstalled)
         {
             // Next skips the pages that are off on a fresh install of the Controller: upgrade, license server, controllers.
             var wizard = Start("CONTROLLER");
@@ -43,15 +48,25 @@ namespace Obrotro.MetaInstaller.UI.Tests
             Assert.Equal(new[] { true, false }, features.ListOfOptions.Take(2).Select(o => o.Visible));
             wizard.NextTo<FirewallPageViewModel>();
             Assert.Contains(PageStrings.PhysicalMemoryCheck_UIMessage, Machine.User.Messages);
+
+            // Call Home is offered on a fresh install, which brings the Telemetry service; the CEIP page after the
+            // install is shown only when the service is there.
+            Assert.True(wizard.Page<CeipPageViewModel>().Enabled);
+            wizard.NextTo<SummaryPageViewModel>();
+            if (serviceInstalled)
+            {
+                InstallationEnvironment.Container.RegisterInstance<ServiceManager>(new Services(ServiceControllerStatus.Running, TelemetryServiceComponent.ServiceName));
+            }
+
+            wizard.Next();
+            Machine.Until(() => !(wizard.CurrentPage is ProgressPageViewModel));
+            Assert.Equal(serviceInstalled, wizard.CurrentPage is CeipPageViewModel);
             wizard.NextTo<ServerFinishedPageViewModel>();
 
             var log = File.ReadAllText(Machine.MsiexecLog);
             Assert.Contains("SQLEXPR_x64.msi", log);
             Assert.Contains("Broker_x64.msi", log);
             Assert.Equal(InstallState.Installed, InstallationEnvironment.Manager.ComponentGroups.OfType<BrokerServicesComponentGroup>().Single().InstallationStatus(true));
-
-            // Call Home is offered only with the telemetry service, which this machine has not.
-            Assert.False(wizard.Page<CeipPageViewModel>().Enabled);
         }
 
         [Fact]
@@ -114,11 +129,12 @@ namespace Obrotro.MetaInstaller.UI.Tests
         }
 
         [Theory]
-        [InlineData("11.16.0", "XDT_PLT_UD", true)]
-        [InlineData("11.17.2", "XDT_PLT_UD_EXPRESS", false)]
-        public void LicenseServerPageKeepsNextOffUntilTheUserAcceptsAnUpgradableLicense(string serverVersion, string feature, bool acceptable)
+        [InlineData("11.16.0", "XDT_PLT_UD", true, true)]
+        [InlineData("11.17.2", "XDT_PLT_UD_EXPRESS", true, false)]
+        [InlineData("11.17.2", "XDT_PLT_UD_EXPRESS", false, false)]
+        public void LicenseServerPageKeepsNextOffUntilTheUserAcceptsAnUpgradableLicense(string serverVersion, string feature, bool filesReadable, bool acceptable)
         {
-            SetLicensing(serverVersion, feature, feature + " OBROTRO 2025.0101");
+            SetLicensing(serverVersion, feature, filesReadable ? new[] { feature + " OBROTRO 2025.0101" } : new string[0]);
             using (var key = Registry.LocalMachine.CreateSubKey(FeaturesKey))
             {
                 key.SetValue("LSErrorsPoi", 0, RegistryValueKind.DWord);
@@ -275,13 +291,21 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
         /// <summary>
         /// Points the site's licensing settings at a license server of <paramref name="serverVersion"/> whose license
-        /// files hold the INCREMENT lines <paramref name="increments"/>.
+        /// files hold the INCREMENT lines <paramref name="increments"/> (none: the license files folder is missing).
         /// </summary>
         private static void SetLicensing(string serverVersion, string productFeature, params string[] increments)
         {
             var folder = Path.Combine(Path.GetTempPath(), "metainstaller-tests-licenses");
-            Directory.CreateDirectory(folder);
-            File.WriteAllLines(Path.Combine(folder, "site.lic"), increments.Select(line => "INCREMENT " + line + " permanent uncounted"));
+            if (increments.Length > 0)
+            {
+                Directory.CreateDirectory(folder);
+                File.WriteAllLines(Path.Combine(folder, "site.lic"), increments.Select(line => "INCREMENT " + line + " permanent uncounted"));
+            }
+            else if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+
             using (var key = Registry.LocalMachine.CreateSubKey(LicensingKey))
             {
                 key.SetValue("LicenseServerName", "ls01.example");
