@@ -154,7 +154,8 @@ namespace Obrotro.MetaInstaller
         }
 
         /// <summary>
-        /// Restarts Windows to complete the installation.
+        /// Restarts Windows to complete the installation; one that the restart interrupts (<see cref="InstallResult.Reboot"/>)
+        /// is resumed after it.
         /// </summary>
         public static void Reboot(InstallResult result)
         {
@@ -162,6 +163,12 @@ namespace Obrotro.MetaInstaller
             if (!IsWindows)
             {
                 throw new PlatformNotSupportedException("Restarting the machine is only supported on Windows.");
+            }
+
+            if (result == InstallResult.Reboot)
+            {
+                // The installation is not done: the setup runs again after the restart and resumes it.
+                InstallationEnvironment.UserPrefs.SaveForRestart(InstallationEnvironment.Manager.ActionGroups);
             }
 
             var startInfo = new ProcessStartInfo(

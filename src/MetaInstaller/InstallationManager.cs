@@ -57,6 +57,11 @@ namespace Obrotro.MetaInstaller
         public InstallationContext InstallContext { get; set; }
 
         /// <summary>
+        /// Gets the component groups of the last <see cref="DoAction"/> (what a restart in its middle resumes).
+        /// </summary>
+        public ICollection<IInstallableComponentGroup> ActionGroups { get; private set; }
+
+        /// <summary>
         /// Gets or sets what the install run reports its steps to (may be null).
         /// </summary>
         public IInstallationUI UI { get; set; }
@@ -162,6 +167,7 @@ namespace Obrotro.MetaInstaller
                 this.InstallContext = new InstallationContext();
             }
 
+            this.ActionGroups = groups;
             var run = new InstallationRun(this, this.InstallContext, this.UI, InstallationEnvironment.InstallationMode, this.Order(groups));
             return run.Execute();
         }

@@ -2,13 +2,18 @@ namespace Obrotro.MetaInstaller
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Diagnostics;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
+    using System.Xml.Linq;
 
     using Microsoft.Win32;
 
     using Obrotro.MetaInstaller.Server.Components;
     using Obrotro.MetaInstaller.UI.Resources;
+    using Obrotro.MetaInstaller.WizardFramework;
 
     /// <summary>
     /// What the user chose (on the pages or the command line) and what the wizard keeps between its pages and
@@ -16,6 +21,8 @@ namespace Obrotro.MetaInstaller
     /// </summary>
     public class InstallerUserPrefs
     {
+        private const string RunOnceKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce";
+
         private static readonly string[] VirtualMachineMakers =
         {
             "VMware", "Virtual", "Xen", "QEMU", "KVM", "Hyper-V", "Parallels", "Amazon EC2", "Google Compute Engine", "Nutanix", "OpenStack"
@@ -221,6 +228,103 @@ namespace Obrotro.MetaInstaller
 
         /// <summary>Gets or sets the on-premises WEM infrastructure server.</summary>
         public string WemServerNames { get; set; }
+
+        /// <summary>
+        /// Gets the file that keeps the preferences across the restart an installation needs.
+        /// </summary>
+        private static string RestartFilePath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Obrotro", "MetaInstaller Restart.xml"); }
+        }
+
+        /// <summary>
+        /// Before the restart an installation needs: keeps these preferences (the <see cref="WizardState"/>s of
+        /// <see cref="Metadata"/> with them) and the command-line names of <paramref name="selectedGroups"/> in a file
+        /// (encrypted, as it may hold secrets), and registers the running setup to run once after the restart.
+        /// </summary>
+        public void SaveForRestart(IEnumerable<IInstallableComponentGroup> selectedGroups)
+        {
+            var root = new XElement(
+                "InstallerUserPrefs",
+                from property in SimpleProperties()
+                let value = property.GetValue(this)
+                where value != null
+                select new XElement(property.Name, TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value)),
+                selectedGroups.Select(group => new XElement("Group", group.CommandLineName)),
+                this.VdaServiceStartType.Select(startType => new XElement("VdaServiceStartType", startType)),
+                this.Metadata.OfType<WizardState>().Select(state => new XElement(
+                    "WizardState",
+                    state.Pages.Select(page => new XElement("Page", page)),
+                    state.Prerequisites.Select(prerequisite => new XElement("Prerequisite", prerequisite)))));
+
+            Directory.CreateDirectory(Path.GetDirectoryName(RestartFilePath));
+            File.WriteAllText(RestartFilePath, CoreUtilities.Encrypt(root.ToString()));
+            using (var key = Registry.LocalMachine.CreateSubKey(RunOnceKey))
+            {
+                key.SetValue("Obrotro MetaInstaller", "\"" + Process.GetCurrentProcess().MainModule.FileName + "\"");
+            }
+
+            Log.TraceMsg("Kept the installation's preferences for the restart in {0}.", RestartFilePath);
+        }
+
+        /// <summary>
+        /// At the start after that restart: reads back what <see cref="SaveForRestart"/> kept (its groups, found among
+        /// <paramref name="groups"/>, become the <see cref="PreselectedComponents"/>), sets
+        /// <see cref="InstallationResuming"/> and deletes the file. Does nothing when there is no such file.
+        /// </summary>
+        public void ResumeAfterRestart(IEnumerable<IInstallableComponentGroup> groups)
+        {
+            if (!File.Exists(RestartFilePath))
+            {
+                return;
+            }
+
+            var text = CoreUtilities.Decrypt(File.ReadAllText(RestartFilePath));
+            File.Delete(RestartFilePath);
+            if (text.Length == 0)
+            {
+                Log.TraceErr("The preferences kept for the restart cannot be read; the installation is not resumed.");
+                return;
+            }
+
+            var root = XElement.Parse(text);
+            foreach (var property in SimpleProperties())
+            {
+                var element = root.Element(property.Name);
+                property.SetValue(this, element == null ? null : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(element.Value));
+            }
+
+            var names = root.Elements("Group").Select(element => element.Value).ToList();
+            foreach (var group in groups.Where(group => names.Contains(group.CommandLineName)))
+            {
+                this.PreselectedComponents.Add(group);
+            }
+
+            foreach (var element in root.Elements("VdaServiceStartType"))
+            {
+                this.VdaServiceStartType.Add(element.Value);
+            }
+
+            foreach (var element in root.Elements("WizardState"))
+            {
+                var state = new WizardState();
+                element.Elements("Page").ToList().ForEach(page => state.Pages.Add(page.Value));
+                element.Elements("Prerequisite").ToList().ForEach(prerequisite => state.Prerequisites.Add(prerequisite.Value));
+                this.Metadata.Add(state);
+            }
+
+            this.InstallationResuming = true;
+            Log.TraceMsg("Resuming the installation that the restart interrupted.");
+        }
+
+        /// <summary>
+        /// Gets the preferences kept as text: those with a public setter and a type that converts from a string.
+        /// </summary>
+        private static IEnumerable<PropertyInfo> SimpleProperties()
+        {
+            return typeof(InstallerUserPrefs).GetProperties()
+                .Where(property => property.GetSetMethod() != null && TypeDescriptor.GetConverter(property.PropertyType).CanConvertFrom(typeof(string)));
+        }
 
         private static bool DetectVirtualMachine()
         {

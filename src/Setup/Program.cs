@@ -37,6 +37,7 @@ namespace Obrotro.MetaInstaller.Setup
             InstallationEnvironment.Initialize(container, new InstallationManager(product), new InstallerUserPrefs());
 
             var prefs = InstallationEnvironment.UserPrefs;
+            prefs.ResumeAfterRestart(InstallationEnvironment.AvailableInstallationGroups);
             var preWizard = MetaInstallerApplication.ParseCommandLine(args, prefs, InstallationEnvironment.AvailableInstallationGroups) && !prefs.InstallationResuming;
 
             MetaInstallerApplication.MainApplication = new MetaInstallerApplication();
@@ -52,7 +53,7 @@ namespace Obrotro.MetaInstaller.Setup
             MetaInstallerWpfApplication.MetaInstallerWindow = window;
             application.MainWindow = window;
 
-            // Without /NOSPLASHSCREEN, preselected components or an installation to resume, the wizard begins in its pre-wizard state: the launcher.
+            // Without /NOSPLASHSCREEN, preselected components or an installation to resume after a restart, the wizard begins in its pre-wizard state: the launcher.
             if (preWizard)
             {
                 wizard.ShowPreWizardState();

@@ -98,6 +98,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
             container.RegisterInstance<IMessageDialog>(User);
             container.RegisterInstance<ServiceManager>(new Services(ServiceControllerStatus.Running));
             InstallationEnvironment.Initialize(container, new InstallationManager(product), new InstallerUserPrefs());
+            InstallationEnvironment.UserPrefs.ResumeAfterRestart(InstallationEnvironment.AvailableInstallationGroups);
             MetaInstallerApplication.ParseCommandLine(args, InstallationEnvironment.UserPrefs, InstallationEnvironment.AvailableInstallationGroups);
             MetaInstallerApplication.MainApplication = new MetaInstallerApplication();
         }

@@ -136,19 +136,32 @@ namespace Obrotro.MetaInstaller.UI.Tests
         }
 
         [Fact]
-        public void ProgressStoresTheWizardStateThatAResumedWizardStartsFrom()
+        public void InstallationInterruptedByARestartResumesOnTheProgressPageWithTheUserChoicesAfterIt()
         {
             var wizard = Machine.StartWizard(ProductName.UserCredential, UserCredential);
+            wizard.NextTo<FirewallPageViewModel>().Manual = true;
             wizard.NextTo<FinishedPageViewModel>();
             var state = InstallationEnvironment.UserPrefs.Metadata.OfType<WizardState>().Single();
-            Assert.Equal(wizard.Pages.Select(page => page.GetType().AssemblyQualifiedName), state.Pages);
+            Assert.Equal(wizard.Pages.Where(page => page.Enabled).Select(page => page.GetType().AssemblyQualifiedName), state.Pages);
 
-            InstallationEnvironment.UserPrefs.InstallationResuming = true;
+            // What the restart does before Windows restarts; then the setup starts again, without a command line.
+            InstallationEnvironment.UserPrefs.SaveForRestart(InstallationEnvironment.Manager.ActionGroups);
+            Assert.NotNull(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "Obrotro MetaInstaller", null));
+            Machine.Start(ProductName.UserCredential);
+            var prefs = InstallationEnvironment.UserPrefs;
+            Assert.True(prefs.InstallationResuming);
+            Assert.Equal(UserCredential, prefs.PreselectedComponents.Single().CommandLineName);
 
-            // The pages before the progress page are off while resuming: the install runs again from the progress page.
+            // The pages before the progress page are off: the install runs again from the progress page, with the firewall choice.
             var finished = Machine.CreateWizard().Page<FinishedPageViewModel>();
             Machine.Until(() => finished.State == FinishedState.Complete);
-            Assert.Equal(2, InstallationEnvironment.UserPrefs.Metadata.OfType<WizardState>().Count());
+            Assert.Equal(state.Pages, prefs.Metadata.OfType<WizardState>().Last().Pages);
+            Assert.Equal(2, prefs.Metadata.OfType<WizardState>().Count());
+            Assert.Contains("CONFIGURE_FIREWALL=0", File.ReadAllText(Machine.MsiexecLog));
+
+            // The file is read once.
+            Machine.Start(ProductName.UserCredential);
+            Assert.False(InstallationEnvironment.UserPrefs.InstallationResuming);
         }
 
         [Fact]
