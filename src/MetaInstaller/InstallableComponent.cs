@@ -38,11 +38,6 @@ namespace Obrotro.MetaInstaller
             Func<InstallerUserPrefs, bool> requestedBy = null,
             Action<InstallerUserPrefs, IDictionary<string, string>> addProperties = null)
         {
-            if (manager == null)
-            {
-                throw new ArgumentNullException("manager");
-            }
-
             this.Name = name;
             this._packagePath = packagePath;
             this.ProductCode = productCode;
@@ -351,11 +346,6 @@ namespace Obrotro.MetaInstaller
         /// <param name="logPath">The log the program writes, or null.</param>
         protected void RunInstaller(string fileName, string arguments, string loggedArguments, InstallationContext context, string logPath)
         {
-            if (context == null)
-            {
-                throw new ArgumentNullException("context");
-            }
-
             int exitCode;
             try
             {

@@ -1,6 +1,5 @@
 namespace Obrotro.MetaInstaller
 {
-    using System;
     using System.Collections.Generic;
     using System.Linq;
 
@@ -28,11 +27,6 @@ namespace Obrotro.MetaInstaller
             IEnumerable<string> tcpPorts,
             int totalPhysicalMemoryRequired)
         {
-            if (manager == null)
-            {
-                throw new ArgumentNullException("manager");
-            }
-
             this.Manager = manager;
             this.Name = name;
             this.CommandLineName = commandLineName;

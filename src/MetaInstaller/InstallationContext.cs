@@ -52,25 +52,10 @@ namespace Obrotro.MetaInstaller
         }
 
         /// <summary>
-        /// Gets a value indicating whether the run was stopped.
-        /// </summary>
-        public bool InstallAborted { get; private set; }
-
-        /// <summary>
-        /// Gets the error that stopped the run.
-        /// </summary>
-        public Exception AbortException { get; private set; }
-
-        /// <summary>
         /// Records a failure that does not stop the run.
         /// </summary>
         public void RecordNonfatalError(Exception ex)
         {
-            if (ex == null)
-            {
-                throw new ArgumentNullException("ex");
-            }
-
             Log.TraceErr("Non-fatal installation error: {0}", ex.Message);
             lock (this._syncRoot)
             {
@@ -98,14 +83,7 @@ namespace Obrotro.MetaInstaller
         /// </summary>
         public void RecordInstallAsAborted(Exception ex)
         {
-            if (ex == null)
-            {
-                throw new ArgumentNullException("ex");
-            }
-
             Log.TraceErr("Installation aborted: {0}", ex.Message);
-            this.InstallAborted = true;
-            this.AbortException = ex;
             this.UI.Error = ex;
         }
     }

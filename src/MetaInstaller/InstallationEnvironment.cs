@@ -152,16 +152,6 @@ namespace Obrotro.MetaInstaller
         /// </summary>
         public static void Initialize(IUnityContainer container, InstallationManager manager, InstallerUserPrefs prefs)
         {
-            if (manager == null)
-            {
-                throw new ArgumentNullException("manager");
-            }
-
-            if (prefs == null)
-            {
-                throw new ArgumentNullException("prefs");
-            }
-
             lock (SyncRoot)
             {
                 Container = container;

@@ -103,11 +103,6 @@ namespace Obrotro.MetaInstaller
         /// <returns>The component, or null when no component of that type can exist.</returns>
         public IInstallableComponent GetComponent(Type componentType)
         {
-            if (componentType == null)
-            {
-                throw new ArgumentNullException("componentType");
-            }
-
             lock (this._syncRoot)
             {
                 var found = this._components.FirstOrDefault(component => component.GetType() == componentType)
@@ -136,11 +131,6 @@ namespace Obrotro.MetaInstaller
         /// </summary>
         public IList<IInstallableComponent> GetPrerequisites(IEnumerable<IInstallableComponentGroup> groups)
         {
-            if (groups == null)
-            {
-                throw new ArgumentNullException("groups");
-            }
-
             return this.Order(groups)
                 .SelectMany(group => group.Components)
                 .OfType<InstallableComponent>()
@@ -157,11 +147,6 @@ namespace Obrotro.MetaInstaller
         /// <returns>Success, RebootRequired, Reboot (a restart is under way), Failure or Cancelled.</returns>
         public InstallResult DoAction(ICollection<IInstallableComponentGroup> groups)
         {
-            if (groups == null)
-            {
-                throw new ArgumentNullException("groups");
-            }
-
             if (this.InstallContext == null)
             {
                 this.InstallContext = new InstallationContext();

@@ -240,12 +240,8 @@ namespace Obrotro.MetaInstaller
 
         private enum RM_APP_TYPE
         {
-            RmUnknownApp = 0,
-            RmMainWindow = 1,
-            RmOtherWindow = 2,
             RmService = 3,
             RmExplorer = 4,
-            RmConsole = 5,
             RmCritical = 1000
         }
 

@@ -63,11 +63,6 @@ namespace Obrotro.MetaInstaller
         /// </summary>
         public static ProductName ProductFromExeName(string exePath)
         {
-            if (exePath == null)
-            {
-                throw new ArgumentNullException("exePath");
-            }
-
             // Either separator: the name may come from a Windows path while the tests run elsewhere.
             var name = exePath.Substring(exePath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
             if (name.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
@@ -102,16 +97,6 @@ namespace Obrotro.MetaInstaller
         /// passes to the setups it starts) or when <c>/components</c> preselected a group; the wizard then opens directly.</returns>
         public static bool ParseCommandLine(string[] args, InstallerUserPrefs prefs, IEnumerable<IInstallableComponentGroup> groups)
         {
-            if (args == null)
-            {
-                throw new ArgumentNullException("args");
-            }
-
-            if (prefs == null)
-            {
-                throw new ArgumentNullException("prefs");
-            }
-
             var showSplash = true;
 
             for (var i = 0; i < args.Length; i++)

@@ -146,11 +146,6 @@ namespace Obrotro.MetaInstaller
 
         private static Version ParseVersion(string version)
         {
-            if (version == null)
-            {
-                throw new ArgumentNullException("version");
-            }
-
             Version parsed;
             if (!Version.TryParse(version.Trim(), out parsed))
             {

@@ -43,11 +43,6 @@ namespace Obrotro.MetaInstaller.WizardFramework
 
         protected MainWindowViewModel(IUnityContainer container, string shortApplicationNameWithVersion)
         {
-            if (container == null)
-            {
-                throw new ArgumentNullException("container");
-            }
-
             _container = container;
             _shortApplicationNameWithVersion = shortApplicationNameWithVersion;
             _readOnlyPages = new ReadOnlyCollection<WizardPage>(_pages);

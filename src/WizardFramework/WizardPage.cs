@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using Obrotro.MetaInstaller.UI.Common.ViewModels;
@@ -37,11 +36,6 @@ namespace Obrotro.MetaInstaller.WizardFramework
 
         public WizardPage(MainWindowViewModel mainWindowViewModel, object dataModel)
         {
-            if (mainWindowViewModel == null)
-            {
-                throw new ArgumentNullException("mainWindowViewModel");
-            }
-
             _mainWindowViewModel = mainWindowViewModel;
             _dataModel = dataModel;
 

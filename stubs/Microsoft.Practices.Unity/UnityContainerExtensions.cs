@@ -5,21 +5,11 @@ namespace Microsoft.Practices.Unity
     {
         public static T Resolve<T>(this IUnityContainer container)
         {
-            if (container == null)
-            {
-                throw new System.ArgumentNullException("container");
-            }
-
             return (T)container.Resolve(typeof(T), null);
         }
 
         public static IUnityContainer RegisterInstance<TInterface>(this IUnityContainer container, TInterface instance)
         {
-            if (container == null)
-            {
-                throw new System.ArgumentNullException("container");
-            }
-
             return container.RegisterInstance(typeof(TInterface), null, instance);
         }
     }

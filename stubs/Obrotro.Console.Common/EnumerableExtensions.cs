@@ -11,16 +11,6 @@ namespace Obrotro.Console.Common
         /// </summary>
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
-            if (items == null)
-            {
-                throw new ArgumentNullException("items");
-            }
-
-            if (action == null)
-            {
-                throw new ArgumentNullException("action");
-            }
-
             foreach (var item in items)
             {
                 action(item);
@@ -32,16 +22,6 @@ namespace Obrotro.Console.Common
         /// </summary>
         public static bool AnyAndAll<T>(this IEnumerable<T> items, Func<T, bool> predicate)
         {
-            if (items == null)
-            {
-                throw new ArgumentNullException("items");
-            }
-
-            if (predicate == null)
-            {
-                throw new ArgumentNullException("predicate");
-            }
-
             bool any = false;
             foreach (var item in items)
             {

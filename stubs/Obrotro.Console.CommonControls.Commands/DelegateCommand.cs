@@ -19,11 +19,6 @@ namespace Obrotro.Console.CommonControls.Commands
 
         public DelegateCommand(Action<object> execute, Func<object, bool> canExecute)
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-
             this._execute = execute;
             this._canExecute = canExecute;
         }

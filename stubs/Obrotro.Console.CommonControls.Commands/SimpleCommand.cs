@@ -13,11 +13,6 @@ namespace Obrotro.Console.CommonControls.Commands
 
         public SimpleCommand(Action execute)
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-
             this._execute = execute;
         }
 

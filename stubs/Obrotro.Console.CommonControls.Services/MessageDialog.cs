@@ -24,11 +24,6 @@ namespace Obrotro.Console.CommonControls.Services
 
         public int ShowMessage(IDialogHost host, MessageDialogIcon icon, string message, Collection<string> buttons, int defaultButton)
         {
-            if (buttons == null || buttons.Count == 0)
-            {
-                throw new ArgumentException("At least one button caption is needed.", "buttons");
-            }
-
             return ShowText(host, icon, message, buttons, defaultButton);
         }
 
@@ -101,21 +96,11 @@ namespace Obrotro.Console.CommonControls.Services
 
         public void ShowError(IDialogHost host, Exception exception)
         {
-            if (exception == null)
-            {
-                throw new ArgumentNullException("exception");
-            }
-
             this.ShowError(host, exception.Message);
         }
 
         public void ShowProgressWindow(IDialogHost host, Action action)
         {
-            if (action == null)
-            {
-                throw new ArgumentNullException("action");
-            }
-
             ExceptionDispatchInfo failure = null;
             OnUiThread(() =>
             {
@@ -161,11 +146,6 @@ namespace Obrotro.Console.CommonControls.Services
 
         private static string MessageOf(SimpleMessage message)
         {
-            if (message == null)
-            {
-                throw new ArgumentNullException("message");
-            }
-
             return message.ViewModel.Message;
         }
 

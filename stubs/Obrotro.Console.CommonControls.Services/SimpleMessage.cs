@@ -1,5 +1,4 @@
 // Stand-in for the maker's Obrotro.Console.CommonControls library (Console Common Controls): a message for the message dialog.
-using System;
 
 namespace Obrotro.Console.CommonControls.Services
 {
@@ -11,11 +10,6 @@ namespace Obrotro.Console.CommonControls.Services
     {
         public SimpleMessage(SimpleMessageViewModel viewModel)
         {
-            if (viewModel == null)
-            {
-                throw new ArgumentNullException("viewModel");
-            }
-
             this.ViewModel = viewModel;
         }
 

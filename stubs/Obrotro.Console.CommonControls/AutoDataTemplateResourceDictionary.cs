@@ -17,11 +17,6 @@ namespace Obrotro.Console.CommonControls
         /// </summary>
         public static void LoadAutoDataTemplates(Assembly assembly)
         {
-            if (assembly == null)
-            {
-                throw new ArgumentNullException("assembly");
-            }
-
             var application = Application.Current;
             if (application == null)
             {

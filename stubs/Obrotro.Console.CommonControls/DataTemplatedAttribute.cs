@@ -12,11 +12,6 @@ namespace Obrotro.Console.CommonControls
     {
         public DataTemplatedAttribute(Type viewModelType)
         {
-            if (viewModelType == null)
-            {
-                throw new ArgumentNullException("viewModelType");
-            }
-
             this.ViewModelType = viewModelType;
         }
 

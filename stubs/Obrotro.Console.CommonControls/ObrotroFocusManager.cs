@@ -1,5 +1,4 @@
 // Stand-in for the maker's Obrotro.Console.CommonControls library (Console Common Controls): logical focus helpers.
-using System;
 using System.Windows;
 using System.Windows.Input;
 
@@ -13,11 +12,6 @@ namespace Obrotro.Console.CommonControls
         /// </summary>
         public static void SetFocusedElement(DependencyObject element, bool value)
         {
-            if (element == null)
-            {
-                throw new ArgumentNullException("element");
-            }
-
             var inputElement = element as IInputElement;
             var scope = FocusManager.GetFocusScope(element);
             if (inputElement == null || scope == null)

@@ -1,5 +1,4 @@
 // Stand-in for the maker's Obrotro.Console.CommonControls library (Console Common Controls): observable collection with bulk add.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -14,11 +13,6 @@ namespace Obrotro.Console.CommonControls
         /// </summary>
         public void AddRange(IEnumerable<T> items)
         {
-            if (items == null)
-            {
-                throw new ArgumentNullException("items");
-            }
-
             this.CheckReentrancy();
             bool added = false;
             foreach (var item in items)

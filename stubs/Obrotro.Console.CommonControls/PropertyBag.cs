@@ -38,11 +38,6 @@ namespace Obrotro.Console.CommonControls
         /// </summary>
         public void SetAuto<T>(T value, [CallerMemberName] string propertyName = null)
         {
-            if (propertyName == null)
-            {
-                throw new ArgumentNullException("propertyName");
-            }
-
             if (EqualityComparer<T>.Default.Equals(this.GetAuto<T>(propertyName), value) && this._values.ContainsKey(propertyName))
             {
                 return;

@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using Microsoft.Practices.Unity;
+using Obrotro.Console.Common;
 
 namespace Obrotro.Console.CommonControls
 {
@@ -38,43 +39,7 @@ namespace Obrotro.Console.CommonControls
         /// </summary>
         protected void RegisterOnPropertyChangedHandler<T>(Expression<Func<T>> property, Action handler)
         {
-            if (property == null)
-            {
-                throw new ArgumentNullException("property");
-            }
-
-            if (handler == null)
-            {
-                throw new ArgumentNullException("handler");
-            }
-
-            var body = property.Body;
-            while (body.NodeType == ExpressionType.Convert || body.NodeType == ExpressionType.ConvertChecked)
-            {
-                body = ((UnaryExpression)body).Operand;
-            }
-
-            var member = body as MemberExpression;
-            if (member == null || member.Expression == null)
-            {
-                throw new ArgumentException("The expression must name an instance property: " + property, "property");
-            }
-
-            var owner = Expression.Lambda<Func<object>>(Expression.Convert(member.Expression, typeof(object))).Compile()();
-            var notifier = owner as INotifyPropertyChanged;
-            if (notifier == null)
-            {
-                throw new ArgumentException("'" + member.Member.Name + "' belongs to an object that does not report property changes.", "property");
-            }
-
-            string name = member.Member.Name;
-            notifier.PropertyChanged += (sender, args) =>
-            {
-                if (string.IsNullOrEmpty(args.PropertyName) || args.PropertyName == name)
-                {
-                    handler();
-                }
-            };
+            ReflectionUtilities.RegisterOnPropertyChangedHandler(property, handler);
         }
 
         protected void OnPropertyChanged(string propertyName)

@@ -13,8 +13,6 @@ namespace Obrotro.MetaInstaller.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal NonLocalizedResources() {
         }
@@ -33,65 +31,51 @@ namespace Obrotro.MetaInstaller.Properties {
             }
         }
         
-        /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         public static string OptionalComponentVdaPage_AppVDescription {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_AppVDescription", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_AppVDescription");
             }
         }
         
         public static string OptionalComponentVdaPage_CtxBackupDescription {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_CtxBackupDescription", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_CtxBackupDescription");
             }
         }
         
         public static string OptionalComponentVdaPage_McsIoDescription {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_McsIoDescription", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_McsIoDescription");
             }
         }
         
         public static string OptionalComponentVdaPage_OptionalVdaUpgradeAgentComponentDescription {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_OptionalVdaUpgradeAgentComponentDescription", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_OptionalVdaUpgradeAgentComponentDescription");
             }
         }
         
         public static string OptionalComponentVdaPage_RendezvousV2Description {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_RendezvousV2Description", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_RendezvousV2Description");
             }
         }
         
         public static string OptionalComponentVdaPage_UPLDescription {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_UPLDescription", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_UPLDescription");
             }
         }
         
         public static string OptionalComponentVdaPage_UpmDescription {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_UpmDescription", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_UpmDescription");
             }
         }
         
         public static string OptionalComponentVdaPage_UpmVdaPluginDescription {
             get {
-                return ResourceManager.GetString("OptionalComponentVdaPage_UpmVdaPluginDescription", resourceCulture);
+                return ResourceManager.GetString("OptionalComponentVdaPage_UpmVdaPluginDescription");
             }
         }
     }

@@ -13,8 +13,6 @@ namespace Obrotro.MetaInstaller.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal Resources() {
         }
@@ -33,53 +31,39 @@ namespace Obrotro.MetaInstaller.Properties {
             }
         }
         
-        /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         public static string CmdLineInvalidPort {
             get {
-                return ResourceManager.GetString("CmdLineInvalidPort", resourceCulture);
+                return ResourceManager.GetString("CmdLineInvalidPort");
             }
         }
         
         public static string NewerVersionDetected {
             get {
-                return ResourceManager.GetString("NewerVersionDetected", resourceCulture);
+                return ResourceManager.GetString("NewerVersionDetected");
             }
         }
         
         public static string TestAddressErrorAddressEmpty {
             get {
-                return ResourceManager.GetString("TestAddressErrorAddressEmpty", resourceCulture);
+                return ResourceManager.GetString("TestAddressErrorAddressEmpty");
             }
         }
         
         public static string TestSRServerErrorServerUnreachable {
             get {
-                return ResourceManager.GetString("TestSRServerErrorServerUnreachable", resourceCulture);
+                return ResourceManager.GetString("TestSRServerErrorServerUnreachable");
             }
         }
         
         public static string UnknownSADate {
             get {
-                return ResourceManager.GetString("UnknownSADate", resourceCulture);
+                return ResourceManager.GetString("UnknownSADate");
             }
         }
         
         public static string UnsupportedDetectedSPAInstallationUsingSPAMI {
             get {
-                return ResourceManager.GetString("UnsupportedDetectedSPAInstallationUsingSPAMI", resourceCulture);
+                return ResourceManager.GetString("UnsupportedDetectedSPAInstallationUsingSPAMI");
             }
         }
     }

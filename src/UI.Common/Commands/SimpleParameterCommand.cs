@@ -21,11 +21,6 @@ namespace Obrotro.MetaInstaller.UI.Common.Commands
 
         public SimpleParameterCommand(Action<object> execute, Func<object, bool> canExecute)
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-
             _execute = execute;
             _canExecute = canExecute;
         }

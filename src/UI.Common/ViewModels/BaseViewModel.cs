@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Reflection;
+using Obrotro.Console.Common;
 
 namespace Obrotro.MetaInstaller.UI.Common.ViewModels
 {
@@ -19,7 +20,7 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
         /// </summary>
         protected void OnPropertyChanged<T>(Expression<Func<T>> property)
         {
-            this.RaisePropertyChanged(GetMember(property).Member.Name);
+            this.RaisePropertyChanged(ReflectionUtilities.GetPropertyName(property));
         }
 
         /// <summary>
@@ -44,8 +45,8 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
         /// </summary>
         protected void OnPropertyChanged<T>(Expression<Func<T>> target, T value, Expression<Func<T>> property)
         {
-            var member = GetMember(target);
-            var owner = member.Expression == null ? null : Evaluate(member.Expression);
+            var member = ReflectionUtilities.GetMember(target);
+            var owner = ReflectionUtilities.GetOwner(member);
             if (owner == null && !IsStatic(member.Member))
             {
                 throw new InvalidOperationException(
@@ -78,34 +79,7 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
         /// </summary>
         protected void RegisterOnPropertyChangedHandler<T>(Expression<Func<T>> property, Action handler)
         {
-            if (handler == null)
-            {
-                throw new ArgumentNullException("handler");
-            }
-
-            var member = GetMember(property);
-            var owner = member.Expression == null ? null : Evaluate(member.Expression);
-            if (owner == null)
-            {
-                return;
-            }
-
-            var notifier = owner as INotifyPropertyChanged;
-            if (notifier == null)
-            {
-                throw new ArgumentException(
-                    "'" + member.Member.Name + "' belongs to " + owner.GetType().FullName + ", which does not report property changes.",
-                    "property");
-            }
-
-            string name = member.Member.Name;
-            notifier.PropertyChanged += (sender, args) =>
-            {
-                if (string.IsNullOrEmpty(args.PropertyName) || args.PropertyName == name)
-                {
-                    handler();
-                }
-            };
+            ReflectionUtilities.RegisterOnPropertyChangedHandler(property, handler);
         }
 
         private void RaisePropertyChanged(string propertyName)
@@ -115,80 +89,6 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
             {
                 propertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
-        }
-
-        private static MemberExpression GetMember(LambdaExpression expression)
-        {
-            if (expression == null)
-            {
-                throw new ArgumentNullException("expression");
-            }
-
-            var body = expression.Body;
-            while (body.NodeType == ExpressionType.Convert || body.NodeType == ExpressionType.ConvertChecked)
-            {
-                body = ((UnaryExpression)body).Operand;
-            }
-
-            var member = body as MemberExpression;
-            if (member == null || !(member.Member is PropertyInfo || member.Member is FieldInfo))
-            {
-                throw new ArgumentException("The expression must name a property or a field: " + expression, "expression");
-            }
-
-            return member;
-        }
-
-        /// <summary>
-        /// Evaluates the part of a member expression that gives the object holding the member.
-        /// Returns null when an object on the way is null.
-        /// </summary>
-        private static object Evaluate(Expression expression)
-        {
-            switch (expression.NodeType)
-            {
-                case ExpressionType.Constant:
-                    return ((ConstantExpression)expression).Value;
-
-                case ExpressionType.Convert:
-                case ExpressionType.ConvertChecked:
-                case ExpressionType.TypeAs:
-                    var operand = Evaluate(((UnaryExpression)expression).Operand);
-                    if (operand == null || expression.Type.IsInstanceOfType(operand))
-                    {
-                        return operand;
-                    }
-
-                    break;
-
-                case ExpressionType.MemberAccess:
-                    var member = (MemberExpression)expression;
-                    object owner = null;
-                    if (member.Expression != null)
-                    {
-                        owner = Evaluate(member.Expression);
-                        if (owner == null)
-                        {
-                            return null;
-                        }
-                    }
-
-                    var propertyInfo = member.Member as PropertyInfo;
-                    if (propertyInfo != null)
-                    {
-                        return propertyInfo.GetValue(owner, null);
-                    }
-
-                    var fieldInfo = member.Member as FieldInfo;
-                    if (fieldInfo != null)
-                    {
-                        return fieldInfo.GetValue(owner);
-                    }
-
-                    break;
-            }
-
-            return Expression.Lambda<Func<object>>(Expression.Convert(expression, typeof(object))).Compile()();
         }
 
         private static bool IsStatic(MemberInfo member)

@@ -13,8 +13,6 @@ namespace Obrotro.MetaInstaller.WizardFramework.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal Resources() {
         }
@@ -33,53 +31,39 @@ namespace Obrotro.MetaInstaller.WizardFramework.Properties {
             }
         }
         
-        /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         public static string CancelDialogText {
             get {
-                return ResourceManager.GetString("CancelDialogText", resourceCulture);
+                return ResourceManager.GetString("CancelDialogText");
             }
         }
         
         public static string DefaultBack {
             get {
-                return ResourceManager.GetString("DefaultBack", resourceCulture);
+                return ResourceManager.GetString("DefaultBack");
             }
         }
         
         public static string DefaultCancel {
             get {
-                return ResourceManager.GetString("DefaultCancel", resourceCulture);
+                return ResourceManager.GetString("DefaultCancel");
             }
         }
         
         public static string DefaultFinish {
             get {
-                return ResourceManager.GetString("DefaultFinish", resourceCulture);
+                return ResourceManager.GetString("DefaultFinish");
             }
         }
         
         public static string DefaultNext {
             get {
-                return ResourceManager.GetString("DefaultNext", resourceCulture);
+                return ResourceManager.GetString("DefaultNext");
             }
         }
         
         public static string DefaultRestore {
             get {
-                return ResourceManager.GetString("DefaultRestore", resourceCulture);
+                return ResourceManager.GetString("DefaultRestore");
             }
         }
     }

@@ -28,16 +28,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
         /// <param name="dataModel">The data model whose firewall options the group joins while it is selected.</param>
         public ComponentGroupViewModel(IInstallableComponentGroup componentGroup, BaseDataModel dataModel)
         {
-            if (componentGroup == null)
-            {
-                throw new ArgumentNullException("componentGroup");
-            }
-
-            if (dataModel == null)
-            {
-                throw new ArgumentNullException("dataModel");
-            }
-
             ComponentGroup = componentGroup;
             _dataModel = dataModel;
             _enabled = true;
