@@ -227,31 +227,42 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 {
                     using (var client = _listener.AcceptTcpClient())
                     {
-                        Stream stream = client.GetStream();
-                        if (_certificate != null)
+                        try
                         {
-                            var ssl = new SslStream(stream);
-                            ssl.AuthenticateAsServer(_certificate);
-                            stream = ssl;
+                            Answer(client.GetStream(), status);
                         }
-
-                        if (status != null)
+                        catch (Exception)
                         {
-                            var reader = new StreamReader(stream);
-                            Request = reader.ReadLine();
-                            while (!string.IsNullOrEmpty(reader.ReadLine()))
-                            {
-                            }
-
-                            var answer = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                            stream.Write(answer, 0, answer.Length);
+                            // A client broke off (a TLS handshake tried again, say): the server takes the next one.
                         }
                     }
                 }
             }
             catch (Exception)
             {
-                // The server was stopped (or a client broke off): its thread must not end the test run.
+                // The server was stopped: its thread must not end the test run.
+            }
+        }
+
+        private void Answer(Stream stream, string status)
+        {
+            if (_certificate != null)
+            {
+                var ssl = new SslStream(stream);
+                ssl.AuthenticateAsServer(_certificate);
+                stream = ssl;
+            }
+
+            if (status != null)
+            {
+                var reader = new StreamReader(stream);
+                Request = reader.ReadLine();
+                while (!string.IsNullOrEmpty(reader.ReadLine()))
+                {
+                }
+
+                var answer = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                stream.Write(answer, 0, answer.Length);
             }
         }
     }
