@@ -40,7 +40,7 @@ namespace Obrotro.MetaInstaller
         public LicenseServerInformation(string address, string port, MsiVersion serverVersion, string currentFeature, IEnumerable<KeyValuePair<string, string>> licenses)
         {
             var licenseList = (licenses ?? Enumerable.Empty<KeyValuePair<string, string>>()).ToList();
-            var productLicenses = licenseList.Where(l => l.Key.IndexOf(ExpressMarker, StringComparison.OrdinalIgnoreCase) < 0).ToList();
+            var productLicenses = licenseList.Where(l => !IsExpress(l.Key)).ToList();
             var best = productLicenses.OrderByDescending(l => l.Value, StringComparer.Ordinal).FirstOrDefault();
             var current = licenseList.FirstOrDefault(l => string.Equals(l.Key, currentFeature, StringComparison.OrdinalIgnoreCase));
             var named = !string.IsNullOrEmpty(address);
@@ -51,7 +51,7 @@ namespace Obrotro.MetaInstaller
             this.LicenseServerCompatible = !named || (serverVersion != null && serverVersion >= MinimumLicenseServerVersion);
             // With a named license server, the site's Express feature counts when no license file names a product license.
             this.ExpressLicense = productLicenses.Count == 0
-                && (licenseList.Count > 0 || (named && (currentFeature ?? string.Empty).IndexOf(ExpressMarker, StringComparison.OrdinalIgnoreCase) >= 0));
+                && (licenseList.Count > 0 || (named && IsExpress(currentFeature ?? string.Empty)));
             this.CurrentLicenseFeature = currentFeature ?? string.Empty;
             this.AvailableLicenseFeature = best.Key ?? string.Empty;
             this.AvailableLicenseSADate = best.Value ?? string.Empty;
@@ -144,10 +144,20 @@ namespace Obrotro.MetaInstaller
             return new LicenseServerInformation(address, port, serverVersion, currentFeature, ReadLicenses(folder));
         }
 
-        /// <returns>The licenses, or null when the folder is missing or cannot be read.</returns>
+        private static bool IsExpress(string feature)
+        {
+            return feature.IndexOf(ExpressMarker, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        /// <returns>The licenses, or null when no folder is known or it is missing or cannot be read.</returns>
         private static IEnumerable<KeyValuePair<string, string>> ReadLicenses(string folder)
         {
             var licenses = new List<KeyValuePair<string, string>>();
+            if (string.IsNullOrEmpty(folder))
+            {
+                return null;
+            }
+
             string[] files;
             try
             {
