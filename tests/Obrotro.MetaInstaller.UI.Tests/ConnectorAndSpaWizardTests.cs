@@ -85,7 +85,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
             wizard.NextTo<SPASummaryPageViewModel>();
             var finished = wizard.NextTo<SPAFinishedPageViewModel>();
-            Machine.Until(() => finished.LaunchSPAAdminConsoleEnabled && finished.LaunchSPAAdminConsole);
+            Assert.True(finished.LaunchSPAAdminConsoleEnabled && finished.LaunchSPAAdminConsole);
             var msiexec = File.ReadAllText(Machine.MsiexecLog);
             Assert.Contains("SecurePrivateAccess_x64.msi", msiexec);
             Assert.Equal(sqlExpress, msiexec.Contains("SQLEXPR_x64.msi"));

@@ -3,6 +3,7 @@
 namespace Obrotro.MetaInstaller.UI.Tests
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.IO;
@@ -61,6 +62,8 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
         public static string MsiexecLog { get; private set; }
 
+        public static UiThread UiThread { get; } = new UiThread();
+
         public static User User { get; private set; }
 
         public static InstallResult? ExitResult { get; private set; }
@@ -77,6 +80,9 @@ namespace Obrotro.MetaInstaller.UI.Tests
         /// </summary>
         public static void Start(ProductName product, params string[] args)
         {
+            // The test thread is the UI thread; the background work of the test before has ended.
+            SynchronizationContext.SetSynchronizationContext(UiThread);
+            Until(() => UiThread.Idle);
             Uninstall();
             foreach (var name in OlderRelease ?? new string[0])
             {
@@ -135,7 +141,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
         /// <summary>
         /// Presses Next (accepting the EULA) until the wizard shows a <typeparamref name="T"/>, waiting while the progress
-        /// page installs and until the finish page has taken the result.
+        /// page installs.
         /// </summary>
         public static T NextTo<T>(this MainWindowViewModel wizard) where T : WizardPage
         {
@@ -148,20 +154,22 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 }
 
                 wizard.Next();
-                Until(() => !(wizard.CurrentPage is ProgressPageViewModel) && (wizard.CurrentPage as FinishedPageViewModel)?.State != FinishedState.NotStarted);
+                Until(() => !(wizard.CurrentPage is ProgressPageViewModel));
             }
 
             return Assert.IsAssignableFrom<T>(wizard.CurrentPage);
         }
 
         /// <summary>
-        /// Waits (up to 30 s) for <paramref name="condition"/>, which a page meets on a background thread.
+        /// Waits (up to 30 s) for <paramref name="condition"/>, which a page meets on a background thread; meanwhile the
+        /// test thread, as the UI thread, runs what that work hands back.
         /// </summary>
         public static void Until(Func<bool> condition)
         {
+            UiThread.Run(0);
             for (var i = 0; i < 600 && !condition(); i++)
             {
-                Thread.Sleep(50);
+                UiThread.Run(50);
             }
 
             Assert.True(condition());
@@ -181,6 +189,52 @@ namespace Obrotro.MetaInstaller.UI.Tests
             }
 
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Classes\Installer\UpgradeCodes", false);
+        }
+    }
+
+    /// <summary>
+    /// The wizard's UI thread, as WPF's dispatcher makes it on Windows: what a page's background work hands back (a
+    /// BackgroundWorker's completion) waits for the test thread, which runs it between the user's steps.
+    /// </summary>
+    internal sealed class UiThread : SynchronizationContext
+    {
+        private readonly BlockingCollection<Action> _posted = new BlockingCollection<Action>();
+        private int _operations;
+
+        /// <summary>
+        /// Gets a value indicating whether no background work is running and nothing it handed back waits.
+        /// </summary>
+        public bool Idle
+        {
+            get { return _operations == 0 && _posted.Count == 0; }
+        }
+
+        public override void OperationStarted()
+        {
+            Interlocked.Increment(ref _operations);
+        }
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref _operations);
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _posted.Add(() => d(state));
+        }
+
+        /// <summary>
+        /// Runs what was handed back, waiting up to <paramref name="millisecondsTimeout"/> for the first of it.
+        /// </summary>
+        public void Run(int millisecondsTimeout)
+        {
+            Action callback;
+            while (_posted.TryTake(out callback, millisecondsTimeout))
+            {
+                callback();
+                millisecondsTimeout = 0;
+            }
         }
     }
 

@@ -104,7 +104,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
             var finished = wizard.NextTo<ServerFinishedPageViewModel>();
             Assert.Contains("CONTROLLERS=127.0.0.1", File.ReadAllText(Machine.MsiexecLog));
-            Machine.Until(() => finished.LaunchWebStudio);
+            Assert.True(finished.LaunchWebStudio);
             wizard.CloseCommand.Execute(null);
             Machine.Until(() => File.Exists(launched));
         }

@@ -130,7 +130,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
 
             Assert.Equal(InstallResult.Failure, finished.Result);
             Assert.Equal(FinishedState.Failed, finished.State);
-            Machine.Until(() => finished.OpenLog);
+            Assert.True(finished.OpenLog);
             Assert.True(finished.CompoGroupsFailed);
             Assert.Contains(typeof(FinishedPageViewModel).Namespace + ".ExceptionViewModel", Machine.User.Messages);
         }
