@@ -128,6 +128,26 @@ namespace Obrotro.MetaInstaller.UI.Tests
         }
 
         [Fact]
+        public void LoggingDatabaseTestWithASqlLoginAgainstAnInstanceThatIsNoSqlServerFailsAndKeepsNextOff()
+        {
+            var wizard = Machine.StartWizard(ProductName.SR, "SRSERVER");
+            var database = wizard.NextTo<SRDatabaseAndServerConfigPageViewModel>();
+            database.EnableSQLServerAuthentication = true;
+            database.CurrentSRSQLUserName.Address = "sa";
+            SRDatabaseAndServerConfigPageViewModel.SQLPasswordChanged("Secret-1", new NetworkCredential(string.Empty, "Secret-1").SecurePassword);
+            var logging = wizard.Page<SRLoggingConfigPageViewModel>();
+            logging.CurrentSRLoggingDatabaseName.Address = "SessionRecordingLogging";
+            using (var listener = new Listener(null))
+            {
+                database.CurrentSRInstanceName.Address = "127.0.0.1," + listener.Port;
+                Test(logging.TestCommand, logging.CurrentSRLoggingDatabaseName);
+            }
+
+            Assert.False(logging.CurrentSRLoggingDatabaseName.TestSuccess);
+            Assert.False(logging.NextButtonEnabled);
+        }
+
+        [Fact]
         public void AgentServerProtocolAndPortReachUserPrefs()
         {
             var agent = Machine.StartWizard(ProductName.SR, "SRAGENT").NextTo<SRAgentConfigPageViewModel>();

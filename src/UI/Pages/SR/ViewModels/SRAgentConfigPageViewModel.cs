@@ -356,6 +356,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
                 webRequest.Timeout = 20000;
                 webRequest.KeepAlive = false;
                 WebResponse response = webRequest.GetResponse();
+                response.Close();
                 success = true;
             }
             catch (WebException webEx)
@@ -372,6 +373,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
                     return success;
                 }
                 int getStatusCode = (int)((HttpWebResponse)webEx.Response).StatusCode;
+                webEx.Response.Close();
                 if (getStatusCode <= 500)
                 {
                     success = true;

@@ -360,8 +360,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
             }
             else
             {
-                // If instance is invalid then still return valid to the logging database since it is not required.
-                currentSRLoggingAuthToken.TestSuccess = true;
+                currentSRLoggingAuthToken.TestSuccess = false;
             }
         }
 
@@ -411,7 +410,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
         {
             this.CurrentSRInstanceName.Testing = false;
             this.CurrentSRLoggingDatabaseName.Testing = false;
-            CommandManager.InvalidateRequerySuggested();
+            SimpleParameterCommand.InvalidateRequerySuggested();
         }
 
         /// <summary>

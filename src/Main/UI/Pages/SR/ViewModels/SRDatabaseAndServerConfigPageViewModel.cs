@@ -516,7 +516,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
         {
             if (srServer != null && (SRServerFeature != null || SRDatabaseFeature != null))
             {
-                return InstallationEnvironment.InstallationMode == InstallMode.Fresh && srServer.IsSelected && (SRServerFeature.IsSelected || SRDatabaseFeature.IsSelected);
+                return InstallationEnvironment.InstallationMode == InstallMode.Fresh && srServer.IsSelected && ((SRServerFeature != null && SRServerFeature.IsSelected) || (SRDatabaseFeature != null && SRDatabaseFeature.IsSelected));
             }
 
             return InstallationEnvironment.InstallationMode == InstallMode.Fresh;
