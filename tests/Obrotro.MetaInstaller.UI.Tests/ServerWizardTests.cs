@@ -258,7 +258,10 @@ namespace Obrotro.MetaInstaller.UI.Tests
             var wizard = Start("LICENSESERVER");
             var page = wizard.NextTo<LicenseServerComplianceViewModel>();
             Assert.False(page.NextButtonEnabled);
+            page.CallHomeChecked = true;
             page.CeipChecked = true;
+            page.CallHomeChecked = false; // a radio group unchecks the choice before
+            Assert.False(page.NeitherChecked);
             wizard.NextTo<ServerFinishedPageViewModel>();
             Assert.Equal("CEIP", Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + LicensingKey + @"\Telemetry", "Mode", null));
         }

@@ -141,6 +141,17 @@ namespace Obrotro.MetaInstaller.UI.Tests
             }
         }
 
+        [Fact]
+        public void ControllerGivenByAShortHostNameIsTestedAndNotTakenForEmpty()
+        {
+            var page = StartVda().NextTo<VdaControllerPageViewModel>();
+            page.CurrentServerAddr.Address = "ddc1";
+            page.AddCommand.Execute(page.CurrentServerAddr);
+            var added = page.AddressesCollection.Single();
+            Machine.Until(() => !added.Testing);
+            Assert.NotEqual(string.Format(CultureInfo.CurrentCulture, Obrotro.MetaInstaller.Properties.Resources.TestAddressErrorAddressEmpty, "ddc1"), added.ErrorMessage);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

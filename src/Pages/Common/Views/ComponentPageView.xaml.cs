@@ -84,6 +84,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
         {
             if (this.DataContext is ComponentPageViewModel viewModel)
             {
+                viewModel.AvailableComponentGroups.ForEach(x => x.IsSelectedChangedEvent -= this.OnComponentGroupSelectionChanged);
                 viewModel.AvailableComponentGroups.ForEach(x => x.IsSelectedChangedEvent += this.OnComponentGroupSelectionChanged);
             }
 

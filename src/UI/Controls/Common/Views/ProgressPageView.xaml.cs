@@ -96,9 +96,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
             newViewModel.InstallActionStarted += (o, e) =>
             {
                 // Update  focus to reflect component install/removal progress
-                newViewModel.ComponentGroups.ForEach(x => x.PropertyChanged += ProgressChanged);
-                newViewModel.Prerequisites.ForEach(x => x.PropertyChanged += ProgressChanged);
-                newViewModel.PostInstallTasks.ForEach(x => x.PropertyChanged += ProgressChanged);
+                newViewModel.ComponentGroups.ForEach(x => { x.PropertyChanged -= ProgressChanged; x.PropertyChanged += ProgressChanged; });
+                newViewModel.Prerequisites.ForEach(x => { x.PropertyChanged -= ProgressChanged; x.PropertyChanged += ProgressChanged; });
+                newViewModel.PostInstallTasks.ForEach(x => { x.PropertyChanged -= ProgressChanged; x.PropertyChanged += ProgressChanged; });
             };
         }
 

@@ -59,6 +59,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
             {
                 Log.TraceErr("$ERR: Unable to open the link {0}", e.Message);
             }
+
+            processToRun.Dispose();
 		}
 	}
 }

@@ -102,6 +102,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                 Log.TraceErr(ex.ToString());
                 Log.TraceErr(ex.StackTrace);
             }
+
+            eulaProcess.Dispose();
         }
 
         public override Result PageActivate(WizardOperation action)

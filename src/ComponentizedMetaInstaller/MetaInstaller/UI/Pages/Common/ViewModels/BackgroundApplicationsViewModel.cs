@@ -145,7 +145,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                 {
                     appNames += string.Format(
                         CultureInfo.CurrentCulture,
-                        "{0} {1} {2} {3}",
+                        "{0} {1} {2} {3} ",
                         err.ProcessId,
                         err.WindowTitle,
                         err.ProcessName,

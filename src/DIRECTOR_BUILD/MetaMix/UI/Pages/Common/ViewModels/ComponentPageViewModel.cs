@@ -517,12 +517,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                 {
                     // if user are left w/o any components it mostly becaused
                     // no component group can be installed on this machine
-                    bool atLeast1 = true;
+                    bool atLeast1 = false;
                     foreach (ComponentGroupViewModel componentGroupViewModel in this.BaseDataModel.ComponentGroups)
                     {
-                        if (!componentGroupViewModel.ComponentGroup.CanInstallOnThisMachine())
+                        if (componentGroupViewModel.ComponentGroup.CanInstallOnThisMachine())
                         {
-                            atLeast1 = false;
+                            atLeast1 = true;
                         }
                     }
                     if (!atLeast1)

@@ -702,6 +702,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                 catch (Exception e)
                 {
                     Log.TraceErr("Failed to initiate a restart, exception: {0}", e.Message);
+                    return;
                 }
 
                 // Sleep this thread until the reboot actually occurs, so there is no chance

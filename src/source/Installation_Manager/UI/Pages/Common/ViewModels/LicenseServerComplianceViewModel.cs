@@ -139,8 +139,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             {
                 this.NextButtonEnabled = true;
                 OnPropertyChanged<bool>(ref _callHomeChecked, value, () => CallHomeChecked);
-                OnPropertyChanged<bool>(ref _ceipChecked, !value, () => CeipChecked);
-                OnPropertyChanged<bool>(ref _neitherChecked, !value, () => NeitherChecked);
+                OnPropertyChanged<bool>(ref _ceipChecked, _ceipChecked && !value, () => CeipChecked);
+                OnPropertyChanged<bool>(ref _neitherChecked, _neitherChecked && !value, () => NeitherChecked);
             }
         }
 
@@ -151,8 +151,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             {
                 this.NextButtonEnabled = true;
                 OnPropertyChanged<bool>(ref _ceipChecked, value, () => CeipChecked);
-                OnPropertyChanged<bool>(ref _callHomeChecked, !value, () => CallHomeChecked);
-                OnPropertyChanged<bool>(ref _neitherChecked, !value, () => NeitherChecked);
+                OnPropertyChanged<bool>(ref _callHomeChecked, _callHomeChecked && !value, () => CallHomeChecked);
+                OnPropertyChanged<bool>(ref _neitherChecked, _neitherChecked && !value, () => NeitherChecked);
             }
         }
 
@@ -162,8 +162,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             set
             {
                 this.NextButtonEnabled = true;
-                OnPropertyChanged<bool>(ref _ceipChecked, !value, () => CeipChecked);
-                OnPropertyChanged<bool>(ref _callHomeChecked, !value, () => CallHomeChecked);
+                OnPropertyChanged<bool>(ref _ceipChecked, _ceipChecked && !value, () => CeipChecked);
+                OnPropertyChanged<bool>(ref _callHomeChecked, _callHomeChecked && !value, () => CallHomeChecked);
                 OnPropertyChanged<bool>(ref _neitherChecked, value, () => NeitherChecked);
             }
         }
@@ -203,7 +203,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             if ((action == WizardOperation.Next) &&
                 (BaseDataModel.Result == Obrotro.MetaInstaller.InstallResult.Success))
             {
-                _lsComponent.IsConfigured();
+                GetLSComponent().IsConfigured();
                 _lsComponent.Configure(InstallationEnvironment.Manager.InstallContext);
             }
             base.PageValidate(action);

@@ -111,6 +111,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             {
                 Log.TraceException(ex);
             }
+
+            process.Dispose();
         }
     }
 }

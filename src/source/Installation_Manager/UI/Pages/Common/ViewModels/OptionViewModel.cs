@@ -181,7 +181,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             get
             {
                 int shortcutPosition = Title.IndexOf("_", StringComparison.OrdinalIgnoreCase);
-                if (shortcutPosition < Title.Length - 1)
+                if (shortcutPosition >= 0 && shortcutPosition < Title.Length - 1)
                 {
                     return string.Format(CultureInfo.CurrentCulture, PageStrings.ListBoxItem_SelectionShortcutKey_AutomationName, Title.Substring(shortcutPosition + 1, 1));
                 }

@@ -261,7 +261,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
 
             try
             {
-                if (address.Length < 7)
+                if (string.IsNullOrWhiteSpace(address))
                 {
                    errorMessage = string.Format(CultureInfo.CurrentCulture, Properties.Resources.TestAddressErrorAddressEmpty, address);
                    return false;
