@@ -80,10 +80,14 @@ namespace Obrotro.MetaInstaller.UI.Tests
             var wizard = Machine.StartWizard(ProductName.SPA, "SPA");
             var option = wizard.NextTo<SPAOptionalComponentPageViewModel>().ListOfOptions.Single();
             Assert.True(option.IsSelected && InstallationEnvironment.UserPrefs.InstallSqlServer);
+            wizard.Next();
+            wizard.BackCommand.Execute(null);
             option.IsSelected = sqlExpress;
             Assert.Equal(sqlExpress, InstallationEnvironment.UserPrefs.InstallSqlServer);
 
             wizard.NextTo<SPASummaryPageViewModel>();
+            var broker = InstallationEnvironment.AvailableInstallationGroups.Single(group => group is Obrotro.MetaInstaller.SPA.ComponentGroups.SPABrokerComponentGroup);
+            Assert.Equal(sqlExpress ? 1 : 0, broker.Components.Count(component => component is Obrotro.MetaInstaller.Prerequisites.SqlExpressComponent));
             var finished = wizard.NextTo<SPAFinishedPageViewModel>();
             Assert.True(finished.LaunchSPAAdminConsoleEnabled && finished.LaunchSPAAdminConsole);
             var msiexec = File.ReadAllText(Machine.MsiexecLog);

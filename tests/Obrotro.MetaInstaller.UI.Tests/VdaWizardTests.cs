@@ -51,9 +51,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 {
                     // A well-formed unexpired enrollment token reaches the enrollment package, and not the program's log.
                     var page = (VdaControllerPageViewModel)wizard.CurrentPage;
-                    var exp = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
-                    var jwt = string.Join(".", new[] { "{\"alg\":\"RS256\"}", "{\"exp\":" + exp + ",\"jti\":\"" + Guid.NewGuid() + "\"}", "signature" }
-                        .Select(part => Convert.ToBase64String(Encoding.UTF8.GetBytes(part)).TrimEnd('=').Replace('+', '-').Replace('/', '_')));
+                    var jwt = EnrollmentToken();
                     page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.WebSocketVda);
                     page.Token = jwt;
                     wizard.Next();
@@ -81,6 +79,16 @@ namespace Obrotro.MetaInstaller.UI.Tests
             wizard.Next();
             Assert.False(InstallationEnvironment.UserPrefs.OptionalComponentCtxBackup);
             Assert.DoesNotContain(backup, VdaGroup().Components);
+        }
+
+        [Fact]
+        public void InstalledUpgradeAgentStaysInTheVdaWhenTheEnvironmentResetsTheOptionalComponents()
+        {
+            Machine.OlderRelease = new[] { "{25C3B7AE-7002-4DA9-AD21-20E79792A33B}" };
+            var wizard = StartVda();
+            wizard.NextTo<VdaOptionalComponentPageViewModel>();
+            wizard.Next();
+            Assert.Contains(InstallationEnvironment.Manager.GetComponent<VdaUpgradeAgentComponent>(), VdaGroup().Components);
         }
 
         [Theory]
@@ -231,6 +239,25 @@ namespace Obrotro.MetaInstaller.UI.Tests
             }
         }
 
+        [Fact]
+        public void RemotePCTokenComponentIsTakenOutWhenTheAddressTypeChangesAfterNext()
+        {
+            using (new RegistryValue(@"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", "WinNT"))
+            {
+                var wizard = Machine.StartWizard(ProductName.RemotePC, "VDA");
+                var page = wizard.NextTo<VdaControllerPageViewModel>();
+                page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.WebSocketVda);
+                page.Token = EnrollmentToken();
+                wizard.Next();
+                wizard.BackCommand.Execute(null);
+                page.AddressType = page.ComboOptions.Single(o => o.TypeOfAddress == AddressType.ConfigureLater);
+                Machine.User.Answer = true;
+                wizard.Next();
+                var remotePC = InstallationEnvironment.Manager.ComponentGroups.OfType<RemotePCComponentGroup>().Single();
+                Assert.DoesNotContain(InstallationEnvironment.Manager.GetComponent<WebSocketTokenComponent>(), remotePC.Components);
+            }
+        }
+
         /// <summary>
         /// Starts the VDA wizard as a new run does: the optional-components page keeps the last environment in a static.
         /// </summary>
@@ -238,6 +265,16 @@ namespace Obrotro.MetaInstaller.UI.Tests
         {
             typeof(VdaOptionalComponentPageViewModel).GetProperty("PreviouslySelectedEnvMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             return Machine.StartWizard(ProductName.Vda, "VDA");
+        }
+
+        /// <summary>
+        /// A well-formed enrollment token that expires in an hour.
+        /// </summary>
+        private static string EnrollmentToken()
+        {
+            var exp = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
+            return string.Join(".", new[] { "{\"alg\":\"RS256\"}", "{\"exp\":" + exp + ",\"jti\":\"" + Guid.NewGuid() + "\"}", "signature" }
+                .Select(part => Convert.ToBase64String(Encoding.UTF8.GetBytes(part)).TrimEnd('=').Replace('+', '-').Replace('/', '_')));
         }
 
         private static IInstallableComponentGroup VdaGroup()

@@ -452,8 +452,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                         group.Components.Add(InstallationEnvironment.Manager.GetComponent(typeof(McsIoComponent)));
                     }
 
-                    if (InstallationEnvironment.UserPrefs.OptionalComponentVdaUpgradeAgentComponent)
+                    if (InstallationEnvironment.UserPrefs.OptionalComponentVdaUpgradeAgentComponent || InstallationEnvironment.Manager.GetComponent(typeof(VdaUpgradeAgentComponent)).AVersionIsInstalled)
                     {
+                        InstallationEnvironment.UserPrefs.OptionalComponentVdaUpgradeAgentComponent = true;
                         group.Components.Add(InstallationEnvironment.Manager.GetComponent(typeof(VdaUpgradeAgentComponent)));
                     }
 
@@ -511,8 +512,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                         group.Components.Add(InstallationEnvironment.Manager.GetComponent(typeof (McsIoComponent)));
                     }
 
-                    if (InstallationEnvironment.UserPrefs.OptionalComponentVdaUpgradeAgentComponent)
+                    if (InstallationEnvironment.UserPrefs.OptionalComponentVdaUpgradeAgentComponent || InstallationEnvironment.Manager.GetComponent(typeof (VdaUpgradeAgentComponent)).AVersionIsInstalled)
                     {
+                        InstallationEnvironment.UserPrefs.OptionalComponentVdaUpgradeAgentComponent = true;
                         group.Components.Add(InstallationEnvironment.Manager.GetComponent(typeof (VdaUpgradeAgentComponent)));
                     }
 

@@ -38,6 +38,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 Log.TraceErr(ex.ToString());
                 Log.TraceErr(ex.StackTrace);
             }
+
+            p.Dispose();
         }
     }
 }

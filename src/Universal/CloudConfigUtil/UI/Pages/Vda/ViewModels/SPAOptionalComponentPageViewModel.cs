@@ -139,6 +139,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
             {
                 if (group is SPABrokerComponentGroup)
                 {
+                    group.Components.Remove(InstallationEnvironment.Manager.GetComponent(typeof(SqlExpressComponent)));
                     if (UserPrefs.InstallSqlServer)
                     {
                         group.Components.Add(InstallationEnvironment.Manager

@@ -63,6 +63,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.Views
             var pageViewModel = DataContext as EnvironmentPageViewModel;
             if (pageViewModel != null)
             {
+                pageViewModel.OnMainWindowsLostKeyboardFocus -= OnMainWindowsLostKeyboardFocus;
                 pageViewModel.OnMainWindowsLostKeyboardFocus += OnMainWindowsLostKeyboardFocus;
             }
         }

@@ -28,6 +28,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.Views
             var pageViewModel = this.DataContext as PortPageViewModel;
             if (pageViewModel != null)
             {
+                pageViewModel.OnMainWindowsLostKeyboardFocus -= OnMainWindowsLostKeyboardFocus;
                 pageViewModel.OnMainWindowsLostKeyboardFocus += OnMainWindowsLostKeyboardFocus;
             }
         }

@@ -32,6 +32,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.Views
             if (viewModel != null)
             {
                 viewModel.OnMainWindowsLostKeyboardFocus += (o, args) => { this.cmbAddressType.Focus(); };
+                viewModel.OnTestCompleted -= this.OnTestCompleted;
                 viewModel.OnTestCompleted += this.OnTestCompleted;
             }
         }

@@ -221,7 +221,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                     NextButtonEnabled = !CurrentActiveDirectoryAddress.Guid.Equals(Guid.Empty);
                     break;
                 case ControllerAddressType.WebSocketVda:
-                    NextButtonEnabled = false;
+                    NextButtonEnabled = CoreUtilities.ValidateVdaWebToken(Token, out _);
                     break;
                 default:
                     NextButtonEnabled = true;
@@ -340,7 +340,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
         {
             foreach (var installationGroup in InstallationEnvironment.AvailableInstallationGroups)
             {
-                if (installationGroup is XdsComponentGroup || installationGroup is RdsComponentGroup)
+                if (installationGroup is XdsComponentGroup || installationGroup is RdsComponentGroup || installationGroup is RemotePCComponentGroup)
                 {
                     var webToken = InstallationEnvironment.Manager.GetComponent(typeof(WebSocketTokenComponent));
                     installationGroup.Components.Remove(webToken);
