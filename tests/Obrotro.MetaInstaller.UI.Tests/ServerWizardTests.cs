@@ -216,6 +216,21 @@ namespace Obrotro.MetaInstaller.UI.Tests
         }
 
         [Fact]
+        public void FeaturesPageOnADomainControllerWithoutTheControllerGroupFollowsDirectorAndGoesOn()
+        {
+            using (new RegistryValue(@"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", "LanmanNT"))
+            {
+                var wizard = Start("DESKTOPDIRECTOR");
+                var features = wizard.NextTo<ServerFeaturesPageViewModel>();
+                Assert.Null(features.ControllerGroup);
+                features.DirectorGroup.IsSelected = false;
+                features.DirectorGroup.IsSelected = true;
+                wizard.Next();
+                Assert.NotSame(features, wizard.CurrentPage);
+            }
+        }
+
+        [Fact]
         public void FeaturesPageOptionsDecideThePrerequisitesToInstall()
         {
             var wizard = Start("CONTROLLER,DESKTOPDIRECTOR");

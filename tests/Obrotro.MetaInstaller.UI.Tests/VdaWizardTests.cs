@@ -318,43 +318,5 @@ namespace Obrotro.MetaInstaller.UI.Tests
             wizard.NextTo<FinishedPageViewModel>();
             return pages;
         }
-
-        /// <summary>
-        /// Sets a value of the machine's registry for a test and puts the old one back afterwards.
-        /// </summary>
-        private sealed class RegistryValue : IDisposable
-        {
-            private readonly string _key;
-            private readonly string _name;
-            private readonly object _old;
-
-            public RegistryValue(string key, string name, string value)
-            {
-                // The test machine's own set-up of the registry comes first.
-                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Machine).TypeHandle);
-                _key = key;
-                _name = name;
-                using (var registryKey = Registry.LocalMachine.CreateSubKey(key))
-                {
-                    _old = registryKey.GetValue(name);
-                    registryKey.SetValue(name, value);
-                }
-            }
-
-            public void Dispose()
-            {
-                using (var registryKey = Registry.LocalMachine.CreateSubKey(_key))
-                {
-                    if (_old == null)
-                    {
-                        registryKey.DeleteValue(_name, false);
-                    }
-                    else
-                    {
-                        registryKey.SetValue(_name, _old);
-                    }
-                }
-            }
-        }
     }
 }

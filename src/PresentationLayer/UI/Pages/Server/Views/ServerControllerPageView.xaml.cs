@@ -31,8 +31,10 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.Views
 			if (viewModel == null) return;
 
 			SetFocusOnFirstControl();
+			viewModel.OnPageActivate -= SetFocusOnFirstControl;
 			viewModel.OnPageActivate += SetFocusOnFirstControl;
 			viewModel.OnMainWindowsLostKeyboardFocus += (o, args) => SetFocusOnFirstControl();
+			viewModel.OnTestCompleted -= OnTestCompleted;
 			viewModel.OnTestCompleted += OnTestCompleted;
 		}
 

@@ -113,7 +113,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
 
             _sqlOption.Visible = ControllerGroup == null ||
                                  (!_sqlComponent.AlreadyInstalled &&
-                                 (ControllerGroup.IsSelected || SPABrokerGroup.IsSelected) &&
+                                 (ControllerGroup.IsSelected || SPABrokerGroup?.IsSelected == true) &&
                                  (InstallationEnvironment.InstallationMode == InstallMode.Full && !InstallationEnvironment.Upgrading));
 
             //Get the Director and Monitoring service components
@@ -194,12 +194,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
         private void ComponentGroupSelectionChanged()
         {
             //Only show SQL option if Controller is selected (and SQL is not already installed)
-            _sqlOption.Visible = (ControllerGroup.IsSelected || SPABrokerGroup.IsSelected) && !_sqlComponent.AlreadyInstalled;
+            _sqlOption.Visible = (ControllerGroup?.IsSelected == true || SPABrokerGroup?.IsSelected == true) && !_sqlComponent.AlreadyInstalled;
 
-            _remoteAssistOption.Visible = DirectorGroup.IsSelected && !_raComponent.AlreadyInstalled && !CoreUtilities.IsServerCoreAndFeatureSupported;
+            _remoteAssistOption.Visible = DirectorGroup?.IsSelected == true && !_raComponent.AlreadyInstalled && !CoreUtilities.IsServerCoreAndFeatureSupported;
 
-            _monitoringNewFeatures.Visible = (InstallationEnvironment.UserPrefs.IsNewMonitoringServiceAvailable && ControllerGroup.IsSelected && !latestMonitoringServiceInstalled) ||
-                                                   (InstallationEnvironment.UserPrefs.IsNewDirectorAvailable && DirectorGroup.IsSelected && !latestDirectorInstalled); // irrespective of Obrotro cloud, mon service new feature option enabled with force user selection.
+            _monitoringNewFeatures.Visible = (InstallationEnvironment.UserPrefs.IsNewMonitoringServiceAvailable && ControllerGroup?.IsSelected == true && !latestMonitoringServiceInstalled) ||
+                                                   (InstallationEnvironment.UserPrefs.IsNewDirectorAvailable && DirectorGroup?.IsSelected == true && !latestDirectorInstalled); // irrespective of Obrotro cloud, mon service new feature option enabled with force user selection.
 
             Enabled = GetPageState();
         }
@@ -285,7 +285,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
                 _monitoringNewFeatures.MoreInfoViewModel.IsVisible = false;
 
             //Raise a warning if the Controller is selected and available memory doesn't meet the minimum requirements
-            if (this.BaseDataModel.GetComponentViewModel<BrokerServicesComponentGroup>().IsSelected && !(LowMemoryCheckAlreadyPerformed) && action == WizardOperation.MoveNext)
+            if (this.BaseDataModel.GetComponentViewModel<BrokerServicesComponentGroup>()?.IsSelected == true && !(LowMemoryCheckAlreadyPerformed) && action == WizardOperation.MoveNext)
             {
                 //Controller is selected, check for available memory
                 // default memory required for installation is 5 GB

@@ -368,7 +368,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
             }
             else
             {
-                NextButtonEnabled = (Skipped || AllTestsDone) && !DisableNextButtonDueToCatalogHostConnectionCheck;
+                NextButtonEnabled = (Skipped || AllTestsDone) && !DisableNextButtonDueToSqlCheck && !DisableNextButtonDueToCatalogHostConnectionCheck;
             }
 
             if (UpgradeStatus == SiteUpgradeStatus.AlreadyUpgraded)
@@ -793,6 +793,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
             {
                 Log.TraceException(ex);
             }
+
+            process.Dispose();
         }
 
         private void ComponentGroupSelectionChanged()
@@ -809,7 +811,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
 
             // Check to see if ControllerGroup is registered
             if (ControllerGroup == null)
-                return enabled;
+                return false;
 
             var brokerServicesViewModel = BaseDataModel.GetComponentViewModel<BrokerServicesComponentGroup>();
             if (!enabled || !ControllerGroup.IsSelected || !EnabledFeatures.CheckSiteStateBeforeUpgradePoi || !brokerServicesViewModel.IsSelected || !InstallationEnvironment.Upgrading || InstallationEnvironment.UserPrefs.InstallationResuming)
@@ -955,13 +957,11 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
                         case (EnvTestHelper.DBVersionResult.DBVersionSupported):
                             {
                                 BackButtonEnabled = true;
-                                DisableNextButtonDueToSqlCheck = false;
                                 break;
                             }
                         case (EnvTestHelper.DBVersionResult.DBVersionNotSupported):
                             {
                                 BackButtonEnabled = true;
-                                DisableNextButtonDueToSqlCheck = false;
                                 DialogViewModel msgDialog = new DialogViewModel(InstallationEnvironment.Container, InstallationEnvironment.Manager.ProductName.MetaInstallerArpName, PageStrings.SQLLocalDBCheck_UIMessage_LowerVersion, PageStrings.SQLLocalDBCheck_UIMessage_LinkText, SQLLocalDBCheck_UIMessage_Link);
                                 md.Show(dh, msgDialog);
                                 break;
@@ -972,7 +972,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
                 {
                     Log.TraceErr(e.Message);
                     BackButtonEnabled = true;
-                    DisableNextButtonDueToSqlCheck = false;
                     DialogViewModel msgDialog = new DialogViewModel(InstallationEnvironment.Container, InstallationEnvironment.Manager.ProductName.MetaInstallerArpName, PageStrings.SQLLocalDBCheck_UIMessage_LowerVersion, PageStrings.SQLLocalDBCheck_UIMessage_LinkText, SQLLocalDBCheck_UIMessage_Link);
                     md.Show(dh, msgDialog);
                 }
