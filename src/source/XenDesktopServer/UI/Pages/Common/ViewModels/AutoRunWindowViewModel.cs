@@ -1829,7 +1829,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             {
                 isNewer = metaInstallerComponent.InstalledProductVersion == ProductVersion.UnknownNewer;
             }
-            else if (mediaVersion <= installedProductVersion)
+            else if (mediaVersion < installedProductVersion)
             {
                 isNewer = true;
             }
@@ -2904,6 +2904,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                 // launch the app to install it
                 if (!CoreUtilities.RunProcessAsync(appPath, parameters, true, ProcessWindowStyle.Hidden))
                 {
+                    DisableSpinners();
                     return;
                 }
 
@@ -2978,6 +2979,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             this.ObrotroLicenseServerInstallationLaunching = false;
             this.ObrotroStoreFrontInstallationLaunching = false;
             this.ObrotroWebStudioInstallationLaunching = false;
+            this.WemAgentInstallationLaunching = false;
         }
 
         public event EventHandler<EventArgs> Closing;
