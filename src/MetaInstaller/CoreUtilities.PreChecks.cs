@@ -212,7 +212,7 @@ namespace Obrotro.MetaInstaller
         {
             foreach (var productCode in FindInstalledProducts(displayName))
             {
-                var logFile = Path.Combine(Log.DefaultLogPath, "Remove-" + displayName.Replace(' ', '_') + ".log");
+                var logFile = Path.Combine(Log.DefaultLogPath, "Remove-" + displayName.Replace(' ', '_') + "-" + productCode + ".log");
                 var arguments = string.Format(CultureInfo.InvariantCulture, "/x {0} /qn /norestart /l*v \"{1}\"", productCode, logFile);
                 Log.TraceMsg("Removing {0} {1}: msiexec {2}", displayName, productCode, arguments);
 
