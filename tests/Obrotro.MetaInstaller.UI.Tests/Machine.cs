@@ -31,6 +31,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
     internal static class Machine
     {
         public const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+        private const string ProductOptionsKey = @"SYSTEM\CurrentControlSet\Control\ProductOptions";
 
         static Machine()
         {
@@ -41,7 +42,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
                 key.SetValue("CurrentBuildNumber", "20348");
             }
 
-            using (var key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\ProductOptions"))
+            using (var key = Registry.LocalMachine.CreateSubKey(ProductOptionsKey))
             {
                 key.SetValue("ProductType", "ServerNT");
             }
@@ -73,6 +74,15 @@ namespace Obrotro.MetaInstaller.UI.Tests
         /// the next <see cref="Start"/> finds them there.
         /// </summary>
         public static string[] OlderRelease { get; set; }
+
+        /// <summary>
+        /// Makes the machine read as another kind of Windows ("WinNT" a workstation, "LanmanNT" a domain controller)
+        /// until the value returned is disposed.
+        /// </summary>
+        public static RegistryValue ProductType(string productType)
+        {
+            return new RegistryValue(ProductOptionsKey, "ProductType", productType);
+        }
 
         /// <summary>
         /// Sets the environment up as the start does for <paramref name="product"/> with the command line <paramref name="args"/>,

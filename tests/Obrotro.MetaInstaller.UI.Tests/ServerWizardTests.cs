@@ -218,7 +218,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void FeaturesPageOnADomainControllerWithoutTheControllerGroupFollowsDirectorAndGoesOn()
         {
-            using (new RegistryValue(@"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", "LanmanNT"))
+            using (Machine.ProductType("LanmanNT"))
             {
                 var wizard = Start("DESKTOPDIRECTOR");
                 var features = wizard.NextTo<ServerFeaturesPageViewModel>();

@@ -229,7 +229,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void RemotePCWizardWalksFromTheComponentsToTheFinishPageInstallingThroughMsiexec()
         {
-            using (new RegistryValue(@"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", "WinNT"))
+            using (Machine.ProductType("WinNT"))
             {
                 var pages = WalkToFinish(Machine.StartWizard(ProductName.RemotePC, "VDA"));
                 Assert.Equal(
@@ -242,7 +242,7 @@ namespace Obrotro.MetaInstaller.UI.Tests
         [Fact]
         public void RemotePCTokenComponentIsTakenOutWhenTheAddressTypeChangesAfterNext()
         {
-            using (new RegistryValue(@"SYSTEM\CurrentControlSet\Control\ProductOptions", "ProductType", "WinNT"))
+            using (Machine.ProductType("WinNT"))
             {
                 var wizard = Machine.StartWizard(ProductName.RemotePC, "VDA");
                 var page = wizard.NextTo<VdaControllerPageViewModel>();
