@@ -655,7 +655,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                         switch (InstallationEnvironment.Manager.ProductName)
                         {
                             case ProductName.Vda:
-                                workspace = InstallationEnvironment.Manager.GetComponent<Components.ObrotroWorkspaceAppComponent>() as Components.ObrotroWorkspaceAppComponent;
+                                workspace = InstallationEnvironment.Manager.GetComponent<Components.ObrotroWorkspaceAppComponent>();
                                 appProtection = workspace.AVersionIsInstalled && CoreUtilities.IsVdaMetaInstaller;
 
                                 if (appProtection)

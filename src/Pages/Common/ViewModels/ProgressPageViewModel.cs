@@ -414,7 +414,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             // later if the user selects a reconfigure from the second pass post-install UI.
             if (null != InstallationEnvironment.Manager)
             {
-                InstallationEnvironment.Manager.UI = (IInstallationUI)this;
+                InstallationEnvironment.Manager.UI = this;
             }
         }
 
@@ -622,7 +622,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             }
 
             // Install sub-classing of the IUI to allow us to be notified of certain events in the ComponentManager.
-            InstallationEnvironment.Manager.UI = (IInstallationUI)this;
+            InstallationEnvironment.Manager.UI = this;
 
             var assignedComponentGroups = (ICollection<IInstallableComponentGroup>)e.Argument;
 

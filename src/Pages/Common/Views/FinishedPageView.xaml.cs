@@ -40,7 +40,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
             // if screen reader is active do not move focus away from label, else Narrator does not announce the completion.
             if (ApiUtilities.ScreenReaderIsActive)
             {
-                ((UIElement)InstallationStateTextBlock).Focus();
+                InstallationStateTextBlock.Focus();
                 return;
             }
 

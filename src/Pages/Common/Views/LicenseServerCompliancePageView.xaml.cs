@@ -27,21 +27,21 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
 
 		private void MoreInfoClick(object sender, RoutedEventArgs e)
 		{
-            this.openBrowser((string)PageStrings.LicenseServerTelemetryPage_Link);
+            this.openBrowser(PageStrings.LicenseServerTelemetryPage_Link);
 		}
 
         private void CallHomeLink(object sender, RoutedEventArgs e)
         {
-            this.openBrowser((string)PageStrings.LicenseServerTelemetryPage_CallHomeLink);
+            this.openBrowser(PageStrings.LicenseServerTelemetryPage_CallHomeLink);
         }
 
         private void CEIPLink(object sender, RoutedEventArgs e)
         {
-            this.openBrowser((string)PageStrings.LicenseServerTelemetryPage_CEIPLink);
+            this.openBrowser(PageStrings.LicenseServerTelemetryPage_CEIPLink);
         }
 
         private void TelemetryLink(object sender, RoutedEventArgs e) {
-            this.openBrowser((string)PageStrings.LicenseServerTelemetryPage_ObrotroTelemetryLink);
+            this.openBrowser(PageStrings.LicenseServerTelemetryPage_ObrotroTelemetryLink);
         }
 
         private void openBrowser(string url)
