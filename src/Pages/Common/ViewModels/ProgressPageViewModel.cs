@@ -743,7 +743,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
         /// </summary>
         public override void BackgroundThread()
         {
-            var names = this.BaseDataModel.Prerequisites;
+            _ = this.BaseDataModel.Prerequisites;
         }
 
         /// <summary>

@@ -370,10 +370,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
 
         public override bool GetPageState()
         {
-            var returnData = false;
-
             // No changes made to this page.
-            return returnData;
+            return false;
         }
 
         public override Result PageActivate(WizardOperation action)

@@ -615,11 +615,10 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             var dataModel = DataModel as VdaDataModel;
             if (dataModel != null)
             {
-                var vdadataModel = dataModel;
-                AddressType = vdadataModel.VDAControllerAddressType;
+                AddressType = dataModel.VDAControllerAddressType;
                 if (AddressType == AddressType.ActiveDirectory)
                 {
-                    ActiveDirectoryAddress = vdadataModel.SiteGuid;
+                    ActiveDirectoryAddress = dataModel.SiteGuid;
                 }
             }
             else
