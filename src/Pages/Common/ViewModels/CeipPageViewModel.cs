@@ -261,7 +261,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                         });  
                     }
                     _alreadyEnabled = true;
-                    Session.Controller.ClosePkgEvent(evServiceConfigure, 0, "enabled service:" + TelemetryServiceComponent.ServiceName);
+                    Session.Controller.ClosePkgEvent(evServiceConfigure, StatusCodes.success, "enabled service:" + TelemetryServiceComponent.ServiceName);
                 }
                 else
                 {
