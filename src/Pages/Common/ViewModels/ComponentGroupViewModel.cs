@@ -204,9 +204,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
 
         public ObservableCollection<string> UdpPorts { get; private set; }
 
-        public InstallState InstallationStatus(bool flag)
+        public InstallState InstallationStatus(bool refresh)
         {
-            return ComponentGroup.InstallationStatus(flag);
+            return ComponentGroup.InstallationStatus(refresh);
         }
 
         private static bool IsRemoving

@@ -205,8 +205,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                 foreach (var name in prereqNames)
                 {
                     var prereq = InstallationEnvironment.Manager.GetComponent(Type.GetType(name, true));
-                    var prereqViewModel = BaseDataModel.Prerequisites.Any(x => x.Component == prereq);
-                    if (!prereqViewModel)
+                    var prereqListed = BaseDataModel.Prerequisites.Any(x => x.Component == prereq);
+                    if (!prereqListed)
                     {
                         var item = new ComponentViewModel(prereq);
                         switch (InstallationEnvironment.InstallationMode)

@@ -228,14 +228,14 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
             }
 
             // Gets the target object from the expression.
-            var targetLambda = propertyExpression.Expression;
+            var targetExpression = propertyExpression.Expression;
 
-            if (targetLambda == null)
+            if (targetExpression == null)
             {
                 throw new ArgumentException("Target Expression must not be null.");
             }
 
-            targetObject = Expression.Lambda(targetLambda).Compile().DynamicInvoke();
+            targetObject = Expression.Lambda(targetExpression).Compile().DynamicInvoke();
             targetType = targetObject.GetType();
             propertyInfo = targetType.GetProperty(propertyExpression.Member.Name);
 

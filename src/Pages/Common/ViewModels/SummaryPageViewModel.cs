@@ -316,8 +316,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                     IDialogHost vdaHost = InstallationEnvironment.Container.Resolve<IDialogHost>();
                     SimpleMessageViewModel mpErrorModel = new SimpleMessageViewModel(PageStrings.ComponentPage_VdaPreCheckTests_Case1);
                     SimpleMessage mpErrorMessage = new SimpleMessage(mpErrorModel);
-                    bool result1 = InstallationEnvironment.Container.Resolve<IMessageDialog>().ShowOkCancelMessage(vdaHost, mpErrorMessage) == MessageDialogButton.Cancel;
-                    if (result1)
+                    bool userCanceled = InstallationEnvironment.Container.Resolve<IMessageDialog>().ShowOkCancelMessage(vdaHost, mpErrorMessage) == MessageDialogButton.Cancel;
+                    if (userCanceled)
                     {
                         WizardCanceled();
                         NextButtonEnabled = false;
@@ -592,19 +592,19 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
                     if (!CoreUtilities.VdaPreCheckTests(CoreUtilities.VdaPreCheckTestsCase.EUEM))
                     {
                         InstallationEnvironment.Manager.InstallContext = new InstallationContext();
-                        ComponentInstallException wowException;
-                        wowException = new ComponentInstallException(PageStrings.ComponentPage_VdaPreCheckTests_EUEM,
+                        ComponentInstallException euemException;
+                        euemException = new ComponentInstallException(PageStrings.ComponentPage_VdaPreCheckTests_EUEM,
                                                                         string.Empty, //Component Path
                                                                         string.Empty, //Target Install Path
                                                                         0,  // ExitCode
                                                                         PageStrings.ComponentPage_VdaPreCheckTests_EUEM);
-                        wowException.ComponentFailureReason = PageStrings.ExceptionPage_CTX215992;
-                        wowException.ComponentFailureArticleLink = "https://support.example/article/KB0001?LogAnalyzer";
+                        euemException.ComponentFailureReason = PageStrings.ExceptionPage_CTX215992;
+                        euemException.ComponentFailureArticleLink = "https://support.example/article/KB0001?LogAnalyzer";
 
-                        InstallationEnvironment.Manager.InstallContext.UI.Error = wowException;
+                        InstallationEnvironment.Manager.InstallContext.UI.Error = euemException;
                         Canceled = true;
                         WizardCanceled();
-                        InstallationEnvironment.Manager.InstallContext.RecordInstallAsAborted(wowException);
+                        InstallationEnvironment.Manager.InstallContext.RecordInstallAsAborted(euemException);
                         JumpToPage(PageStrings.InstallPage_FinishedInstall_PageTitle);
                         return Result.PrerequisiteFailure;
                     }
