@@ -163,7 +163,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
 
             if (renderedElement == null)
             {
-                renderedElement = PipcList.ItemContainerGenerator.ContainerFromItem(sender);
+                renderedElement = PostInstallTasksList.ItemContainerGenerator.ContainerFromItem(sender);
             }
 
             // component isn't inside one of our lists ignore this focus call.
