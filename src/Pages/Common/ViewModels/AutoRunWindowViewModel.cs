@@ -2316,13 +2316,13 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.ViewModels
         /// </summary>
         protected virtual void DetectPreinstalledWemAgentFeatures()
         {
-            const string productCode = @"{DBB80B03-2690-42D5-8AA3-24E32A4A314B}";
+            const string upgradeCode = @"{DBB80B03-2690-42D5-8AA3-24E32A4A314B}";
             MsiVersion agentVersion = CoreUtilities.ReadVersionTxt(WemInstallerPath, WemAgentVersionFile);
 
             string installedKey;
             uint index = 0;
             MsiVersion installedProductVersion = MsiVersion.Min;
-            if ((installedKey = Msi.EnumRelatedProducts(productCode, index)) != null)
+            if ((installedKey = Msi.EnumRelatedProducts(upgradeCode, index)) != null)
             {
                 Msi.GetInstalledProductVersion(installedKey, out installedProductVersion);
             }
