@@ -26,8 +26,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
 
         private void ARPPageView_Loaded(object sender, RoutedEventArgs e)
         {
-            string name = (DataContext as ARPPageViewModel)?.ArpPageTitle ?? string.Empty;
-            AutomationProperties.SetName(this, name);
+            AutomationProperties.SetName(this, (DataContext as ARPPageViewModel)?.ArpPageTitle ?? string.Empty);
         }
 
         private void CancelOnLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs keyboardFocusChangedEventArgs)
