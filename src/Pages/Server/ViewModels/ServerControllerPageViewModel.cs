@@ -221,10 +221,10 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
 
             string errorMessage;
 
-            // TCI port always for Server - If not specified, default to 80.
-            var tciPortNumber = InstallationEnvironment.UserPrefs.WcfPort.HasValue ? InstallationEnvironment.UserPrefs.WcfPort.Value : 80;
+            // WCF port always for Server - If not specified, default to 80.
+            var wcfPortNumber = InstallationEnvironment.UserPrefs.WcfPort.HasValue ? InstallationEnvironment.UserPrefs.WcfPort.Value : 80;
 
-            addressViewModel.TestSuccess = addressViewModel.TestOnAddSuccess = CoreUtilities.TestAddressWcf(addressViewModel.Address, tciPortNumber, out errorMessage, false) == CoreUtilities.TestAddressResult.Successful;
+            addressViewModel.TestSuccess = addressViewModel.TestOnAddSuccess = CoreUtilities.TestAddressWcf(addressViewModel.Address, wcfPortNumber, out errorMessage, false) == CoreUtilities.TestAddressResult.Successful;
             addressViewModel.ErrorMessage = errorMessage;
         }
 
