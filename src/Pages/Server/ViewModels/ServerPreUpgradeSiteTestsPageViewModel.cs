@@ -35,7 +35,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
         private string _testsWithWarningsMsg;
         private string _testsFailedMsg;
         private string _testsNotRunMsg;
-        private string _alreadyUpgradedMsg;
+        private string _showMessageText;
 
         private string _progressText;
         private bool _allTestsDone;
@@ -230,8 +230,8 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
 
         public string ShowMessageText
         {
-            get { return _alreadyUpgradedMsg; }
-            set { OnPropertyChanged(ref _alreadyUpgradedMsg, value, () => ShowMessageText); }
+            get { return _showMessageText; }
+            set { OnPropertyChanged(ref _showMessageText, value, () => ShowMessageText); }
         }
 
         public bool ShowRunTests
