@@ -144,9 +144,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
                 var viewModel = new ServerAutoRunViewModel(this);
                 MetaInstallerWpfApplication.AutoRunWindow = new AutorunWindow(viewModel);
 
-                viewModel.AutoRunReadyEventHandler += delegate(bool b)
+                viewModel.AutoRunReadyEventHandler += delegate(bool ready)
                 {
-                    if (b && MetaInstallerWpfApplication.AutoRunWindow.Dispatcher != null)
+                    if (ready && MetaInstallerWpfApplication.AutoRunWindow.Dispatcher != null)
                     {
                         MetaInstallerWpfApplication.AutoRunWindow.Dispatcher.Invoke(new Action(() => { viewModel.Visible = Visibility.Visible; }));
                     }

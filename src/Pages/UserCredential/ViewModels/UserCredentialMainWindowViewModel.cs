@@ -72,9 +72,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.UserCredential.ViewModels
 				var viewModel = new UserCredentialAutoRunViewModel(this);
 
 				MetaInstallerWpfApplication.AutoRunWindow = new AutorunWindow(viewModel);
-				viewModel.AutoRunReadyEventHandler += delegate (bool b)
+				viewModel.AutoRunReadyEventHandler += delegate (bool ready)
 				{
-					if (b && MetaInstallerWpfApplication.AutoRunWindow.Dispatcher != null)
+					if (ready && MetaInstallerWpfApplication.AutoRunWindow.Dispatcher != null)
 					{
 						MetaInstallerWpfApplication.AutoRunWindow.Dispatcher.Invoke(new Action(() =>
 						{
