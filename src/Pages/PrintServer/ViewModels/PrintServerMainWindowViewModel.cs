@@ -40,7 +40,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.PrintServer.ViewModels
 
         protected override IEnumerable<WizardPage> CreatePages()
         {
-            var pages = new List<WizardPage>
+            return new List<WizardPage>
             {
                 new EulaPageViewModel(this, this._dataModel),
                 new ComponentPageViewModel(this, this._dataModel),
@@ -49,8 +49,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.PrintServer.ViewModels
                 new ProgressPageViewModel(this, this._dataModel, this.Pages, this._installAction),
                 new FinishedPageViewModel(this, this._dataModel)
             };
-
-            return pages;
         }
 
         public override void Initialize()

@@ -186,8 +186,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
 
         private void TestAddressExecute(object item)
         {
-            var addressViewModel = (AddressViewModel)item;
-            TestAddress(addressViewModel, TestAddressExecuteComplete);
+            TestAddress((AddressViewModel)item, TestAddressExecuteComplete);
         }
 
         private void TestAddressExecuteComplete(object sender, RunWorkerCompletedEventArgs e)

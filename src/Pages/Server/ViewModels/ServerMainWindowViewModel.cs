@@ -80,7 +80,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
                 licenseServerPage = new LicenseServerErrorsViewModel(this, _dataModel);
             }
 
-            var pages = new WizardPage[]
+            return new WizardPage[]
             {
                
                 new EulaPageViewModel(this, _dataModel),
@@ -103,8 +103,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.Server.ViewModels
 
                 new ServerFinishedPageViewModel(this, _dataModel),
             };
-
-            return pages;
         }
 
         public override void Initialize()
