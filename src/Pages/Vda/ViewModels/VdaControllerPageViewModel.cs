@@ -282,10 +282,10 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                     {
                         AddressType = _vdaControllerComboOptions[1];
                     }
-                    var temp = _vdaControllerComboOptions.FirstOrDefault(x => x.TypeOfAddress.Equals(ControllerAddressType.McsProvided));
-                    if (temp != null)
+                    var mcsOption = _vdaControllerComboOptions.FirstOrDefault(x => x.TypeOfAddress.Equals(ControllerAddressType.McsProvided));
+                    if (mcsOption != null)
                     {
-                        _vdaControllerComboOptions.Remove(temp);
+                        _vdaControllerComboOptions.Remove(mcsOption);
                     }
                 }
             }
@@ -299,10 +299,10 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                     {
                         AddressType = _vdaControllerComboOptions[1];
                     }
-                    var temp = _vdaControllerComboOptions.FirstOrDefault(x => x.TypeOfAddress.Equals(ControllerAddressType.WebSocketVda));
-                    if (temp != null)
+                    var webSocketVdaOption = _vdaControllerComboOptions.FirstOrDefault(x => x.TypeOfAddress.Equals(ControllerAddressType.WebSocketVda));
+                    if (webSocketVdaOption != null)
                     {
-                        _vdaControllerComboOptions.Remove(temp);
+                        _vdaControllerComboOptions.Remove(webSocketVdaOption);
                     }
                 }
 

@@ -47,12 +47,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
             {
                 MoreInfoViewModel = new MoreInfoViewModel(PageStrings.RendezvousV2Info_Text, "", "")
             };
-            var rendezvousV2Group = InstallationEnvironment.Manager.GetComponent(typeof(RendezvousV2Component));
-            if (rendezvousV2Group.AVersionIsInstalled)
+            var rendezvousV2Component = InstallationEnvironment.Manager.GetComponent(typeof(RendezvousV2Component));
+            if (rendezvousV2Component.AVersionIsInstalled)
             {
                 InstallationEnvironment.UserPrefs.OptionalComponentRendezvousV2 = true;
             }
-            else if(rendezvousV2Group.CanInstallOnThisMachine())
+            else if(rendezvousV2Component.CanInstallOnThisMachine())
             {
                 optionsList.Add(_rendezvousV2Component);
             }
@@ -74,14 +74,14 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 optionsList.Add(_vusuaComponent);
             }
 
-            var upmVdaTitle = PageStrings.OptionalComponentVdaPage_CtxBackupTitleWorkStation;
+            var ctxBackupTitle = PageStrings.OptionalComponentVdaPage_CtxBackupTitleWorkStation;
             if (CoreUtilities.IsVdaServerOS)
             {
-                upmVdaTitle = PageStrings.OptionalComponentVdaPage_CtxBackupTitleServer;
+                ctxBackupTitle = PageStrings.OptionalComponentVdaPage_CtxBackupTitleServer;
             }
             _ctxBackupComponent = new OptionViewModel(() => dataModel.SelectCtxBackupComponent,
                 NonLocalizedResources.OptionalComponentVdaPage_CtxBackupDescription,
-                upmVdaTitle,
+                ctxBackupTitle,
                 dataModel);
             var ctxBackupComponent = InstallationEnvironment.Manager.GetComponent(typeof(CtxBackupComponent));
             if (ctxBackupComponent.AVersionIsInstalled)
@@ -200,14 +200,14 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 isEnabled = isEnabled && (anyOptionVisble || anyOptionSelected);
             }
 
-            var listeningMode = !Obrotro.MetaInstaller.Vda.Components.IcaManagementWS.ServerVdaInstallation
+            var icaManagementComponent = !Obrotro.MetaInstaller.Vda.Components.IcaManagementWS.ServerVdaInstallation
                 ? InstallationEnvironment.Manager.GetComponent<IcaManagementWS>()
                         as InstallableComponent
                 : InstallationEnvironment.Manager
                         .GetComponent<IcaManagementTS>()
                     as InstallableComponent;
 
-            return isEnabled && listeningMode.CanInstallOnThisMachine();
+            return isEnabled && icaManagementComponent.CanInstallOnThisMachine();
         }
 
         public override Result PageActivate(WizardOperation action)

@@ -52,12 +52,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.Views
                 var container =
                     this.RegistryBasedAddressesItemsControl.ItemContainerGenerator?.ContainerFromItem(addressViewModel);
                 
-                var openReceiverURLView =
+                var addressView =
                     container?.FindVisualChild<AddressView>();
 
-                if (openReceiverURLView != null)
+                if (addressView != null)
                 {
-                    openReceiverURLView.AddressTextBox.Focus();
+                    addressView.AddressTextBox.Focus();
                 }
             }
         }
