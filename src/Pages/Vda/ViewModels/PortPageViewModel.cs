@@ -4,6 +4,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
     using System.Globalization;
     using System.Linq;
     using System.Linq.Expressions;
+    using System.Net;
 
     using Obrotro.MetaInstaller.Exceptions;
     using Obrotro.MetaInstaller.UI.DataModels;
@@ -136,7 +137,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 throw new MetaInstallerException(Properties.Resources.CmdLineInvalidPort, "InvalidPort");
             }
 
-            if (port > 65535 || port < 0)
+            if (port > IPEndPoint.MaxPort || port < 0)
             {
                 throw new MetaInstallerException(Properties.Resources.CmdLineInvalidPort, "InvalidPort");
             }

@@ -98,7 +98,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
             {
                 if (value == null)
                 {
-                    value = _vdaControllerComboOptions[1];
+                    value = _vdaControllerComboOptions[(int)ControllerAddressType.RegistryBasedEntry];
                 }
                 VdaDataModel.AddressType = value.TypeOfAddress;
 
@@ -280,7 +280,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 {
                     if (AddressType.TypeOfAddress == ControllerAddressType.McsProvided)
                     {
-                        AddressType = _vdaControllerComboOptions[1];
+                        AddressType = _vdaControllerComboOptions[(int)ControllerAddressType.RegistryBasedEntry];
                     }
                     var mcsOption = _vdaControllerComboOptions.FirstOrDefault(x => x.TypeOfAddress.Equals(ControllerAddressType.McsProvided));
                     if (mcsOption != null)
@@ -297,7 +297,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 {
                     if (AddressType.TypeOfAddress == ControllerAddressType.WebSocketVda)
                     {
-                        AddressType = _vdaControllerComboOptions[1];
+                        AddressType = _vdaControllerComboOptions[(int)ControllerAddressType.RegistryBasedEntry];
                     }
                     var webSocketVdaOption = _vdaControllerComboOptions.FirstOrDefault(x => x.TypeOfAddress.Equals(ControllerAddressType.WebSocketVda));
                     if (webSocketVdaOption != null)

@@ -303,7 +303,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                         InstallationEnvironment.UserPrefs.WemCloudConnectors = string.Join(" ", connList);
                     }
                 }
-                else if (WemServerType == 0)
+                else if (WemServerType == (int)WemInfrastructureType.OnPremises)
                 {
                     InstallationEnvironment.UserPrefs.WemInfrastructure = WemInfrastructureType.OnPremises;
                     if (RegistryUtilities.CheckRegKeyRegValueExists(WemPolicyRegKey, WemPolicyBrokerSvcName))
