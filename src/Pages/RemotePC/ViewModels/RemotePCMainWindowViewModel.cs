@@ -40,7 +40,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.RemotePC.ViewModels
 
         protected override IEnumerable<WizardPage> CreatePages()
         {
-            List<WizardPage> pages = new List<WizardPage>
+            return new List<WizardPage>
             {
                 new ComponentPageViewModel(this, _dataModel),
                 new VdaControllerPageViewModel(this, _dataModel),
@@ -53,8 +53,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.RemotePC.ViewModels
                 new CeipPageViewModel(this, _dataModel),
                 new FinishedPageViewModel(this, _dataModel)
             };
-
-            return pages;
         }
 
         public override void Initialize()

@@ -43,7 +43,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SPA.ViewModels
 
         protected override IEnumerable<WizardPage> CreatePages()
         {
-            List<WizardPage> pages = new List<WizardPage>
+            return new List<WizardPage>
             {
                 new EulaPageViewModel(this, _dataModel),
                 new ComponentPageViewModel(this, _dataModel),
@@ -53,8 +53,6 @@ namespace Obrotro.MetaInstaller.UI.Pages.SPA.ViewModels
                 new ProgressPageViewModel(this, _dataModel, this.Pages, _installAction),
                 new SPAFinishedPageViewModel(this, _dataModel)
             };
-
-            return pages;
         }
 
         public override void Initialize()

@@ -342,8 +342,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
             {
                 if (installationGroup is XdsComponentGroup || installationGroup is RdsComponentGroup || installationGroup is RemotePCComponentGroup)
                 {
-                    var webToken = InstallationEnvironment.Manager.GetComponent(typeof(WebSocketTokenComponent));
-                    installationGroup.Components.Remove(webToken);
+                    installationGroup.Components.Remove(InstallationEnvironment.Manager.GetComponent(typeof(WebSocketTokenComponent)));
                     break;
                 }
             }
@@ -445,10 +444,9 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 }
                 else
                 {
-                    var errorText = string.Format(CultureInfo.CurrentCulture,
-                                                  PageStrings.ControllerPage_ErrorDuringAdLookup,
-                                                  exception.Message);
-                    AdErrorMessage = errorText;
+                    AdErrorMessage = string.Format(CultureInfo.CurrentCulture,
+                                                   PageStrings.ControllerPage_ErrorDuringAdLookup,
+                                                   exception.Message);
                 }
                 _writableActiveDirectoryAddresses.Clear();
                 AdControllersFound = false;
