@@ -104,7 +104,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
 
             IInstallableComponent icaMgmtWsComponent =
                 ServerVdaInstallation
-                    ? (IInstallableComponent)InstallationEnvironment.Manager.GetComponent<IcaManagementTS>()
+                    ? InstallationEnvironment.Manager.GetComponent<IcaManagementTS>()
                     : InstallationEnvironment.Manager.GetComponent<IcaManagementWS>();
 
             return !icaMgmtWsComponent.AlreadyInstalled && icaMgmtWsComponent.CanInstallOnThisMachine();
