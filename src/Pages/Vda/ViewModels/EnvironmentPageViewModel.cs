@@ -102,12 +102,12 @@ namespace Obrotro.MetaInstaller.UI.Pages.Vda.ViewModels
                 return false;
             }
 
-            IInstallableComponent icaMgmtWsComponent =
+            IInstallableComponent icaManagementComponent =
                 ServerVdaInstallation
                     ? InstallationEnvironment.Manager.GetComponent<IcaManagementTS>()
                     : InstallationEnvironment.Manager.GetComponent<IcaManagementWS>();
 
-            return !icaMgmtWsComponent.AlreadyInstalled && icaMgmtWsComponent.CanInstallOnThisMachine();
+            return !icaManagementComponent.AlreadyInstalled && icaManagementComponent.CanInstallOnThisMachine();
         }
     }
 }
