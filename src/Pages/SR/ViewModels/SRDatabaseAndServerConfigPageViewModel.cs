@@ -45,10 +45,10 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
                 this.CurrentSRDatabaseName.Address = SRDataModel.SRDatabaseName;
                 this.CurrentSRSQLUserName.Address = SRDataModel.SRSQLUserName;
                 CurrentSRSQLPassword.Address = SRDataModel.SRSQLPassword;
-                this.CurrentSRInstanceName.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
-                this.CurrentSRDatabaseName.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
-                this.CurrentSRSQLUserName.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
-                CurrentSRSQLPassword.PropertyChanged += SRDatabaseAndServerConfigPageViewModelPropertyChanged;
+                this.CurrentSRInstanceName.PropertyChanged += AddressViewModelPropertyChanged;
+                this.CurrentSRDatabaseName.PropertyChanged += AddressViewModelPropertyChanged;
+                this.CurrentSRSQLUserName.PropertyChanged += AddressViewModelPropertyChanged;
+                CurrentSRSQLPassword.PropertyChanged += AddressViewModelPropertyChanged;
                 this.EnableSQLServerAuthentication = SRDataModel.EnableSQLServerAuthentication;
                 this.ShowPassword = false;
                 RegisterOnPropertyChangedHandler(() => this.EnableSQLServerAuthentication, () => this.EnableSQLServerAuthenticationChanged());
@@ -163,7 +163,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
 
         #region address
         
-        private void SRDatabaseAndServerConfigPageViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void AddressViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             AddressViewModel address = sender as AddressViewModel;
 
