@@ -322,37 +322,37 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
         /// <param name="e">BackgroundWorker Threads Completed event.</param>
         private void TestDatabaseWithSQLAuth(object sender, DoWorkEventArgs e)
         {
-            var instanceAuthToken = this.CurrentSRInstanceName;
-            var currentSRLoggingAuthToken = this.CurrentSRLoggingDatabaseName;
+            var instanceNameViewModel = this.CurrentSRInstanceName;
+            var loggingDatabaseNameViewModel = this.CurrentSRLoggingDatabaseName;
 
             string error;
             string unusedDetail;
 
-            instanceAuthToken.TestSuccess = DatabaseUtilities.TestInstanceAndCredential(instanceAuthToken.Address, this.SRDataModel.SRSQLUserName, this.SRDataModel.SQLSecurePassword, out error, out unusedDetail);
-            instanceAuthToken.ErrorMessage = error;
+            instanceNameViewModel.TestSuccess = DatabaseUtilities.TestInstanceAndCredential(instanceNameViewModel.Address, this.SRDataModel.SRSQLUserName, this.SRDataModel.SQLSecurePassword, out error, out unusedDetail);
+            instanceNameViewModel.ErrorMessage = error;
 
-            if (instanceAuthToken.TestSuccess == true)
+            if (instanceNameViewModel.TestSuccess == true)
             {
-                instanceAuthToken.TestSuccess = DatabaseUtilities.TestUserPermission(instanceAuthToken.Address, ref error, this.SRDataModel.SRSQLUserName, this.SRDataModel.SQLSecurePassword);
-                instanceAuthToken.ErrorMessage = error;
+                instanceNameViewModel.TestSuccess = DatabaseUtilities.TestUserPermission(instanceNameViewModel.Address, ref error, this.SRDataModel.SRSQLUserName, this.SRDataModel.SQLSecurePassword);
+                instanceNameViewModel.ErrorMessage = error;
             }
 
-            if (instanceAuthToken.TestSuccess == true)
+            if (instanceNameViewModel.TestSuccess == true)
             {
                 // Now the database can be tested whether or not it exists.
                 string partner;
                 string errorCatchingDatabase;
 
-                currentSRLoggingAuthToken.TestSuccess = DatabaseUtilities.TestInstanceAndDatabase(
-                    instanceAuthToken.Address,
-                    currentSRLoggingAuthToken.Address,
+                loggingDatabaseNameViewModel.TestSuccess = DatabaseUtilities.TestInstanceAndDatabase(
+                    instanceNameViewModel.Address,
+                    loggingDatabaseNameViewModel.Address,
                     out partner,
                     out errorCatchingDatabase,
                     this.SRDataModel.SRSQLUserName, this.SRDataModel.SQLSecurePassword);
 
-                currentSRLoggingAuthToken.ErrorMessage = errorCatchingDatabase;
+                loggingDatabaseNameViewModel.ErrorMessage = errorCatchingDatabase;
 
-                if (currentSRLoggingAuthToken.TestSuccess == true && !string.IsNullOrEmpty(partner))
+                if (loggingDatabaseNameViewModel.TestSuccess == true && !string.IsNullOrEmpty(partner))
                 {
                     // As this task is on a background thread this data item should not be accessed elsewhere
                     this.SRLoggingDatabaseFailoverPartner = partner;
@@ -360,7 +360,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
             }
             else
             {
-                currentSRLoggingAuthToken.TestSuccess = false;
+                loggingDatabaseNameViewModel.TestSuccess = false;
             }
         }
 
@@ -371,30 +371,30 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
         /// <param name="e">BackgroundWorker Threads Completed event.</param>
         private void TestDatabase(object sender, DoWorkEventArgs e)
         {
-            var instanceAuthToken = this.CurrentSRInstanceName;
-            var currentSRLoggingAuthToken = this.CurrentSRLoggingDatabaseName;
+            var instanceNameViewModel = this.CurrentSRInstanceName;
+            var loggingDatabaseNameViewModel = this.CurrentSRLoggingDatabaseName;
 
             string error;
 
-            instanceAuthToken.TestSuccess = DatabaseUtilities.TestInstance(instanceAuthToken.Address, out error);
-            instanceAuthToken.ErrorMessage = error;
+            instanceNameViewModel.TestSuccess = DatabaseUtilities.TestInstance(instanceNameViewModel.Address, out error);
+            instanceNameViewModel.ErrorMessage = error;
 
-            if (instanceAuthToken.TestSuccess == true)
+            if (instanceNameViewModel.TestSuccess == true)
             {
-                instanceAuthToken.TestSuccess = DatabaseUtilities.TestUserPermission(instanceAuthToken.Address, ref error, null, null);
-                instanceAuthToken.ErrorMessage = error;
+                instanceNameViewModel.TestSuccess = DatabaseUtilities.TestUserPermission(instanceNameViewModel.Address, ref error, null, null);
+                instanceNameViewModel.ErrorMessage = error;
             }
 
-            if (instanceAuthToken.TestSuccess == true)
+            if (instanceNameViewModel.TestSuccess == true)
             {
                 // Now the database can be tested whether or not it exists.
                 string partner;
                 string errorCatchingDatabase;
 
-                currentSRLoggingAuthToken.TestSuccess = DatabaseUtilities.TestInstanceAndDatabase(instanceAuthToken.Address, currentSRLoggingAuthToken.Address, out partner, out errorCatchingDatabase, null, null);
-                currentSRLoggingAuthToken.ErrorMessage = errorCatchingDatabase;
+                loggingDatabaseNameViewModel.TestSuccess = DatabaseUtilities.TestInstanceAndDatabase(instanceNameViewModel.Address, loggingDatabaseNameViewModel.Address, out partner, out errorCatchingDatabase, null, null);
+                loggingDatabaseNameViewModel.ErrorMessage = errorCatchingDatabase;
 
-                if (currentSRLoggingAuthToken.TestSuccess == true && !string.IsNullOrEmpty(partner))
+                if (loggingDatabaseNameViewModel.TestSuccess == true && !string.IsNullOrEmpty(partner))
                 {
                     // As this task is on a background thread this data item should not be accessed elsewhere
                     this.SRLoggingDatabaseFailoverPartner = partner;
@@ -402,7 +402,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
             }
             else
             {
-                currentSRLoggingAuthToken.TestSuccess = false;
+                loggingDatabaseNameViewModel.TestSuccess = false;
             }
         }
 
