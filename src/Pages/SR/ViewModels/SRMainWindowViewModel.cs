@@ -94,23 +94,23 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
             MetaInstallerApplication.ReleaseSingleInstanceMutex();
             if (MetaInstallerWpfApplication.AutoRunWindow == null)
             {
-                var mainWindowViewModel = new SRAutoRunViewModel(this);
+                var autoRunViewModel = new SRAutoRunViewModel(this);
 
-                MetaInstallerWpfApplication.AutoRunWindow = new AutorunWindow(mainWindowViewModel);
-                mainWindowViewModel.AutoRunReadyEventHandler += isAutorunReady =>
+                MetaInstallerWpfApplication.AutoRunWindow = new AutorunWindow(autoRunViewModel);
+                autoRunViewModel.AutoRunReadyEventHandler += isAutorunReady =>
                 {
                     if (isAutorunReady && MetaInstallerWpfApplication.AutoRunWindow.Dispatcher != null)
                     {
                         MetaInstallerWpfApplication.AutoRunWindow.Dispatcher.Invoke(
-                            () => { mainWindowViewModel.Visible = Visibility.Visible; });
+                            () => { autoRunViewModel.Visible = Visibility.Visible; });
                     }
                 };
             }
             else
             {
-                var autoRunWindowView = (SRAutoRunViewModel)MetaInstallerWpfApplication.AutoRunWindow.DataContext;
+                var autoRunViewModel = (SRAutoRunViewModel)MetaInstallerWpfApplication.AutoRunWindow.DataContext;
 
-                autoRunWindowView.Visible = Visibility.Visible;
+                autoRunViewModel.Visible = Visibility.Visible;
             }
         }
     }
