@@ -146,7 +146,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
             {
                 if (value == null)
                 {
-                    value = _srProtocolComboOptions[0];
+                    value = _srProtocolComboOptions[_srProtocolDefaultInx];
                 }
                 SRDataModel.SRProtocolForAgent = (value.TypeOfProtocol == SRAgentProtocolType.Https) ? PageStrings.SRAgentConfigPage_Dropdown_Protocol_HTTPS : PageStrings.SRAgentConfigPage_Dropdown_Protocol_HTTP;
                 OnPropertyChanged(ref _protocolType, value, () => ProtocolType);
