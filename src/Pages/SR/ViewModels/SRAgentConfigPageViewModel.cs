@@ -36,11 +36,11 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
 
         private static OptionViewModel _srAzureADSupportEnabledOption;
 
-        private ObservableCollection<SRProtocolOption> _srProtocolComboOptions = new ObservableCollection<SRProtocolOption>(new ObservableCollection<SRProtocolOption>
+        private ObservableCollection<SRProtocolOption> _srProtocolComboOptions = new ObservableCollection<SRProtocolOption>
         {
 	        new SRProtocolOption(PageStrings.SRAgentConfigPage_Dropdown_Protocol_HTTPS,SRAgentProtocolType.Https),
 	        new SRProtocolOption(PageStrings.SRAgentConfigPage_Dropdown_Protocol_HTTP,SRAgentProtocolType.Http)
-        });
+        };
 
         private readonly object _testSRServerAddressLock = new object();
 
