@@ -419,16 +419,16 @@ namespace Obrotro.MetaInstaller.UI.Pages.SR.ViewModels
         /// </summary>
         private static IEnumerable<OptionViewModel> CreateListOfOptions(SRDataModel dataModel)
         {
-            var srServerOptions = new List<OptionViewModel>();
+            var srAgentOptions = new List<OptionViewModel>();
             _srAzureADSupportEnabledOption = new OptionViewModel(
                               () => dataModel.EnableSRAzureADSupportForAgent,
                               PageStrings.SRAgentConfigPage_Checkbox_EnableAzureADSupport,
                               PageStrings.SRAgentConfigPage_Checkbox_EnableAzureADSupport_Description,
                               dataModel,
                               UserPrefs.EnableSRAzureADSupportForAgent);
-            srServerOptions.Add(_srAzureADSupportEnabledOption);
+            srAgentOptions.Add(_srAzureADSupportEnabledOption);
 
-            return srServerOptions;
+            return srAgentOptions;
         }
         public override bool GetPageState()
         {
