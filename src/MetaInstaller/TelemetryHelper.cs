@@ -130,8 +130,8 @@ namespace Obrotro.MetaInstaller
                 return;
             }
 
-            var stopped = CoreUtilities.StopServices(new[] { serviceName }, true);
-            if (stopped != null)
+            var notStopped = CoreUtilities.StopServices(new[] { serviceName }, true);
+            if (notStopped != null)
             {
                 Log.TraceErr("The Telemetry service could not be stopped to apply the Call Home settings.");
                 return;
