@@ -137,7 +137,7 @@ namespace Obrotro.MetaInstaller
             }
             catch (Exception ex) when (ex is SocketException || ex is AggregateException)
             {
-                var reason = ex is AggregateException ? ((AggregateException)ex).GetBaseException() : ex;
+                var reason = ex is AggregateException ? ex.GetBaseException() : ex;
                 Log.TraceMsg("Cannot connect to {0}:{1}: {2}", host, port, reason.Message);
                 errorMessage = reason is SocketException && ((SocketException)reason).SocketErrorCode == SocketError.HostNotFound
                     ? PageStrings.ControllerPage_InvalidEntry
