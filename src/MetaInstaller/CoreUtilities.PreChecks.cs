@@ -233,7 +233,7 @@ namespace Obrotro.MetaInstaller
                 }
 
                 // 0: removed; 1605: not installed (any more); 1641/3010: removed, a restart completes it.
-                if (exitCode == 0 || exitCode == 1605 || exitCode == 1641 || exitCode == 3010)
+                if (exitCode == WindowsInstaller.ErrorSuccess || exitCode == 1605 || exitCode == WindowsInstaller.ErrorSuccessRebootInitiated || exitCode == WindowsInstaller.ErrorSuccessRebootRequired)
                 {
                     Log.TraceMsg("{0} removed (exit code {1}).", displayName, exitCode);
                 }
