@@ -37,7 +37,7 @@ namespace Obrotro.MetaInstaller.WizardFramework
         private WizardPage _currentPage;
 
         // Holds a System.Windows.Visibility. It is kept as an int because Visibility comes from PresentationCore,
-        // which a field must not name (see ARCHITECTURE, "Running here").
+        // which a field must not name: Mono, which runs the tests, cannot load a class with such a field.
         private int _visibility = HiddenVisibility;
         private bool _disposed;
 

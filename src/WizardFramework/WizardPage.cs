@@ -15,7 +15,7 @@ namespace Obrotro.MetaInstaller.WizardFramework
         private static readonly object MainWindowsLostKeyboardFocusKey = new object();
 
         // Handlers are kept in a list rather than a field-like event: KeyboardFocusChangedEventHandler comes from
-        // PresentationCore, which a field must not name (see ARCHITECTURE, "Running here").
+        // PresentationCore, which a field must not name: Mono, which runs the tests, cannot load a class with such a field.
         private readonly EventHandlerList _eventHandlers = new EventHandlerList();
         private readonly MainWindowViewModel _mainWindowViewModel;
         private readonly object _dataModel;
