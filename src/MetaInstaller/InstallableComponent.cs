@@ -295,8 +295,7 @@ namespace Obrotro.MetaInstaller
         {
             var properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-            // The registration the package is expected to make: logged by Windows Installer, and what the msiexec
-            // stand-in registers.
+            // The registration the package is expected to make, logged by Windows Installer.
             properties["MI_PRODUCTCODE"] = this.ProductCode;
             properties["MI_UPGRADECODE"] = this.UpgradeCode;
             properties["MI_PRODUCTNAME"] = this.Name;
