@@ -93,7 +93,7 @@ namespace Obrotro.MetaInstaller.UI.Pages.Common.Views
                 var foundGroup = vm.ComponentGroups.First(x => x.Progress == ProgressState.Failed);
                 if (foundGroup != null)
                 {
-                    failedLink = ComgpGroupsItemsControl?.ItemContainerGenerator?.ContainerFromItem((foundGroup))?.FindVisualChild<Button>();
+                    failedLink = CompGroupsItemsControl?.ItemContainerGenerator?.ContainerFromItem((foundGroup))?.FindVisualChild<Button>();
 
                     KeyboardNavigation.SetTabNavigation(CompGroupsGroupBox, KeyboardNavigationMode.Continue);
                     KeyboardNavigation.SetDirectionalNavigation(CompGroupsGroupBox, KeyboardNavigationMode.Continue);
